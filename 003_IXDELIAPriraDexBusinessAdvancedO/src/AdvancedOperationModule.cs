@@ -1,0 +1,5 @@
+namespace IXDELIA.PriraDex.Business.AdvancedOperation;
+
+public class AdvancedOperationModule : Global.Shared.Interfaces.IModule
+{
+}

@@ -1,0 +1,19 @@
+using IXDELIA.PriraDex.Business.ManualParametersTuning.Enumerations;
+using System;
+using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
+
+namespace IXDELIA.PriraDex.Business.ManualParametersTuning.ItemsSources
+{
+    public class SampleTypeItemsSourceWithoutPosition : IItemsSource
+    {
+        public ItemCollection GetValues()
+        {
+            ItemCollection res = ItemCollectionProvider.CreateItemCollectionFromEnumItemType(typeof(SampleType));
+            // Position is removed by integer value, leaving None, Velocity and Offset in
+            // declaration order.
+            int index = res.FindIndex(x => Convert.ToInt32(x.Value) == (int)SampleType.Position);
+            res.RemoveAt(index);
+            return res;
+        }
+    }
+}

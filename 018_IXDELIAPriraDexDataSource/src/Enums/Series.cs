@@ -1,0 +1,14 @@
+namespace IXDELIA.PriraDex.DataSource.Enums
+{
+    /// <summary>
+    /// Drive series; order defines stored values.
+    /// </summary>
+    public enum Series
+    {
+        F,
+        E,
+        H,
+        M,
+        P
+    }
+}

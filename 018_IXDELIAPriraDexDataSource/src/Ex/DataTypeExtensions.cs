@@ -1,0 +1,26 @@
+using System;
+using IXDELIA.PriraDex.DataSource.Enums;
+
+namespace IXDELIA.PriraDex.DataSource.Ex
+{
+    public static class DataTypeExtensions
+    {
+        /// <summary>
+        /// Numeric base used to show a value. Float32, Int64 and UInt64 have no base here and
+        /// throw.
+        /// </summary>
+        public static int ToBase(this DataType dataType)
+        {
+            switch (dataType)
+            {
+                case DataType.UnsignedShort:
+                case DataType.Short:
+                case DataType.Int:
+                case DataType.UnsignedInt: return 10;
+                case DataType.Binary: return 2;
+                case DataType.Hex: return 16;
+                default: throw new ArgumentOutOfRangeException("DataType");
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace IXDELIA.PriraDex.Models.Events
+{
+    /// <summary>
+    /// Payload-less Prism event; subscribers receive only the notification.
+    /// </summary>
+    public class RequestAuthorizeEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using IXDELIA.PriraDex.Global.Shared.Enumerations;
+using IXDELIA.PriraDex.Global.Shared.Interfaces;
+using IXDELIA.PriraDex.Global.Shared.Managers;
+using IXDELIA.PriraDex.Global.Shared.Models;
+using IXDELIA.PriraDex.Logic.Database.Models;
+using NLog;
+using System.Windows;
+
+namespace IXDELIA.PriraDex.Business.Monitor
+{
+    /// <summary>
+    /// Module entry point for the monitor plug-in; the class body adds nothing beyond implementing
+    /// IModule.
+    /// </summary>
+    public class MonitorModule : IModule
+    {
+    }
+}
