@@ -187,9 +187,9 @@ namespace Ixdelia.Db.Orm
             {
                 throw new Exception("No key exsit cannot update....");
             }
-            // Strips the trailing comma and the line break AppendLine added: with "\r\n" that is
-            // exactly three characters, e.g. "[A]=@p1,\r\n" ends as "[A]=@p1".
-            builder = builder.Remove(builder.Length - 3, 3);
+            // Strips the trailing comma and the line break AppendLine added, e.g. "[A]=@p1,\r\n"
+            // ends as "[A]=@p1".
+            builder = builder.Remove(builder.Length - 1 - Environment.NewLine.Length, 1 + Environment.NewLine.Length);
             builder.AppendLine();
             builder.AppendLine("where [" + keyName + "]=@" + keyName);
             // The key parameter is added last, after all SET parameters.
@@ -219,7 +219,7 @@ namespace Ixdelia.Db.Orm
                 builder.AppendLine("[" + proName + "]=@" + proName + ",");
                 AddParameters("@" + proName, (property.GetValue(t) ?? DBNull.Value));
             }
-            builder = builder.Remove(builder.Length - 3, 3);
+            builder = builder.Remove(builder.Length - 1 - Environment.NewLine.Length, 1 + Environment.NewLine.Length);
             builder.AppendLine("    where");
             builder.AppendLine(GetConditionString(contions));
             builder.AppendLine();
