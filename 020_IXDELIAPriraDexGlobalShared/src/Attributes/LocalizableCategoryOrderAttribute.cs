@@ -1,5 +1,4 @@
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using IXDELIA.PriraDex.Global.Shared.Utilities;
 
 namespace IXDELIA.PriraDex.Global.Shared.Attributes
 {

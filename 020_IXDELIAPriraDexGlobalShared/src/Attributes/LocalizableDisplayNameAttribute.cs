@@ -1,7 +1,6 @@
 namespace IXDELIA.PriraDex.Global.Shared.Attributes
 {
     using System.ComponentModel;
-    using Utilities;
 
     public sealed class LocalizableDisplayNameAttribute : DisplayNameAttribute
     {

@@ -7,6 +7,11 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
     {
         Common,
         Advanced,
-        Developer
+        Developer,
+        Guest,
+        Adjuster,
+        Normal,
+        Primary,
+        Factory
     }
 }

@@ -71,6 +71,21 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
 
         [LocalizableEnumName(typeof(Resources),"SpecialControl")]
         [LocalizableDescription(typeof(Resources),"SpecialControlDescription")]
-        SpecialControl = 14
+        SpecialControl = 14,
+        NONE = 15,
+        SPEED_CONTROL,
+        SPEED_COMMAND,
+        SPEED_CONTROL_PARAMETER,
+        POSITION_CONTROL,
+        POSITION_PULSE,
+        POSITION_CONTROL_CONTACT,
+        POSITION_CONTROL_SPEED_CONTROL,
+        POSITION_CONTROL_TORQUE_CONTROL,
+        TORQUE_CONTROL,
+        TORQUE_CONTROL_SPEED_CONTROL,
+        INTERN_SPEED_CONTROL,
+        INTERN_SPEED_CONTROL_SPEED_COMMAND,
+        INTERN_SPEED_CONTROL_POSITION_CONTROL,
+        INTERN_SPEED_CONTROL_TORQUE_CONTROL
     }
 }

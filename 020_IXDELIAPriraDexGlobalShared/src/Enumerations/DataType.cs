@@ -12,6 +12,13 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
         Binary,
         Hex,
         Int64,
-        UInt64
+        UInt64,
+        Int16,
+        Integer16,
+        Integer32,
+        Integer64,
+        Unsigned16,
+        Unsigned32,
+        Unsigned64
     }
 }

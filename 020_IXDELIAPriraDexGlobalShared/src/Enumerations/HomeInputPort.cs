@@ -17,6 +17,7 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
         CN1_40,
         CN1_41,
         CN1_42,
-        None
+        None,
+        NOT_DEFINED_PORT
     }
 }

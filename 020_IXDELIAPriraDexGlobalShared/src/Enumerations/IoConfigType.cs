@@ -6,6 +6,7 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
     public enum IoConfigType
     {
         Di,
-        Do
+        Do,
+        DOCommandAssign
     }
 }

@@ -6,6 +6,8 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
     public enum MonitorParameterType
     {
         Data,
-        Io
+        Io,
+        Command,
+        IO
     }
 }

@@ -13,6 +13,7 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
         /// <summary>
         /// 电流值键
         /// </summary>
-        CurrentIntensity = 1
+        CurrentIntensity = 1,
+        Percentage = 1 << 1
     }
 }

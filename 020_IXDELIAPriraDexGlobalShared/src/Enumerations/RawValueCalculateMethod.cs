@@ -8,6 +8,14 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
         Common,
         CombineByMultiplyBy10000,
         CombineByShift,
-        CombineByShift64
+        CombineByShift64,
+        None,
+        SingleValue,
+        TenThousandPlus,
+        TwoAddresesNormal,
+        FourAddressNoraml,
+        Combine8BitsInOne16Bits,
+        Combine2x16BitsIn32Bits,
+        Combine4x16BitsIn64Bits
     }
 }

@@ -7,6 +7,9 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
         /// </summary>
         Normal,
         Reverse,
-        None
+        None,
+        Yes,
+        No,
+        Reversed
     }
 }

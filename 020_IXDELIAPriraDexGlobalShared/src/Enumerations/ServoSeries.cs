@@ -13,6 +13,19 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
         EHMD = 6,
         EDS = 7,
         ETS = 8, //伺服(ETS)
-        FlexDrive = 9 //灵巧伺服(FlexDrive)
+        FlexDrive = 9, //灵巧伺服(FlexDrive)
+        Na = 10,
+        Nb = 11,
+        AbsolutePowerLineCommunication = 12,
+        ACOnlineOffline = 13,
+        G7 = 14,
+        L2N = 15,
+        ET_C = 16,
+        DK7 = 17,
+        DK8 = 18,
+        ESMI = 19,
+        Lvsj = 20,
+        Lvlj = 21,
+        EH = 22
     }
 }

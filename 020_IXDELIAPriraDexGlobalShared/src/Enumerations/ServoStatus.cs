@@ -7,6 +7,18 @@ namespace IXDELIA.PriraDex.Global.Shared.Enumerations
     {
         Connected, //Connected to PriraDex.
         Disconnected, //Disconnected from PriraDex.
-        Offline //Unknown.
+        Offline, //Unknown.
+        Normal,
+        Detached,
+        Off,
+        Realtime,
+        Ready,
+        Free,
+        Online,
+        OffLineStudy,
+        Server,
+        DisconnectedToServerWhenOffline,
+        Disconnect,
+        NotInitialize
     }
 }

@@ -66,14 +66,20 @@ namespace IXDELIA.PriraDex.Data.Sqlite.DataService
 
         /// <summary>
         /// Only properties marked with DatabaseColumnAttribute are selected; others stay default
-        /// after mapping.
+        /// after mapping. The attribute is matched by name, so the row classes of the Models part,
+        /// which carry their own DatabaseColumnAttribute, are read the same way.
         /// </summary>
         private static IEnumerable<string> GetColumnNames<T>()
         {
             return typeof(T)
                 .GetProperties()
-                .Where(x => Attribute.IsDefined(x, typeof(DatabaseColumnAttribute)))
+                .Where(x => IsDefinedByName(x, nameof(DatabaseColumnAttribute)))
                 .Select(x => x.Name);
+        }
+
+        private static bool IsDefinedByName(System.Reflection.PropertyInfo property, string attributeName)
+        {
+            return Attribute.GetCustomAttributes(property, true).Any(x => x.GetType().Name == attributeName);
         }
 
         private static string GetDatabaseSource()
@@ -98,7 +104,7 @@ namespace IXDELIA.PriraDex.Data.Sqlite.DataService
         {
             return typeof(T)
                 .GetProperties()
-                .Where(x => Attribute.IsDefined(x, typeof(LocalizableDatabaseColumnAttribute)))
+                .Where(x => IsDefinedByName(x, nameof(LocalizableDatabaseColumnAttribute)))
                 .Select(x => x.Name);
         }
 

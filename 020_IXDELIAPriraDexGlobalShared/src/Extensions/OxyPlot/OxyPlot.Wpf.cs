@@ -2,8 +2,8 @@ using OxyPlot;
 using OxyPlot.Axes;
 using System;
 using System.Windows;
-using ModifierKeys = OxyPlot.ModifierKeys;
-using MouseButton = OxyPlot.MouseButton;
+using ModifierKeys = OxyPlot.OxyModifierKeys;
+using MouseButton = OxyPlot.OxyMouseButton;
 
 namespace IXDELIA.PriraDex.Global.Shared.Extensions.OxyPlot
 {
