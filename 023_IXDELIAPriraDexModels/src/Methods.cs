@@ -158,7 +158,7 @@ namespace IXDELIA.PriraDex.Models
                 MatchCollection mc = re.Matches(description);
                 foreach (Match m in mc)
                 {
-                    result.Add(new EnumItem
+                    result.Add(new EnumItem(null)
                     {
                         Value = Convert.ToInt32(m.Groups[2].ToString(), 16),
                         Name = m.Groups[4].ToString().Replace('\r', ' '),

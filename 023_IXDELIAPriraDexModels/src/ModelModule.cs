@@ -9,6 +9,7 @@ using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Events;
 using IXDELIA.PriraDex.Models.Interfaces;
 using IXDELIA.PriraDex.Models.DataModels;
+using IXDELIA.PriraDex.Models.OfflineServos;
 using IXDELIA.PriraDex.Models.ParameterProcess;
 
 namespace IXDELIA.PriraDex.Models
@@ -58,6 +59,8 @@ namespace IXDELIA.PriraDex.Models
                     new DolphinPulseProcess(),
                     new ParameterProcess.ParameterProcess(),
                 });
+            containerRegistry.Register<IDataSource<Parameter>, ParameterDataSource>();
+            containerRegistry.RegisterSingleton<IOfflineServoManager, OfflineServoManager>();
             containerRegistry.RegisterInstance(new ServoProvider(containerRegistry as IContainerProvider));
 
             // One empty IServo list is shared by everything that resolves it.

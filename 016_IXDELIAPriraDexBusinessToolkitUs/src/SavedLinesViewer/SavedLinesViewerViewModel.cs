@@ -3,7 +3,7 @@ using System.Windows.Input;
 
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using IXDELIA.PriraDex.Global.Shared.Models;
-using IXDELIA.PriraDex.Global.Shared.Events;
+using static IXDELIA.PriraDex.Global.Shared.Events;
 using Microsoft.Win32;
 using NLog;
 using IXDELIA.PriraDex.Global.Shared;

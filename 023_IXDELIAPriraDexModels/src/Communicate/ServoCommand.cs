@@ -10,6 +10,8 @@ namespace IXDELIA.PriraDex.Models.Communicate
     [XmlInclude(typeof(USBInt16Command))]
     [XmlInclude(typeof(ECInt32Command))]
     [XmlInclude(typeof(ECInt16Command))]
+    [XmlInclude(typeof(SerialInt32Command))]
+    [XmlInclude(typeof(SerialInt16Command))]
     public abstract class ServoCommand
     {
         protected abstract Task<int> InternalReadAsync(ICommunicateService communicateService);

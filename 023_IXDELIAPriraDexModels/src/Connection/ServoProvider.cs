@@ -3,6 +3,7 @@ using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Models.Events;
 using IXDELIA.EtherCatMasterDataLayer.ECDataStruct;
+using LibUsbDotNet.Main;
 using NLog;
 using Prism.Events;
 using Prism.Ioc;
@@ -134,7 +135,7 @@ namespace IXDELIA.PriraDex.Models.Connection
             return _searchResults;
         }
 
-        public async Task<IEnumerable<IServo>> SearchAsync(string protocal)
+        public async Task<IEnumerable<IServo>> SearchOfflineAsync(string protocal)
         {
             //释放未被添加到连接列表的servo
             var connectedServos = _containerProvider.Resolve<List<IServo>>();
@@ -162,6 +163,33 @@ namespace IXDELIA.PriraDex.Models.Connection
                 }
             }
             return _searchResults;
+        }
+
+        public Task<IEnumerable<IServo>> SearchSerialAsync(string protocal, int baudRate, string com, byte startAddress, byte endAddress, Action<double> updateProgress, CancellationToken token)
+        {
+            return SearchAsync(protocal, baudRate, com, startAddress, endAddress, updateProgress, token);
+        }
+
+        /// <summary>
+        /// The USB link opens the drive's bulk device itself, so the listed devices and the address
+        /// range are not used.
+        /// </summary>
+        public Task<IEnumerable<IServo>> SearchUSBAsync(string protocal, IEnumerable<UsbRegistry> usbRegistries, byte startAddress, byte endAddress, Action<double> updateProgress, CancellationToken token)
+        {
+            return SearchAsync(protocal, 0, null, startAddress, endAddress, updateProgress, token);
+        }
+
+        /// <summary>
+        /// There is no TCP link: this releases the previous results and finds nothing.
+        /// </summary>
+        public Task<IEnumerable<IServo>> SearchTcpAsync(string protocal, string hostName, int port, byte startAddress, byte endAddress, Action<double> updateProgress, CancellationToken token)
+        {
+            return SearchAsync(protocal, 0, null, startAddress, endAddress, updateProgress, token);
+        }
+
+        public Task<IEnumerable<IServo>> SearchECAsync(string protocal)
+        {
+            return SearchAsync(protocal, 0, null, 0, 0, progress => { }, CancellationToken.None);
         }
 
         public async Task ConnectAsync(IServo servo)

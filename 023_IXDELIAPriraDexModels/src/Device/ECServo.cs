@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using IXDELIA.PriraDex.Models.Communicate;
@@ -44,7 +45,31 @@ namespace IXDELIA.PriraDex.Models.Device
         {
             return Task.FromResult(0);
         }
+
+        public override Task Download(int pnNumber, int value, IAxis axis)
+        {
+            return Task.FromResult(0);
+        }
+
+        public override Task<int> Upload(Parameter parameter, IAxis axis)
+        {
+            return Task.FromResult(0);
+        }
+
+        /// <summary>
+        /// Range reads, and so the sampling buffer, are not offered over EtherCAT.
+        /// </summary>
+        public override Task<IList<int>> GetSamplingData(int totalLength, int sectionLength, IProgress<double> progress)
+        {
+            throw new NotSupportedException();
+        }
         #endregion
+
+        public override bool Reconnect()
+        {
+            _communicateService.Reconnect();
+            return true;
+        }
 
         public override bool CanServoOn
         {

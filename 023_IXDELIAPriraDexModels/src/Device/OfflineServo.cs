@@ -1,4 +1,5 @@
 using IXDELIA.PriraDex.Data.Sqlite.DataService;
+using IXDELIA.PriraDex.Models.Address;
 using IXDELIA.PriraDex.Models.Communicate;
 using IXDELIA.PriraDex.Models.DataModels;
 using IXDELIA.PriraDex.Models.Enums;
@@ -69,8 +70,10 @@ namespace IXDELIA.PriraDex.Models.Device
             AxisCount = 1;
             Status = ServoStatus.Offline;
             CurrentAuthority = Authority.Common;
-            // This can rewrite Name for ED3LM models, so Name may differ after connecting.
-            ServoNumber = await GetServoSeriesNumberAsync();
+            // A servo number chosen before connecting (the connect dialog sets it from the offline
+            // configurations) is kept; otherwise it is worked out from Name, which can rewrite
+            // Name for ED3LM models.
+            ServoNumber = ServoNumber ?? await GetServoSeriesNumberAsync();
             ServoConfig = _servoConfigProvider.GetServoConfiguration(ServoNumber.ToString());
             IList<IMotor> motors = (IList<IMotor>)Motors;
             // Cleared first so a repeated connect leaves exactly one motor, not one per call.
@@ -424,6 +427,8 @@ namespace IXDELIA.PriraDex.Models.Device
 
         public bool SupportMultiAxies => false;
 
+        public ModbusAddress Address { get; set; }
+
         /// <summary>
         /// Runs func only when no sampling is already in progress. Returns false without calling it
         /// when sampling is active.
@@ -439,9 +444,48 @@ namespace IXDELIA.PriraDex.Models.Device
 
 
         #endregion
+        #region Multi axis
+        // Offline there is one axis and no drive: per-axis reads give zeros and writes are ignored,
+        // as on the servo itself.
+        public IEnumerable<IAxis> Axises => Motors.Select(m => m.AxisInfo);
 
+        public bool CanAxisServoOn(IAxis axis) => CanServoOn;
 
+        public Task Download(int pnNumber, int value, IAxis axis) => Download(pnNumber, value);
 
+        public Task<int> ReadAsync(uint address, IAxis axis) => ReadAsync(address);
+
+        public Task<int> ReadAsync(OldServoCommand servoCommand, IAxis axis) => ReadAsync(servoCommand);
+
+        public Task<int> ReadAsync(CommandKey commandKey, IAxis axis) => ReadAsync(commandKey);
+
+        public Task<int> ReadNoErrorAsync(uint address, IAxis axis) => ReadNoErrorAsync(address);
+
+        public Task<IEnumerable<int>> ReadRangeAsync(uint address, uint length, IAxis axis) => ReadRangeAsync(address, length);
+
+        public Task<IEnumerable<int>> ReadRangeAsync(OldServoCommand servoCommand, uint length, IAxis axis) => ReadRangeAsync(servoCommand, length);
+
+        public Task<IEnumerable<int>> ReadRangeAsync(CommandKey commandKey, uint length, IAxis axis) => ReadRangeAsync(commandKey, length);
+
+        public Task<IEnumerable<int>> ReadRangeAsync(IEnumerable<uint> addresses, IAxis axis) => ReadRangeAsync(addresses);
+
+        public Task StartCheckStopReturnAsync(IServo currentServo, Tuple<uint, int> startCommand, uint checkCommand, Predicate<int> match, Tuple<uint, int> stopCommand, IAxis axis, CancellationToken token = default)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<int> Upload(Parameter parameter, IAxis axis) => Upload(parameter);
+
+        public Task WriteAsync(uint address, int value, IAxis axis) => WriteAsync(address, value);
+
+        public Task WriteAsync(uint address, short value, IAxis axis) => WriteAsync(address, value);
+
+        public Task WriteAsync(OldServoCommand servoCommand, int value, IAxis axis) => WriteAsync(servoCommand, value);
+
+        public Task WriteAsync(CommandKey commandKey, int value, IAxis axis) => WriteAsync(commandKey, value);
+
+        public Task WriteRangeAsync(IEnumerable<Tuple<uint, int>> pairs, CancellationTokenSource token, IAxis axis) => WriteRangeAsync(pairs, token);
+        #endregion
     }
 
 

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Xml.XPath;
 
 namespace IXDELIA.PriraDex.Models.Device
@@ -32,6 +34,7 @@ namespace IXDELIA.PriraDex.Models.Device
             DspVersion = await GetDspVersionAsync();
             CpldVersion = await GetCpldVersionAsync();
             ServoNumber = await GetServoSeriesNumberAsync();
+            ServoConfig = _servoConfigProvider.GetServoConfiguration(ServoNumber.ToString());
 
             // If CalculateAbsoluteAxisCount left 0, fall back to the configured motor count before
             // the motors are created.
@@ -105,5 +108,64 @@ namespace IXDELIA.PriraDex.Models.Device
         }
 
         public override bool CanServoOn { get; }
+
+        /// <summary>
+        /// A parameter is one register at its Address; Download writes the register Upload reads.
+        /// </summary>
+        public override async Task Download(int pnNumber, int value)
+        {
+            await WriteAsync(GetParameterAddress(pnNumber), value);
+        }
+
+        public override async Task Download(int pnNumber, int value, IAxis axis)
+        {
+            await WriteAsync(GetParameterAddress(pnNumber), value, axis);
+        }
+
+        public override async Task<int> Upload(Parameter parameter)
+        {
+            return await ReadAsync((uint)parameter.Address);
+        }
+
+        public override async Task<int> Upload(Parameter parameter, IAxis axis)
+        {
+            return await ReadAsync((uint)parameter.Address, axis);
+        }
+
+        /// <summary>
+        /// Reads the sampled data section by section through the configured sampling commands:
+        /// sets the section length, then for each section the buffer offset, waits up to 4 s for
+        /// the drive to report enough data and reads it.
+        /// </summary>
+        public override async Task<IList<int>> GetSamplingData(int totalLength, int sectionLength, IProgress<double> progress)
+        {
+            var data = new List<int>();
+            await WriteAsync(CommandKey.Sampling_SectionLength, sectionLength);
+            for (int i = 0; i < totalLength; i += sectionLength)
+            {
+                await WriteAsync(CommandKey.Sampling_BufferOffset, i);
+                var length = Math.Min(sectionLength, totalLength - data.Count);
+                var stopwatch = Stopwatch.StartNew();
+                while (await ReadAsync(CommandKey.Sampling_ReturnDataCount) < length)
+                {
+                    if (stopwatch.ElapsedMilliseconds > 4000)
+                        throw new TimeoutException("Reading sampling buffer timed out!");
+                }
+                data.AddRange(await ReadRangeAsync(CommandKey.Sampling_ReadBuffer, (uint)sectionLength));
+                progress.Report((double)1 * data.Count / totalLength);
+            }
+            return data;
+        }
+
+        public override bool Reconnect()
+        {
+            _communicateService.Reconnect();
+            return true;
+        }
+
+        private uint GetParameterAddress(int pnNumber)
+        {
+            return (uint)Parameters.First(p => p.PrimaryNo == pnNumber && !p.SubNo.HasValue).Address;
+        }
     }
 }

@@ -1,5 +1,5 @@
 using IXDELIA.PriraDex.Data.Sqlite.DataService;
-using IXDELIA.PriraDex.Models.Xml;
+using IXDELIA.PriraDex.Models.Address;
 
 using IXDELIA.PriraDex.Models.DataModels;
 using IXDELIA.PriraDex.Models.Enums;
@@ -57,6 +57,7 @@ namespace IXDELIA.PriraDex.Models.Device
         private ServoStatusMachine statusMachine=ServoStatusMachine.Idle;
         private OverrunSignal overrunSignal;
 
+        public ModbusAddress Address { get; set; }
         public DateTime AlarmDateTime { get; private set; }
         public List<AlarmParameter> AlarmParameters { get; private set; }
         public int AxisCount { get => _axisCount; protected set => _axisCount = value; }

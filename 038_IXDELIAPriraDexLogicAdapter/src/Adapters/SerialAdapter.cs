@@ -1,6 +1,6 @@
 using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Extensions;
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using System;

@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using IXDELIA.PriraDex.Models.Attributes;
+using IXDELIA.PriraDex.Models.Enums;
+using IXDELIA.PriraDex.Models.Extensions;
+using IXDELIA.PriraDex.Models.Interfaces;
+
+namespace IXDELIA.PriraDex.Models.DataModels
+{
+    /// <summary>
+    /// 伺服参数 (Pn). A row of the Parameters table; Name and Description are resource keys.
+    /// Value is the value read from or written to the drive, EditString the text being edited
+    /// and EditValue that text read in the parameter's base.
+    /// </summary>
+    public class Parameter : IAddressItem
+    {
+        private long? _value;
+        private long? _editValue;
+        private string _editString;
+        private string _name;
+        private string _description;
+        private bool _isVisible = true;
+        private bool _hasError;
+        private bool _isDiff;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public Parameter()
+        {
+            Neighbors = new List<IAddressItem>();
+            Children = new List<IAddressItem>();
+        }
+
+        [DatabaseColumn]
+        public int Id { get; set; }
+
+        [DatabaseColumn]
+        public int PrimaryNo { get; set; }
+
+        [DatabaseColumn]
+        public int? SubNo { get; set; }
+
+        [DatabaseColumn]
+        public string Name
+        {
+            get => _name;
+            set { _name = value; OnPropertyChanged(); }
+        }
+
+        [DatabaseColumn]
+        public string Description
+        {
+            get => _description;
+            set { _description = value; OnPropertyChanged(); }
+        }
+
+        [DatabaseColumn]
+        public DataType DataType { get; set; }
+
+        [DatabaseColumn]
+        public Authority Authority { get; set; }
+
+        [DatabaseColumn]
+        public int Address { get; set; }
+
+        [DatabaseColumn]
+        public long DefaultValue { get; set; }
+
+        [DatabaseColumn]
+        public long MinValue { get; set; }
+
+        [DatabaseColumn]
+        public long MaxValue { get; set; }
+
+        [DatabaseColumn]
+        public string Unit { get; set; }
+
+        [DatabaseColumn]
+        public ParameterProperty Property { get; set; }
+
+        public bool NeedRestart { get; set; }
+
+        public bool IsInRecipe { get; set; }
+
+        /// <summary>
+        /// Axis the value belongs to on a multi-axis drive.
+        /// </summary>
+        public int AxisNo { get; set; }
+
+        /// <summary>
+        /// When true (the default), Value refuses a value outside MinValue..MaxValue.
+        /// </summary>
+        public bool NeedCheckSetValueInRange { get; set; } = true;
+
+        /// <summary>
+        /// Throws ArgumentOutOfRangeException for a value out of range, leaving Value and the edit
+        /// text unchanged. An accepted value also becomes the edit text, in the parameter's base.
+        /// </summary>
+        public long? Value
+        {
+            get => _value;
+            set
+            {
+                if (value != null && NeedCheckSetValueInRange && (value < MinValue || value > MaxValue))
+                {
+                    throw new ArgumentOutOfRangeException(nameof(Value), value, $"Pn{PrimaryNo} accepts {MinValue} to {MaxValue}.");
+                }
+
+                _value = value;
+                OnPropertyChanged();
+                EditString = Methods.ConvertNumberToReadableString(MaxValue, value, DataType.ToBase(), Children.Count);
+            }
+        }
+
+        public long? Int64Value { get; set; }
+
+        /// <summary>
+        /// Setting the text also sets EditValue; text that is no number in the parameter's base
+        /// leaves EditValue null.
+        /// </summary>
+        public string EditString
+        {
+            get => _editString;
+            set
+            {
+                _editString = value;
+                OnPropertyChanged();
+                try
+                {
+                    EditValue = string.IsNullOrEmpty(value) ? (long?)null : Convert.ToInt64(value, DataType.ToBase());
+                }
+                catch (FormatException)
+                {
+                    EditValue = null;
+                }
+                catch (OverflowException)
+                {
+                    EditValue = null;
+                }
+            }
+        }
+
+        public long? EditValue
+        {
+            get => _editValue;
+            set { _editValue = value; OnPropertyChanged(); }
+        }
+
+        public bool IsVisible
+        {
+            get => _isVisible;
+            set { _isVisible = value; OnPropertyChanged(); }
+        }
+
+        public bool HasError
+        {
+            get => _hasError;
+            set { _hasError = value; OnPropertyChanged(); }
+        }
+
+        public bool IsDiff
+        {
+            get => _isDiff;
+            set { _isDiff = value; OnPropertyChanged(); }
+        }
+
+        public IList<IAddressItem> Children { get; set; }
+
+        public IList<IAddressItem> Neighbors { get; set; }
+
+        public IAddressItem Parent { get; set; }
+
+        /// <summary>
+        /// Forgets the value read before, and the edit text and error with it.
+        /// </summary>
+        public void ClearValue()
+        {
+            _value = null;
+            OnPropertyChanged(nameof(Value));
+            EditString = null;
+            HasError = false;
+        }
+
+        /// <summary>
+        /// Prefix shown before the parameter number, as in "Pn 005.1".
+        /// </summary>
+        public string GetPredix()
+        {
+            return "Pn";
+        }
+
+        /// <summary>
+        /// Orders by PrimaryNo, then SubNo; an item without SubNo comes before its sub-items.
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            var b = obj as Parameter;
+            if (b == null)
+                return 1;
+            if (PrimaryNo != b.PrimaryNo)
+                return PrimaryNo - b.PrimaryNo;
+            if (SubNo == null && b.SubNo == null)
+                return 0;
+            if (SubNo != null && b.SubNo != null)
+                return SubNo.Value - b.SubNo.Value;
+            return SubNo == null ? -1 : 1;
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

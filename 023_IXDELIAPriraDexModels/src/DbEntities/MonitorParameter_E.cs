@@ -1,0 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace IXDELIA.PriraDex.Models.DbEntities
+{
+    /// <summary>
+    /// Row of a "MonitorParameter_&lt;servo number&gt;" table, with the columns the upgrade renames.
+    /// </summary>
+    public class MonitorParameter_E
+    {
+        [Key]
+        public long Id { get; set; }
+        public string Name { get; set; }
+    }
+}

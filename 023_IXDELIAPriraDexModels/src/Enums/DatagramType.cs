@@ -1,0 +1,8 @@
+namespace IXDELIA.PriraDex.Models.Enums
+{
+    public enum DatagramType
+    {
+        Receive,
+        Send
+    }
+}

@@ -1,0 +1,12 @@
+namespace IXDELIA.Controls.UserControls
+{
+    /// <summary>
+    /// The buttons an EsMessageBox shows.
+    /// </summary>
+    public enum MessageButtonType
+    {
+        Ok,
+        OkCancel,
+        YesNoCancel
+    }
+}
