@@ -45,6 +45,8 @@ namespace PriraDex.Views
             // Subscribed only after the window is loaded, so ConnectEvents published earlier are
             // not seen here.
             _provider.Resolve<IEventAggregator>().GetEvent<ConnectEvent>().Subscribe(OnConnect);
+            // The Home ribbon opens the connect window on the StartupEvent this publishes.
+            ((ViewModels.ShellViewModel)DataContext).OpenWindowCommand.Execute(null);
 
         }
 

@@ -1,0 +1,5 @@
+// Stand-in for OxyPlot.Wpf (not the real library): the XAML namespace of its controls.
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://oxyplot.org/wpf", "OxyPlot.Wpf")]
+[assembly: XmlnsPrefix("http://oxyplot.org/wpf", "oxy")]
