@@ -81,7 +81,7 @@ namespace IXDELIA.PriraDex.Infrastructure
         /// </summary>
         /// <param name="control">Control对象</param>
         /// <returns>包含control快照的对象</returns>
-        public static RenderTargetBitmap GetRenderTargetBitmap(FrameworkElement control)
+        public static RenderTargetBitmap GetRenderTargetBitmap(this FrameworkElement control)
         {
             // ActualWidth and ActualHeight are truncated to whole pixels and are only non-zero
             // once the control has been laid out. At 96 DPI one device-independent unit is one
@@ -115,7 +115,7 @@ namespace IXDELIA.PriraDex.Infrastructure
         /// </summary>
         /// <param name="control">对象</param>
         /// <param name="filePath">文件路径，需要设置保存为PNG</param>
-        public static void SaveControlSnapShotToImage(FrameworkElement control, string filePath)
+        public static void SaveControlSnapShotToImage(this FrameworkElement control, string filePath)
         {
             RenderTargetBitmap targetBmp = GetRenderTargetBitmap(control);
 
@@ -492,7 +492,7 @@ namespace IXDELIA.PriraDex.Infrastructure
         /// <typeparam name="T">返回的对象类型</typeparam>
         /// <param name="path">XML文件路径</param>
         /// <returns>对象</returns>
-        public static T DeserializeXmlFileToObject<T>(string path)
+        public static T DeserializeXmlFileToObject<T>(this string path)
             where T : class
         {
             try

@@ -278,8 +278,9 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
                     }
 
                     // subno.Value throws if the sub code is empty. The sub default is one digit of
-                    // the main default.
-                    entity.DefaultValue = CalSubDefault(subno.Value, entity.DataType, tempRow.GetCell(6).StringCellValue).ToString();
+                    // the main default, written back as that digit (hex, so A stays A) for
+                    // CalMainDefault to read in the data type's base.
+                    entity.DefaultValue = Convert.ToString(CalSubDefault(subno.Value, entity.DataType, tempRow.GetCell(6).StringCellValue), 16);
                     return;
                 }
             }

@@ -6,7 +6,6 @@ using Prism.Regions;
 using IXDELIA.PriraDex.Models.Connection;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using IXDELIA.PriraDex.Utility.Localization;
-using IXDELIA.PriraDex.Utility.Threading;
 using IXDELIA.PriraDex.Models.Device;
 using System.Threading.Tasks;
 using IXDELIA.PriraDex.Data.Sqlite.DataService;

@@ -17,7 +17,8 @@ namespace IXDELIA.PriraDex.Models.Device
 {
     /// <summary>
     /// Offline IServo: reads return zeros, writes are ignored, and parameter tables come from the
-    /// local database for the series worked out from Name and SelectedPowerName.
+    /// local database for its ServoNumber, or, when none is set, the series worked out from Name
+    /// and SelectedPowerName.
     /// </summary>
     public class OfflineServo : IServo
     {

@@ -1,5 +1,6 @@
 using Prism.Ioc;
 
+using IXDELIA.PriraDex.Models.Address;
 using IXDELIA.PriraDex.Models.Communicate;
 namespace IXDELIA.PriraDex.Models.Device
 {
@@ -14,6 +15,8 @@ namespace IXDELIA.PriraDex.Models.Device
         {
             // The servo type is chosen by its registration name.
             IServo servo = _containerProvider.Resolve<IServo>(key);
+            // The address table "0", as the connect dialog gives an offline servo.
+            servo.Address = _containerProvider.Resolve<ModbusAddressManager>().GetAddress("0");
             ICommunicateService communicate = _containerProvider.Resolve<ICommunicateServiceFactory>().Create(key, communicateConfig);
             // Only Servo subclasses receive the communication service. Any other IServo is
             // returned without one.

@@ -49,6 +49,7 @@ namespace System.Windows.Interactivity
     }
 
     /// <summary>Runs its actions when it fires; subclasses decide when.</summary>
+    [Markup.ContentProperty("Actions")]
     public abstract class TriggerBase : Freezable
     {
         protected TriggerBase()

@@ -8,7 +8,7 @@ namespace IXDELIA.PriraDex.Infrastructure.ToolKit.Extensions
         /// <summary>
         ///  判断是否是可用的数据
         /// </summary>
-        public static bool JudgeIfAvaliableSavedLinesData(string filePath)
+        public static bool JudgeIfAvaliableSavedLinesData(this string filePath)
         {
             // Returns false if reading or deserialising throws, or if any point's Y lies outside
             // the long range.

@@ -1,5 +1,4 @@
 using IXDELIA.PriraDex.Infrastructure.Extensions.OxyPlot.Annotations;
-using IXDELIA.PriraDex.Infrastructure.Extensions.OxyPlot.Manipulators;
 using IXDELIA.PriraDex.Utility.Localization;
 using OxyPlot;
 using OxyPlot.Annotations;

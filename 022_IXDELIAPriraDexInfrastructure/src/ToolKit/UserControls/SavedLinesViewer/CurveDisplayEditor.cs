@@ -4,10 +4,8 @@ using System.Windows.Controls;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using IXDELIA.PriraDex.Infrastructure.ToolKit._3DView;
 using System.Xml.Serialization;
 using OxyPlot;
-using IXDELIA.PriraDex.Infrastructure.ToolKit.Model;
 using IXDELIA.PriraDex.Models;
 using OxyPlot.Series;
 

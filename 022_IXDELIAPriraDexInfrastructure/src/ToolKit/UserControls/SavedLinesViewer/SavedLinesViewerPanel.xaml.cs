@@ -14,6 +14,7 @@ using Microsoft.Win32;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Wpf;
+using UIElement = System.Windows.UIElement;
 using Prism.Ioc;
 
 namespace IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls.SavedLinesViewer
@@ -116,11 +117,11 @@ namespace IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls.SavedLinesViewer
                 var servoName = _viewModel.Model.SavedLines.ServoName;
                 if (_viewModel.Model.SavedLines.Type == SavedLinesType.Oscilloscope)
                 {
-                    defaultFileName = Resources.OscilloscopeImage;
+                    defaultFileName = Properties.Resources.OscilloscopeImage;
                 }
                 else if (_viewModel.Model.SavedLines.Type == SavedLinesType.ManualParametersTuning)
                 {
-                    defaultFileName = Resources.ManualParametersTuningImg;
+                    defaultFileName = Properties.Resources.ManualParametersTuningImg;
                 }
 
                 var saveFileDialog = new SaveFileDialog

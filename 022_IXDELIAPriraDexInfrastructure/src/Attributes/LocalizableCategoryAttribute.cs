@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel;
+
+namespace IXDELIA.PriraDex.Infrastructure.Attributes
+{
+    public sealed class LocalizableCategoryAttribute : CategoryAttribute
+    {
+        /// <summary>
+        /// The category is read from the resource type and key when the attribute is created; an
+        /// unknown key is used as the text itself.
+        /// </summary>
+        public LocalizableCategoryAttribute(Type resourceType, string key)
+            : base(MethodsToolkit.FindStringFromResource(resourceType, key))
+        {
+        }
+    }
+}
