@@ -22,7 +22,9 @@ INSERT INTO `Parameters_10_4_1` VALUES
     (5, 100, NULL, 'Online autotuning setting', NULL, 'Int16', 'Common', 100, 1, 0, 2, NULL, 1),
     (6, 102, NULL, 'Speed loop gain', NULL, 'Int16', 'Common', 102, 160, 1, 10000, 'rad/s', 1),
     (7, 103, NULL, 'Speed loop integral time', NULL, 'Int16', 'Advanced', 103, 200, 1, 5000, '0.1ms', 1),
-    (8, 305, NULL, 'JOG speed', NULL, 'Int16', 'Common', 305, 500, 0, 6000, 'rpm', 1);
+    (8, 305, NULL, 'JOG speed', NULL, 'Int16', 'Common', 305, 500, 0, 6000, 'rpm', 1),
+    (9, 535, NULL, 'Regenerative resistor capacity', NULL, 'Int16', 'Common', 535, 50, 0, 65535, '%', 1),
+    (10, 536, NULL, 'Regenerative resistor value', NULL, 'Int16', 'Common', 536, 60, 0, 65535, 'ohm', 1);
 
 CREATE TABLE `Alarm_10_4_1` (
     `Id` INTEGER PRIMARY KEY, `Name` TEXT NOT NULL, `Description` TEXT, `Correction_Measures` TEXT, `Remark` TEXT);

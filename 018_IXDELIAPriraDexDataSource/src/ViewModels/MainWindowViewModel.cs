@@ -2,6 +2,8 @@ using IXDELIA.PriraDex.DataSource.Enums;
 using IXDELIA.PriraDex.DataSource.Model;
 using IXDELIA.PriraDex.Infrastructure.Upgrade;
 using IXDELIA.PriraDex.Models.Enums;
+using Authority = IXDELIA.PriraDex.Models.Enums.Authority;
+using DataType = IXDELIA.PriraDex.Models.Enums.DataType;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using Microsoft.Win32;
 using Newtonsoft.Json;
