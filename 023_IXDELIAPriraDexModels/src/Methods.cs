@@ -31,7 +31,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="value">源值</param>
         /// <returns>所示结果</returns>
-        public static bool JudgeIfDataIsReady(uint value)
+        public static bool JudgeIfDataIsReady(this uint value)
         {
             // Indexes count from bit 0. 0x8000 is ready (bit15=1, bit14=0); 0xC000 and 0x4000 are
             // not.
@@ -184,7 +184,7 @@ namespace IXDELIA.PriraDex.Models
         /// <param name="high16Bit">高16位</param>
         /// <param name="low16Bit">低16位</param>
         /// <returns></returns>
-        public static int CombineTwo16Bits(UInt16 high16Bit, UInt16 low16Bit)
+        public static int CombineTwo16Bits(this UInt16 high16Bit, UInt16 low16Bit)
         {
             // Result is int, so a high word of 0x8000 or more gives a negative value, e.g.
             // 0xFFFF,0x0001 gives -65535.
@@ -305,7 +305,7 @@ namespace IXDELIA.PriraDex.Models
         /// <param name="toBase">要转换的进制</param>
         /// <param name="length">返回字符串的长度</param>
         /// <returns></returns>
-        public static string ConvertNumberToReadableString(long? number, int toBase, int length = 0)
+        public static string ConvertNumberToReadableString(this long? number, int toBase, int length = 0)
         {
             if (number == null)
             {
@@ -403,7 +403,7 @@ namespace IXDELIA.PriraDex.Models
         /// <typeparam name="T"></typeparam>
         /// <param name="property"></param>
         /// <returns></returns>
-        public static T GetAttribute<T>(MemberDescriptor property) where T : class
+        public static T GetAttribute<T>(this MemberDescriptor property) where T : class
         {
             // Returns null when property is null or does not carry the attribute.
             return property?.Attributes[typeof(T)] as T;
@@ -494,7 +494,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="instance">序列化对象</param>
         /// <param name="path">序列化对象路径</param>
-        public static void SerializeObjectToXml(object instance, string path)
+        public static void SerializeObjectToXml(this object instance, string path)
         {
             try
             {
@@ -617,7 +617,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="number">32位整数</param>
         /// <returns></returns>
-        public static ushort GetHigh16Bit(Int64 number)
+        public static ushort GetHigh16Bit(this Int64 number)
         {
             // Takes bits 16..31 only; anything above bit 31 is dropped. 0x123456789 gives 0x2345,
             // and -1 gives 0xFFFF.
@@ -629,7 +629,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="number">32位整数</param>
         /// <returns></returns>
-        public static ushort GetLow16Bit(Int64 number)
+        public static ushort GetLow16Bit(this Int64 number)
         {
             // -1 gives 0xFFFF.
             return (ushort)(number & 0xffff);
@@ -700,7 +700,7 @@ namespace IXDELIA.PriraDex.Models
         /// <param name="index">位索引</param>
         /// <param name="toBase">进制</param>
         /// <returns></returns>
-        public static uint GetNumberBit(uint value, int index, int toBase)
+        public static uint GetNumberBit(this uint value, int index, int toBase)
         {
             // index counts digits from the least significant one in the given base; base 256 means
             // bytes. 0x1234 in base 16 at index 1 gives 3.
