@@ -11,7 +11,7 @@ using IXDELIA.PriraDex.Business.Device.Models;
 using IXDELIA.PriraDex.Business.Device.Properties;
 using IXDELIA.PriraDex.Business.Toolkit.Extensions;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using IXDELIA.PriraDex.Logic.Database.Providers;

@@ -134,7 +134,7 @@ namespace IXDELIA.PriraDex.Business.Homing.Models
                 // Address order fixes value order: values[0] belongs to Pn685 and values[3] to
                 // Pn691, so keep both lists aligned.
                 var addresses = new[] { (uint)Pn685.Address, (uint)Pn686.Address, (uint)Pn690.Address, (uint)Pn691.Address };
-                int[] values = await Instances.Adapter.ReadAsync(addresses, axis: Motor.AxisNumber);
+                int[] values = await Instances.Adapter.ReadAsync(addresses, axisNumber: Motor.AxisNumber);
                 if (null == values)
                     throw new IOException();
 
@@ -167,7 +167,7 @@ namespace IXDELIA.PriraDex.Business.Homing.Models
                     Tuple.Create((uint)Pn690.Address, Pn690.Value.Value),
                     Tuple.Create((uint)Pn691.Address, Pn691.Value.Value)
                 };
-                await Instances.Adapter.WriteAsync(parameters, axis: Motor.AxisNumber);
+                await Instances.Adapter.WriteAsync(parameters, axisNumber: Motor.AxisNumber);
             }
             catch (Exception x)
             {

@@ -59,4 +59,13 @@ namespace IXDELIA.PriraDex.Business.Homing.Properties
         /// </summary>
         UpdatedContent = ModifyExistingContent | 4,
     }
+
+    /// <summary>
+    /// Indicates that the method raises the PropertyChanged event of its INotifyPropertyChanged
+    /// type. A code-analysis annotation only.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
 }

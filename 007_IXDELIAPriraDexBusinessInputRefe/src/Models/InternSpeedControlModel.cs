@@ -1,4 +1,4 @@
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using IXDELIA.PriraDex.Logic.Database.Providers;
 using System.Threading.Tasks;

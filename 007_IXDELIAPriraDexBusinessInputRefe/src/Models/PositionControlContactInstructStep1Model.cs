@@ -1,6 +1,6 @@
 using IXDELIA.PriraDex.Business.InputReference.Properties;
 using IXDELIA.PriraDex.Global.Shared.Extensions;
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using IXDELIA.PriraDex.Logic.Database.Providers;
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using IXDELIA.PriraDex.Logic.Database.Providers;
 

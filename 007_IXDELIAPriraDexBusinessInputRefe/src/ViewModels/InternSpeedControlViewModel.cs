@@ -1,7 +1,7 @@
 namespace IXDELIA.PriraDex.Business.InputReference.ViewModels
 {
     using Global.Shared.Enumerations;
-    using Global.Shared.Instances;
+    using static Global.Shared.Instances;
     using Global.Shared.Interfaces;
     using Global.Shared.Models;
     using Logic.Database.Providers;

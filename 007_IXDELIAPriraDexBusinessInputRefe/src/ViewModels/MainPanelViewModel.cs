@@ -7,7 +7,7 @@ namespace IXDELIA.PriraDex.Business.InputReference.ViewModels
     using System.Linq;
     using Global.Shared;
     using Global.Shared.Enumerations;
-    using Global.Shared.Instances;
+    using static Global.Shared.Instances;
     using Global.Shared.Interfaces;
     using Global.Shared.Models;
     using Properties;

@@ -4,7 +4,7 @@ namespace IXDELIA.PriraDex.Business.InputReference.ViewModels
     using System.Windows;
     using System.Windows.Input;
     using Global.Shared.Enumerations;
-    using Global.Shared.Instances;
+    using static Global.Shared.Instances;
     using Global.Shared.Interfaces;
     using Global.Shared.Models;
     using Models;

@@ -4,13 +4,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using IXDELIA.PriraDex.Business.Toolkit;
-using IXDELIA.PriraDex.Business.Toolkit.Controls;
 using IXDELIA.PriraDex.Business.Toolkit.Extensions;
-using IXDELIA.PriraDex.Business.Toolkit.Resources;
 using IXDELIA.PriraDex.Business.InputReference.ViewModels;
 using static IXDELIA.PriraDex.Global.Shared.Events;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
-using IXDELIA.PriraDex.Global.Shared.Utils;
 using IXDELIA.PriraDex.Business.InputReference.Properties;
 using IXDELIA.PriraDex.Global.Shared.Models;
 

@@ -1,11 +1,8 @@
 using System;
 using IXDELIA.PriraDex.Business.Toolkit;
-using IXDELIA.PriraDex.Business.Toolkit.Controls;
-using IXDELIA.PriraDex.Business.Toolkit.Resources;
 using IXDELIA.PriraDex.Business.Toolkit.UserControls.Wizard;
 using IXDELIA.PriraDex.Business.InputReference.ViewModels;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
-using IXDELIA.PriraDex.Global.Shared.Utils;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

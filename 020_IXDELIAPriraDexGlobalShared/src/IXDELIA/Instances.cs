@@ -62,7 +62,8 @@ namespace IXDELIA
             /// <summary>
             ///     可设置的系统可用颜色资源实例。
             /// </summary>
-            public static AvailableColors AvailableColors { get; } = new AvailableColors();
+            public static AvailableColors AvailableColors => _availableColors ?? (_availableColors = new AvailableColors());
+            private static AvailableColors _availableColors;
         }
     }
 

@@ -1,0 +1,10 @@
+namespace IXDELIA.PriraDex.Business.Device.Models
+{
+    /// <summary>
+    /// Model of the multi-axis feature tree; the axes come from FeaturesTreeModel.Motors, so it holds
+    /// no state of its own.
+    /// </summary>
+    public class MultiAxisFeaturesTreeModel
+    {
+    }
+}

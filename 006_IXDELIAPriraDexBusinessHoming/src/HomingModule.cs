@@ -1,0 +1,11 @@
+using IXDELIA.PriraDex.Global.Shared.Interfaces;
+
+namespace IXDELIA.PriraDex.Business.Homing
+{
+    /// <summary>
+    /// Marks this assembly as a module; it has no members of its own.
+    /// </summary>
+    public class HomingModule : IModule
+    {
+    }
+}

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using IXDELIA.PriraDex.Business.Homing.Models;
+using IXDELIA.PriraDex.Business.Homing.Views;
+using IXDELIA.PriraDex.Business.Toolkit.UserControls.Wizard;
+using IXDELIA.PriraDex.Global.Shared.Interfaces;
+using IXDELIA.PriraDex.Global.Shared.Models;
+
+namespace IXDELIA.PriraDex.Business.Homing.ViewModels
+{
+    /// <summary>
+    /// Homing panel: a wizard over the homing parameter pages of the panel's motor.
+    /// </summary>
+    public class MainPanelViewModel : IPanel
+    {
+        public MainPanelModel Model { get; } = new MainPanelModel();
+
+        public int HashCode { get; set; }
+
+        public void OnLoaded(Motor motor = null)
+        {
+            Model.Motor = motor;
+            Model.PageTypes = new List<WizardPageType>
+            {
+                new WizardPageType
+                {
+                    Type = typeof(HomingControlStep2),
+                    Motor = motor
+                }
+            };
+        }
+
+        public void OnRender()
+        {
+        }
+
+        public bool PreviewClose()
+        {
+            return true;
+        }
+
+        public void OnIsActiveChanged(bool isActive)
+        {
+        }
+
+        public void Dispose()
+        {
+            Model.PageTypes = new List<WizardPageType>();
+        }
+    }
+}
