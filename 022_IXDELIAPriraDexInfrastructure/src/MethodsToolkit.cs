@@ -630,5 +630,17 @@ namespace IXDELIA.PriraDex.Infrastructure
 
             return info;
         }
+
+        /// <summary>
+        /// Adds the items in order to a collection that has no AddRange of its own, such as an
+        /// ObservableCollection of plot points.
+        /// </summary>
+        public static void AddRange<T>(this System.Collections.ObjectModel.Collection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                collection.Add(item);
+            }
+        }
     }
 }

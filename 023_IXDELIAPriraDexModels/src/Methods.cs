@@ -128,7 +128,7 @@ namespace IXDELIA.PriraDex.Models
         /// 打开文件的父级目录
         /// </summary>
         /// <param name="path">文件路径</param>
-        public static void OpenContainingFolder(string path)
+        public static void OpenContainingFolder(this string path)
         {
         }
 
@@ -253,7 +253,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="f">32位浮点数</param>
         /// <returns></returns>
-        public static ushort GetFloatLow16Bit(float f)
+        public static ushort GetFloatLow16Bit(this float f)
         {
             // On little-endian hardware offset 0 holds the low word. 1.0f gives 0x0000 here and
             // 0x3F80 from GetFloatHigh16Bit.
@@ -264,7 +264,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="f">32位浮点数</param>
         /// <returns></returns>
-        public static ushort GetFloatHigh16Bit(float f)
+        public static ushort GetFloatHigh16Bit(this float f)
         {
             return BitConverter.ToUInt16(BitConverter.GetBytes(f), 2);
         }
@@ -520,7 +520,7 @@ namespace IXDELIA.PriraDex.Models
         /// <param name="propertyName">字段名</param>
         /// <param name="privateFieldName">属性名</param>
         /// <param name="value">修改后的值</param>
-        public static void SetFieldAttribute<T>(Type type, string propertyName, string privateFieldName, object value) where T : Attribute
+        public static void SetFieldAttribute<T>(this Type type, string propertyName, string privateFieldName, object value) where T : Attribute
         {
             if (type == null)
             {
@@ -546,7 +546,7 @@ namespace IXDELIA.PriraDex.Models
         /// <param name="propertyName">字段名</param>
         /// <param name="publicPropertyName">属性名</param>
         /// <param name="value">修改后的值</param>
-        public static void SetPropertyAttribute<T>(Type type, string propertyName, string publicPropertyName, object value) where T : Attribute
+        public static void SetPropertyAttribute<T>(this Type type, string propertyName, string publicPropertyName, object value) where T : Attribute
         {
             var attribute = GetPropertyAttribute<T>(type, propertyName);
             if (attribute != null)
@@ -640,7 +640,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="number"></param>
         /// <returns></returns>
-        public static ushort GetHigh32Bit2(UInt64 number)
+        public static ushort GetHigh32Bit2(this UInt64 number)
         {
             //转换为二进制
             string val = Convert.ToString((long)number, 2);
@@ -654,7 +654,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="number"></param>
         /// <returns></returns>
-        public static ushort GetHigh32Bit1(UInt64 number)
+        public static ushort GetHigh32Bit1(this UInt64 number)
         {
             //转换为二进制
             string val = Convert.ToString((long)number, 2);
@@ -668,7 +668,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="number"></param>
         /// <returns></returns>
-        public static ushort GetLow32Bit2(UInt64 number)
+        public static ushort GetLow32Bit2(this UInt64 number)
         {
             //转换为二进制
             string val = Convert.ToString((long)number, 2);
@@ -683,7 +683,7 @@ namespace IXDELIA.PriraDex.Models
         /// </summary>
         /// <param name="number"></param>
         /// <returns></returns>
-        public static ushort GetLow32Bit1(UInt64 number)
+        public static ushort GetLow32Bit1(this UInt64 number)
         {
             //转换为二进制
             string val = Convert.ToString((long)number, 2);

@@ -1,7 +1,6 @@
 using IXDELIA.PriraDex.Advance.DataModels;
 using IXDELIA.PriraDex.Advance.DataModels.Enumerations;
 using IXDELIA.PriraDex.Advance.ViewModels;
-using IXDELIA.PriraDex.DataSource.Base;
 using Prism.Ioc;
 using System;
 using System.Collections.Generic;

@@ -348,6 +348,14 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             _interactionRequestPhaseCalibration.Raise(null);
         }
 
+        /// <summary>
+        /// 打开精度补偿参数页
+        /// </summary>
+        private void OpenPcpWindow()
+        {
+            Navigate(new Infrastructure.Models.NavigationParameter { TargetType = typeof(Views.Pcp) });
+        }
+
         private void UpgradeFirmwareOnlineFuncCallback()
         {
             try

@@ -1,6 +1,4 @@
 using IXDELIA.PriraDex.Advance.DataModels.FrictionAnalysis;
-using IXDELIA.PriraDex.Advance.Models.Enums;
-using IXDELIA.PriraDex.Advance.Models.Events;
 using IXDELIA.PriraDex.Advance.Properties;
 using IXDELIA.PriraDex.Infrastructure.ViewModels;
 using IXDELIA.PriraDex.Models;
@@ -15,7 +13,6 @@ using IXDELIA.PriraDex.Utility;
 using IXDELIA.PriraDex.Utility.Commands;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using IXDELIA.PriraDex.Utility.Localization;
-using IXDELIA.PriraDex.Utility.Towords;
 using Microsoft.Win32;
 using OxyPlot;
 using OxyPlot.Axes;

@@ -56,7 +56,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             _logger = provider.Resolve<Logger>();
             _servoName = _servo.Name;
             TitleKey = "Advance_Pcp";
-            Icon = XamlIcon.XamlEnum.Advance;
+            Icon = Controls.XamlIcon.XamlEnum.Advance;
             NavigateToSelectCommand = new DelegateCommand<object>(NavigateToSelectPage);
             _eventAggregator.GetEvent<ConnectEvent>().Subscribe(OnConnect);
             ApplyGeneralParameterCommand = new DelegateCommand(ApplyGeneralParameter);

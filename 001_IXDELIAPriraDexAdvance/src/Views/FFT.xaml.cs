@@ -17,6 +17,7 @@ using IXDELIA.PriraDex.Utility.Interfaces;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Infrastructure.Extensions;
 using OxyPlot;
+using UIElement = System.Windows.UIElement;
 using OxyPlot.Axes;
 namespace IXDELIA.PriraDex.Advance.Views
 {

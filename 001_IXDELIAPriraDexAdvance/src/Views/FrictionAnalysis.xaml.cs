@@ -3,7 +3,6 @@
 using IXDELIA.PriraDex.Advance.ViewModels;
 using IXDELIA.PriraDex.Infrastructure;
 using IXDELIA.PriraDex.Infrastructure.Extensions.OxyPlot;
-using IXDELIA.PriraDex.Infrastructure.Global;
 using IXDELIA.PriraDex.Models;
 using Microsoft.Win32;
 using System;
@@ -12,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using IXDELIA.PriraDex.Models.Interfaces;
 using OxyPlot;
+using UIElement = System.Windows.UIElement;
 using OxyPlot.Series;
 #endregion
 

@@ -21,6 +21,14 @@ namespace IXDELIA.PriraDex.Advance.Views
         }
 
         /// <summary>
+        /// Reads the drive's state and the parameters when the popup shows.
+        /// </summary>
+        private void LoadInertiaID_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as LoadInertiaIDViewModel)?.OnLoadedCommand.Execute(null);
+        }
+
+        /// <summary>
         /// Returns null when the data context lacks the servo-on interface; otherwise that
         /// interface decides whether the switch may toggle.
         /// </summary>

@@ -15,7 +15,6 @@ using IXDELIA.PriraDex.Models.Extensions;
 using IXDELIA.PriraDex.Monitor.DataModels.Enumerations;
 using IXDELIA.PriraDex.Monitor.DataModels.Models;
 using IXDELIA.PriraDex.Utility.Commands;
-using IXDELIA.PriraDex.Utility.Extensions;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using IXDELIA.PriraDex.Utility.Localization;
 using Microsoft.Win32;
@@ -36,7 +35,6 @@ using System.Windows.Media.Imaging;
 using IXDELIA.PriraDex.Data.Sqlite;
 using IXDELIA.PriraDex.Monitor.DataModels;
 using CommonServiceLocator;
-using IXDELIA.PriraDex.Monitor.Common;
 using Prism.Ioc;
 
 namespace IXDELIA.PriraDex.Monitor.ViewModels
@@ -913,7 +911,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
             var identify = Methods.GetNumberBit((uint)await _servo.ReadAsync(new OldServoCommand
             {
                 Address = note0
-            }), (int)note1);
+            }), (int)note1, 16);
             switch (identify)
             {
                 case 0:
@@ -1143,7 +1141,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
             if (_servo.ServoNumber.ToString() =="10_3_1" || _servo.ServoNumber.ToString() == "10_3_0")
             {
                 //rd10_3_XX DD马达判定ID为2106
-                int[] InitialSpeed =await _servo.ReadRangeAsync(2106, 2);
+                int[] InitialSpeed =(await _servo.ReadRangeAsync(2106, 2)).ToArray();
                 //DD马达
                 if (InitialSpeed.First()==1)
                 {

@@ -16,7 +16,6 @@ using IXDELIA.PriraDex.Models;
 using IXDELIA.PriraDex.Models.Connection;
 using IXDELIA.PriraDex.Models.DataModels;
 using IXDELIA.PriraDex.Models.Device;
-using IXDELIA.PriraDex.Models.Device.Simulator;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Models.Events;
 using IXDELIA.PriraDex.Models.Extensions;
@@ -508,7 +507,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                                                 ushort in1 = (ushort)valList[j];
                                                 ushort high = (ushort)valList[++j];
                                                 j++;
-                                                items[index].Int64Value = CombineTwo16Bits(high, in1);
+                                                items[index].Int64Value = Methods.CombineTwo16Bits(high, in1);
                                                 break;
                                             case RawValueCalculateMethod.CombineByGreateThan0xFFFFFFFF:
                                                 // Four registers, lowest word first, are combined
@@ -534,7 +533,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                                             // Each child of a channel item is bit SubNo of the
                                             // channel's single register, which is consumed once
                                             // after all children.
-                                            child.Int64Value = GetNumberBit((ushort)valList[j], child.SubNo.Value, 2);
+                                            child.Int64Value = Methods.GetNumberBit((ushort)valList[j], child.SubNo.Value, 2);
                                         }
                                         j++;
                                     }
@@ -579,7 +578,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                 return 0;
             }            
             long value = (long)orginValue & (long)andByValue;
-            var valueRev = Convert.ToString(value, 2).ToArray().Reverse();
+            var valueRev = Enumerable.Reverse(Convert.ToString(value, 2).ToArray());
             // Counts the trailing zero bits of the masked value. A zero value prints as "0",
             // counts one place, and still returns 0.
             int j = valueRev.TakeWhile(t => t == '0').Count();
@@ -623,7 +622,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                     var parameters885 = (await _servo.ReadRangeAsync((uint)parameter885.Address, 2)).ToList();
                     // Combines the two registers of parameter 885, low word first, and tests bit
                     // 2. When it is set, items with Id 57 to 59 are no longer monitored.
-                    if (GetNumberBit((uint)CombineTwo16Bits((ushort)parameters885[1], (ushort)parameters885[0]), 2, 16) == 1)
+                    if (Methods.GetNumberBit((uint)Methods.CombineTwo16Bits((ushort)parameters885[1], (ushort)parameters885[0]), 2, 16) == 1)
                     {
                         foreach (MonitorParameter model in this.Model.Items)
                         {

@@ -26,6 +26,7 @@ using OxyPlot.Series;
 using OxyPlot.Wpf;
 using Prism.Interactivity.InteractionRequest;
 using Prism.Ioc;
+using DataType = IXDELIA.PriraDex.Models.Enums.DataType;
 
 namespace IXDELIA.PriraDex.Monitor.ViewModels
 {

@@ -25,7 +25,6 @@ using IXDELIA.PriraDex.Monitor.DataModels.Models;
 using IXDELIA.PriraDex.Monitor.DataModels.Enumerations;
 using IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls.OsilloscopeSampleEditor;
 using IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls.SavedLinesViewer;
-using IXDELIA.PriraDex.Infrastructure.ToolKit.Behaviors;
 using IXDELIA.PriraDex.Monitor.Views;
 using IXDELIA.PriraDex.Models;
 

@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using OxyPlot;
 using OxyPlot.Series;
+using UIElement = System.Windows.UIElement;
 
 namespace IXDELIA.PriraDex.Monitor.Views
 {

@@ -2,12 +2,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using IXDELIA.PriraDex.Infrastructure.Extensions.OxyPlot;
-using IXDELIA.PriraDex.Monitor.Annotations;
-using IXDELIA.PriraDex.Monitor.OperatorStates;
+using IXDELIA.PriraDex.Infrastructure.Extensions.OxyPlot.Annotations;
+using IXDELIA.PriraDex.Infrastructure.Extensions.OxyPlot.OperatorStates;
 using IXDELIA.PriraDex.Monitor.ViewModels;
 using OxyPlot;
 using OxyPlot.Series;
 using Xceed.Wpf.Toolkit.PropertyGrid;
+using UIElement = System.Windows.UIElement;
 
 namespace IXDELIA.PriraDex.Monitor.Views
 {

@@ -54,7 +54,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
         public override object TypeId => this;
     }
 
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Constructor)]
     public class ExpandableObjectAttribute : Attribute
     {
         public ExpandableObjectAttribute(bool isExpandable) => IsExpandable = isExpandable;

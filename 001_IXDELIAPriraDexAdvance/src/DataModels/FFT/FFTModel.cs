@@ -330,7 +330,7 @@ namespace IXDELIA.PriraDex.Advance.DataModels.FFT
         private uint _specifyAddress;
         [Xceed.Wpf.Toolkit.PropertyGrid.Attributes.PropertyOrder(1)]
         [Display(Prompt = "Settings", ShortName = "SpecifyAddress")]
-        [Editor(typeof(SpecifyAddressEditor), typeof(SpecifyAddressEditor))]
+        [Editor(typeof(BlackBoxSpecifyAddressEditor), typeof(BlackBoxSpecifyAddressEditor))]
         public uint SpecifyAddress
         {
             get { return _specifyAddress; }

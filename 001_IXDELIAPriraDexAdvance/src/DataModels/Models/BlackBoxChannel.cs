@@ -1,5 +1,4 @@
 using CommonServiceLocator;
-using IXDELIA.PriraDex.Infrastructure.IOC;
 using IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls.OsilloscopeSampleEditor;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
@@ -193,7 +192,7 @@ namespace IXDELIA.PriraDex.Advance.DataModels.Models
 
         [Display(ShortName = "SpecifyAddress", AutoGenerateField = false)]
         [PropertyOrder(2)]
-        [Editor(typeof(SpecifyAddressEditor), typeof(SpecifyAddressEditor))]
+        [Editor(typeof(BlackBoxSpecifyAddressEditor), typeof(BlackBoxSpecifyAddressEditor))]
         public uint SpecifyAddress
         {
             get { return _specifyAddress; }
