@@ -98,6 +98,7 @@ namespace IXDELIA.PriraDex.Tune.DataModels
         private bool _showTooltip;
         private bool _showDataPoints;
         private bool _userRuler;
+        private bool _useCursor;
         private int _speed;
         private int _stepwiseTime;
         private int _stopTime;
@@ -754,6 +755,25 @@ namespace IXDELIA.PriraDex.Tune.DataModels
 
         [Browsable(false)]
         public string RulerYAxisKey => SelectedRulerYAxis?.Key;
+
+        /// <summary>
+        /// The shown Y axes with the colour of their lines, left first, as the cursor readouts
+        /// list them.
+        /// </summary>
+        [Browsable(false)]
+        public IEnumerable<Tuple<string, Color>> EnabledYAxisKeys =>
+            RulerYAxises.Select(a => Tuple.Create(a.Key, a.Key == LeftYAxisKey ? LeftLineColor : RightLineColor));
+
+        [Browsable(false)]
+        public bool UseCursor
+        {
+            get => _useCursor;
+            set
+            {
+                _useCursor = value;
+                OnPropertyChanged();
+            }
+        }
 
         [Browsable(false)]
         public Axis SelectedRulerYAxis

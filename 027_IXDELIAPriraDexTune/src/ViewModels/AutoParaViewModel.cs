@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
 using IXDELIA.Controls.Primitives;
-using IXDELIA.PriraDex.Infrastructure.Managers;
 using IXDELIA.PriraDex.Infrastructure.ViewModels;
 using IXDELIA.PriraDex.Models;
 using IXDELIA.PriraDex.Models.Connection;

@@ -10,7 +10,6 @@ using IXDELIA.PriraDex.Utility.Commands;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using IXDELIA.PriraDex.Utility.Localization;
 using IXDELIA.PriraDex.Utility.Mutex;
-using IXDELIA.PriraDex.Utility.Windows;
 using Microsoft.Win32;
 using OxyPlot;
 using OxyPlot.Axes;
@@ -465,7 +464,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
             _servoName = _servo.Name;
 
             TitleKey = "Tuning_OfflinePara_Auto_Title";
-            Icon = XamlIcon.XamlEnum.MultiBookmarkedOutline;
+            Icon = IXDELIA.Controls.XamlIcon.XamlEnum.MultiBookmarkedOutline;
 
             // Create commands.
             AutoDetectCommand = new DelegateCommand(AutoDetect);
@@ -1498,10 +1497,11 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
         public bool OnClosing(IRegion region)
         {
             // An idle servo closes without prompts or device writes; only the subscriptions are
-            // dropped.
+            // dropped and the page's exclusion released.
             if (_servo.Status == ServoStatus.Idle)
             {
                 UnSubscribeEvent();
+                MutexContainer.Close("Tuning_OfflinePara_Auto_Title");
                 return true;
             }
 

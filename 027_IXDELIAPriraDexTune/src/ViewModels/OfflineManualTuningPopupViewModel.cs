@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Media;
-using IXDELIA.PriraDex.Infrastructure.Managers;
 using IXDELIA.PriraDex.Infrastructure.Models;
 using IXDELIA.PriraDex.Models;
 using IXDELIA.PriraDex.Models.Connection;

@@ -1962,7 +1962,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
 
         private void OnCloseRequested()
         {
-            MutexContainer.Close("Tuning_OfflinePara_Auto_Title");
+            MutexContainer.Close("Tuning_OfflinePara_Manual_Title");
             CloseRequested?.Invoke(this, EventArgs.Empty);
         }
 

@@ -3,7 +3,6 @@ using IXDELIA.Controls.XamlIcon;
 using IXDELIA.PriraDex.Infrastructure.Attributes;
 using IXDELIA.PriraDex.Infrastructure.Extensions;
 using IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls;
-using IXDELIA.PriraDex.Infrastructure.UI;
 using IXDELIA.PriraDex.Infrastructure.ViewModels;
 using IXDELIA.PriraDex.Models.Connection;
 using IXDELIA.PriraDex.Models.DataModels;

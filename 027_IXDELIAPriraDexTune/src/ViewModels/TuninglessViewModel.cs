@@ -11,7 +11,6 @@ using IXDELIA.PriraDex.Models.DataModels;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Models.Events;
-using IXDELIA.PriraDex.Tune.Models;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using IXDELIA.PriraDex.Utility.Mutex;
 using NLog;
