@@ -1,6 +1,5 @@
 using IXDELIA.PriraDex.Alarms.Views;
 using IXDELIA.PriraDex.Utility.Attribute;
-using IXDELIA.PriraDex.Utility.Extension;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;

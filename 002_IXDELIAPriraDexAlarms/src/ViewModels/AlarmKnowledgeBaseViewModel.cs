@@ -10,7 +10,6 @@ using Prism.Ioc;
 using Prism.Regions;
 using System;
 using IXDELIA.PriraDex.Alarms.Properties;
-using IXDELIA.PriraDex.Utility.Extension;
 using IXDELIA.Controls.XamlIcon;
 
 namespace IXDELIA.PriraDex.Alarms.ViewModels

@@ -3,7 +3,6 @@ using IXDELIA.PriraDex.Infrastructure.ViewModels;
 using IXDELIA.PriraDex.Models.Connection;
 using IXDELIA.PriraDex.Models.DataModels;
 using IXDELIA.PriraDex.Models.Device;
-using IXDELIA.PriraDex.Utility.Extension;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using IXDELIA.PriraDex.Utility.Localization;
 using Prism.Interactivity.InteractionRequest;
@@ -15,7 +14,6 @@ using System.Linq;
 using System.Windows;
 using Prism.Events;
 using IXDELIA.PriraDex.Models.Events;
-using IXDELIA.PriraDex.Utility.Function;
 
 namespace IXDELIA.PriraDex.Alarms.ViewModels
 {

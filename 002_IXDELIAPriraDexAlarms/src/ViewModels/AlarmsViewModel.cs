@@ -11,7 +11,6 @@ using IXDELIA.PriraDex.Models.DataModels;
 using Prism.Ioc;
 using System.Reflection;
 using IXDELIA.PriraDex.Models.Connection;
-using IXDELIA.PriraDex.Models.ProtocolParser;
 using Prism.Mvvm;
 using Prism.Events;
 using Prism.Commands;
@@ -19,7 +18,6 @@ using IXDELIA.PriraDex.Utility.Localization;
 using IXDELIA.PriraDex.Models.Device;
 using System.Timers;
 using IXDELIA.Controls;
-using IXDELIA.PriraDex.Utility.Extensions;
 
 namespace IXDELIA.PriraDex.Alarms.ViewModels
 {
@@ -114,7 +112,7 @@ namespace IXDELIA.PriraDex.Alarms.ViewModels
             _servoName = _servo.Name;
 
             TitleKey = "Alarms_Display";
-            Icon = XamlIcon.XamlEnum.Alarms;
+            Icon = IXDELIA.Controls.XamlIcon.XamlEnum.Alarms;
             ClearCurrentCommand = new DelegateCommand(ClearCurrent);
             ClearHistoryCommand = new DelegateCommand(ClearHistory);
             _clearSuccessTip = _localizationManager.GetString("Alarms_Display_ClearAlarmsSuccess");

@@ -1,12 +1,10 @@
 using IXDELIA.PriraDex.Functions.Services;
 using IXDELIA.PriraDex.Infrastructure.Extensions;
 using IXDELIA.PriraDex.Infrastructure.ViewModels;
-using IXDELIA.PriraDex.Models.Chart;
 using IXDELIA.PriraDex.Models.Connection;
 using IXDELIA.PriraDex.Models.DataModels;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
-using IXDELIA.PriraDex.Utility.Command;
 using IXDELIA.PriraDex.Utility.Localization;
 using Prism.Events;
 using Prism.Ioc;

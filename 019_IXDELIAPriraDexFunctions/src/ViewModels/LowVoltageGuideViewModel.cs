@@ -24,6 +24,9 @@ using System.Windows.Input;
 
 namespace IXDELIA.PriraDex.Functions.ViewModels
 {
+    // Models.DataModels below means the Models part's, not Functions.Models.
+    using Models = IXDELIA.PriraDex.Models;
+
     /// <summary>
     /// Guide for the current servo. Motor and encoder parameters are exposed as PnNNN properties;
     /// reflection finds them by their ParameterType attribute and by their names.

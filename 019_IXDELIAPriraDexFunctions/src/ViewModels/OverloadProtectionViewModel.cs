@@ -1,15 +1,13 @@
 using IXDELIA.Controls;
 using IXDELIA.PriraDex.Functions.Models;
-using IXDELIA.PriraDex.Infrastructure.Services;
 using IXDELIA.PriraDex.Infrastructure.ViewModels;
 using IXDELIA.PriraDex.Models.DataModels;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Models.Events;
-using IXDELIA.PriraDex.Models.Methods;
+using static IXDELIA.PriraDex.Models.Methods;
 using IXDELIA.PriraDex.Utility.Localization;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using NPOI.XSSF.UserModel;
 using OxyPlot;
@@ -48,6 +46,8 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
         /// InteractionRequest
         /// </summary>
         protected InteractionRequest<INotification> _interactionRequest = new InteractionRequest<INotification>();
+
+        public InteractionRequest<INotification> InteractionRequest => _interactionRequest;
         private readonly object _lockobj = new object();
 
         private CancellationTokenSource _ctsFittingCurve;  // 取消任务的标志
@@ -256,7 +256,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
         public OverloadProtectionViewModel(IContainerProvider containerProvider) : base(containerProvider)
         {
             TitleKey = "OverloadProtection";
-            Icon = XamlIcon.XamlEnum.Element32_Fault32;
+            Icon = Controls.XamlIcon.XamlEnum.Element32_Fault32;
 
             ExportFileCommand = new DelegateCommand(ExportDataFileCommand_OnExecute);
             DrawCurveCommand = new DelegateCommand(DrawCurveCommand_OnExcute);
@@ -1011,7 +1011,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
             SaveFileDialog saveFileDialog = new SaveFileDialog
             {
                 Filter = "Excel Files|*.xlsx",
-                FileName = MethodHelper.GenerateDefaultDataFileName(_localizationManager.GetString("Function_OverloadProtection_TraceData"), "", _servo.Name)
+                FileName = GenerateDefaultDataFileName(_localizationManager.GetString("Function_OverloadProtection_TraceData"), "", _servo.Name)
             };
             if (saveFileDialog.ShowDialog() == true)
             {

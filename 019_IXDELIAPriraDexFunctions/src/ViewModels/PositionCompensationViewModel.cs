@@ -89,7 +89,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
             _servoName = _servo.Name;
             this.containerProvider = containerProvider;
             TitleKey = "Functions_PositionCompensation";
-            Icon = XamlIcon.XamlEnum.Bar_simpchart;
+            Icon = Controls.XamlIcon.XamlEnum.Bar_simpchart;
             _eventAggregator.GetEvent<ConnectEvent>()
                  .Subscribe(OnConnect);
             ToggleCommand = new DelegateCommand<bool?>(CorrectToggleCommand);

@@ -108,10 +108,29 @@ namespace IXDELIA.PriraDex.Models.DataModels
                     throw new ArgumentOutOfRangeException(nameof(Value), value, $"Pn{PrimaryNo} accepts {MinValue} to {MaxValue}.");
                 }
 
-                _value = value;
-                OnPropertyChanged();
-                EditString = Methods.ConvertNumberToReadableString(MaxValue, value, DataType.ToBase(), Children.Count);
+                SetValueOnly(value);
+                // A parent's value is carried into its digits (the children, by SubNo), and a
+                // digit's value into its parent.
+                if (value == null) return;
+                foreach (var child in Children)
+                {
+                    if (child is Parameter digit && digit.SubNo != null)
+                        digit.SetValueOnly(((uint)value.Value).GetNumberBit(digit.SubNo.Value, DataType.ToBase()));
+                }
+                if (Parent is Parameter parent && SubNo != null && parent.Value != null)
+                {
+                    var parentValue = (uint)parent.Value.Value;
+                    Methods.SetNumberBit(ref parentValue, SubNo.Value, (uint)value.Value, parent.DataType.ToBase());
+                    parent.Value = parentValue;
+                }
             }
+        }
+
+        private void SetValueOnly(long? value)
+        {
+            _value = value;
+            OnPropertyChanged(nameof(Value));
+            EditString = Methods.ConvertNumberToReadableString(MaxValue, value, DataType.ToBase(), Children.Count);
         }
 
         public long? Int64Value { get; set; }

@@ -104,7 +104,7 @@ namespace IXDELIA.PriraDex.Models.Device
         {
             int value = await _communicateService.ReadAsync(47u);
 
-            return "v" + string.Format("{0:t}", value).PadLeft(4, '0').Insert(2, ".");
+            return "v" + string.Format("{0:x}", value).PadLeft(4, '0').Insert(2, ".");
         }
 
         public override bool CanServoOn { get; }

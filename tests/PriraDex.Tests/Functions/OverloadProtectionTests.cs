@@ -1,0 +1,64 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using IXDELIA.PriraDex.Functions.Models;
+using IXDELIA.PriraDex.Functions.ViewModels;
+using IXDELIA.PriraDex.Models.DataModels;
+using PriraDex.Tests.Models;
+using PriraDex.Tests.Operation;
+using Xunit;
+
+namespace PriraDex.Tests.Functions
+{
+    /// <summary>
+    /// The overload protection page's curves. Its parameters are read and written through
+    /// reflection over all its properties, which includes a WPF-typed one, so that part does not
+    /// run under Mono; the parameters are given here.
+    /// </summary>
+    [Collection(nameof(ModelsContainer))]
+    public class OverloadProtectionTests
+    {
+        private static Parameter Pn(int no, long value = 0) =>
+            new Parameter { PrimaryNo = no, MaxValue = int.MaxValue, Value = value };
+
+        [Fact]
+        public async Task FittingPointsOfACurveFromTheStartCurrentFindsItAndSetsItsParameters()
+        {
+            var page = new OverloadProtectionViewModel(PageContainer.Make());
+            (page.Pn841, page.Pn842, page.Pn843) = (Pn(841), Pn(842), Pn(843));
+            foreach (var current in new[] { 1.5, 2, 2.5, 3 })
+            {
+                page.AddItemCommand.Execute(null);
+                page.OverloadParameters.Last().Current = current;
+                page.OverloadParameters.Last().OverloadTime = 10 / (current * current - 1.15 * 1.15);
+            }
+
+            page.FittingCommand.Execute(null);
+            await PageContainer.Until(() => !page.IsGenerating);
+
+            Assert.Equal((10, 2, 1.15), (Math.Round(page.CoefficientA, 4), Math.Round(page.CoefficientB, 4), page.CoefficientC));
+            // The drive holds each coefficient times 10000, cut to a whole number.
+            Assert.Equal(new long?[] { 99999, 19999, 11500 }, new[] { page.Pn841.Value, page.Pn842.Value, page.Pn843.Value });
+            Assert.Equal((1.5, 3.0), (page.OverloadParametersFitting.First().Current, page.OverloadParametersFitting.Last().Current));
+            Assert.Equal(2, page.Model.Series.Count);
+        }
+
+        [Fact]
+        public async Task TheInternalCurveStartsAtPn526AndLastsPn527AtTheMotorsPeakCurrent()
+        {
+            var page = new OverloadProtectionViewModel(PageContainer.Make());
+            // Start at 100 % of the rated current; peak current 30 over rated current 10 lasts 2.
+            (page.Pn526, page.Pn527, page.Pn812, page.Pn813) = (Pn(526, 100), Pn(527, 2), Pn(812, 10), Pn(813, 30));
+
+            page.SelectedMethod = 1;
+            page.SelectedMethod = 0;
+            await PageContainer.Until(() => page.OverloadParametersFitting.Count == 51);
+
+            var curve = page.OverloadParametersFitting;
+            Assert.Equal((1.0, double.PositiveInfinity), (curve[0].Current, curve[0].OverloadTime));
+            Assert.Equal((3.0, 2.0), (curve[40].Current, Math.Round(curve[40].OverloadTime, 9)));
+            Assert.Equal(3.5, curve[50].Current);
+            Assert.True(page.IsInternalCurve);
+        }
+    }
+}
