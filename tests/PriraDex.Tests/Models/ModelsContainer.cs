@@ -32,6 +32,8 @@ namespace PriraDex.Tests.Models
 
         private static IContainerExtension Make()
         {
+            // The program's database, where the program reads it.
+            DataSqlite.TestDatabase.EnsureMade();
             var container = new UnityContainerExtension();
             container.RegisterInstance<IContainerExtension>(container);
             container.RegisterInstance<IContainerProvider>(container);
