@@ -2,16 +2,15 @@ using IXDELIA.PriraDex.Parameters.ViewModels;
 using IXDELIA.PriraDex.Parameters.Views;
 
 using IXDELIA.PriraDex.Models;
-using IXDELIA.PriraDex.Models.Controllers;
 
 using IXDELIA.PriraDex.Infrastructure;
-using IXDELIA.PriraDex.Infrastructure.Helpers;
 
 using IXDELIA.PriraDex.Utility.Attribute;
 
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
+using System.Collections.Generic;
 using System.Windows;
 using Ixdelia.EcMasterSharp;
 using NLog;
@@ -31,6 +30,19 @@ namespace IXDELIA.PriraDex.Parameters
             // Adds the parameters ribbon page to the shared ribbon region whenever that region
             // shows its views.
             containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion("RibbonRegion",typeof(ParametersRibbon));
+        }
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<ParameterEditor>();
+            containerRegistry.RegisterForNavigation<ParameterImport>();
+            containerRegistry.RegisterForNavigation<ParameterCompare>();
+            containerRegistry.RegisterForNavigation<BunchParameter>();
+            containerRegistry.RegisterForNavigation<ParameterPDOMapping>();
+            containerRegistry.RegisterForNavigation<ParameterAdjust>();
+            // The bunch page hands the tree a range is chosen in to the SelectRange popup through
+            // this one shared list.
+            containerRegistry.RegisterInstance(new List<TreeViewModel>());
         }
     }
 }

@@ -22,7 +22,7 @@ namespace IXDELIA.PriraDex.DataSource.Model
         public string Unit { get; set; }
         public int Address { get; set; }
         public ParameterProperty Property { get; set; }
-        public bool IsInRecipe { get; set; }
+        public bool? IsInRecipe { get; set; }
         public bool NeedRestart { get; set; }
         public string Name_ZH { get; set; }
         public string Name_EN { get; set; }

@@ -82,7 +82,7 @@ namespace IXDELIA.PriraDex.Models.DataModels
 
         public bool NeedRestart { get; set; }
 
-        public bool IsInRecipe { get; set; }
+        public bool? IsInRecipe { get; set; }
 
         /// <summary>
         /// Axis the value belongs to on a multi-axis drive.

@@ -4,7 +4,6 @@ using System.Windows.Data;
 using IXDELIA.PriraDex.Infrastructure;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Connection;
-using IXDELIA.PriraDex.Models.Device.S3;
 
 namespace IXDELIA.PriraDex.Parameters.Converters
 {

@@ -1,5 +1,6 @@
 using IXDELIA.PriraDex.Infrastructure.Models;
 using IXDELIA.PriraDex.Models.DataModels;
+using IXDELIA.PriraDex.Models.Device;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,9 +1,7 @@
 using IXDELIA.PriraDex.Models.DataModels;
-using IXDELIA.PriraDex.Models.DataModels.Internal;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Parameters.DataModels;
 using IXDELIA.PriraDex.Utility;
-using IXDELIA.PriraDex.Utility.Caches;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Prism.Ioc;

@@ -1,5 +1,4 @@
 using IXDELIA.PriraDex.Infrastructure;
-using IXDELIA.PriraDex.Infrastructure.Http;
 using IXDELIA.PriraDex.Models;
 using IXDELIA.PriraDex.Models.Connection;
 using IXDELIA.PriraDex.Models.DataModels;

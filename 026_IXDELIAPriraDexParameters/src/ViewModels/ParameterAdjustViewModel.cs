@@ -5,6 +5,7 @@ using IXDELIA.PriraDex.Models.DbEntities;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Models.Extensions;
 using IXDELIA.PriraDex.Parameters.DataModels;
+using IXDELIA.PriraDex.Infrastructure;
 using IXDELIA.PriraDex.Infrastructure.Upgrade;
 using IXDELIA.PriraDex.Infrastructure.ViewModels;
 using IXDELIA.PriraDex.Infrastructure.XmlHelper;
@@ -254,7 +255,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                         new ServoDesc(){ServoName = "ED3L脉冲版",ServoSerisNo = "10_2"},
                         new ServoDesc(){ServoName = "ED3S直线电机",ServoSerisNo = "2_4_1"},
                     };
-                    _servoDescs.Serialize(path);
+                    XmlSerializeHelper.Serialize(_servoDescs, path);
                 }
                 else
                 {

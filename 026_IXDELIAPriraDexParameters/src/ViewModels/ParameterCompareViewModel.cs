@@ -35,7 +35,6 @@ using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json;
 using Prism.Ioc;
 using IXDELIA.PriraDex.Models;
-using IXDELIA.PriraDex.Parameters.Views.Controls;
 using Newtonsoft.Json.Linq;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
@@ -931,7 +930,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                             {
                                 // Multi-axis servos read through the axis provider, for the axis
                                 // in CurAxis.
-                                dataReadT = await _servo.MultiAxisProvider.ReadRangeAsync(packet.Address, lenth, (byte)CurAxis);
+                                dataReadT = await _servo.MultiAxisProvider.ReadRangeAsync(packet.Address, lenth, CurAxis);
                             }
                             else
                             {

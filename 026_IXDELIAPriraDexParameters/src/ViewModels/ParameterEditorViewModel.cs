@@ -1,6 +1,5 @@
 using Ixdelia.DataModel.Generic;
 using IXDELIA.PriraDex.Models.Connection;
-using IXDELIA.PriraDex.Models.Consts;
 using IXDELIA.PriraDex.Models.DataModels;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;

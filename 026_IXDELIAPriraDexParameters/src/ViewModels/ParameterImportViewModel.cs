@@ -3,7 +3,6 @@ using Prism.Ioc;
 using IXDELIA.PriraDex.Models.DataModels;
 using Newtonsoft.Json;
 using IXDELIA.PriraDex.Models.Device;
-using IXDELIA.PriraDex.Models.Database;
 using IXDELIA.PriraDex.Parameters.DataModels;
 using Prism.Commands;
 using System;

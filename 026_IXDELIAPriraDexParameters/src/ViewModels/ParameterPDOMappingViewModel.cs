@@ -1,12 +1,9 @@
 using Ixdelia.DataModel.Generic;
 using IXDELIA.PriraDex.Models.Connection;
-using IXDELIA.PriraDex.Models.Consts;
 using IXDELIA.PriraDex.Models.DataModels;
-using IXDELIA.PriraDex.Models.DataModels.Parameters;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Models.Events;
-using IXDELIA.PriraDex.Parameters.Events;
 using IXDELIA.PriraDex.Utility.Localization;
 using Prism.Commands;
 using Prism.Events;

@@ -1,5 +1,5 @@
 using IXDELIA.PriraDex.DataSource.Helper;
-using IXDELIA.PriraDex.Infrastructure.Events;
+using IXDELIA.PriraDex.Infrastructure;
 using IXDELIA.PriraDex.Infrastructure.Extensions;
 using IXDELIA.PriraDex.Infrastructure.Models;
 using IXDELIA.PriraDex.Infrastructure.ViewModels;
@@ -10,7 +10,6 @@ using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Models.Extensions;
 using IXDELIA.PriraDex.Models.Interfaces;
-using IXDELIA.PriraDex.Models.ServoConfigs;
 using IXDELIA.PriraDex.Parameters.DataModels;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using Microsoft.Win32;

@@ -1,5 +1,4 @@
 using IXDELIA.PriraDex.Infrastructure.ViewModels;
-using IXDELIA.PriraDex.Parameters.Services;
 using Prism.Ioc;
 using System;
 using System.Collections.Generic;

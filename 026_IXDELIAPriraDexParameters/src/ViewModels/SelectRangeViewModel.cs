@@ -1,5 +1,4 @@
 using Ixdelia.EcMasterSharp;
-using IXDELIA.PriraDex.Infrastructure.Commands;
 using IXDELIA.PriraDex.Infrastructure.ViewModels;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using Prism.Commands;

@@ -1,5 +1,4 @@
 using Ixdelia.EcMasterSharp;
-using IXDELIA.PriraDex.Infrastructure.Commands;
 using Prism.Commands;
 using Prism.Mvvm;
 using System;

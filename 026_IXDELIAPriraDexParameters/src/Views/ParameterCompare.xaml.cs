@@ -31,6 +31,8 @@ namespace IXDELIA.PriraDex.Parameters.Views
 
         void ParameterCompare_Loaded(object sender, RoutedEventArgs e)
         {
+           // The view model loads the parameter list and reads the drive once, on the first load.
+           (DataContext as ViewModels.ParameterCompareViewModel)?.OnLoadedCommand.Execute(null);
            // The templates are applied only after loading; earlier the scroll viewers are not yet
            // in the visual tree.
            _leftScrollViewer = ScrollViewerFromFrameworkElement(ParametersDataGrid1);

@@ -18,6 +18,15 @@ namespace IXDELIA.PriraDex.Parameters.Views
         {
             this.InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's OnLoadedCommand, which asks for the file to import the first time
+        /// the page shows.
+        /// </summary>
+        private void ParameterImport_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.ParameterImportViewModel)?.OnLoadedCommand.Execute(null);
+        }
         /// <summary>
         /// Returns the Parameter shown by the first ContentPresenter above the visual, or null if
         /// there is none.

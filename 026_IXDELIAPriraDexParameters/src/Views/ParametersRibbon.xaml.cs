@@ -1,5 +1,4 @@
 using System.Windows;
-using IXDELIA.PriraDex.Infrastructure.ViewServices;
 using Fluent;
 using Prism.Events;
 

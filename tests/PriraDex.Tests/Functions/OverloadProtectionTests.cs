@@ -50,7 +50,10 @@ namespace PriraDex.Tests.Functions
             // Start at 100 % of the rated current; peak current 30 over rated current 10 lasts 2.
             (page.Pn526, page.Pn527, page.Pn812, page.Pn813) = (Pn(526, 100), Pn(527, 2), Pn(812, 10), Pn(813, 30));
 
+            // Each change of method redraws on the thread pool; the custom method's (empty) drawing
+            // is let finish before the internal one starts.
             page.SelectedMethod = 1;
+            await Task.Delay(500);
             page.SelectedMethod = 0;
             await PageContainer.Until(() => page.OverloadParametersFitting.Count == 51);
 
