@@ -133,14 +133,16 @@ namespace IXDELIA.PriraDex.Data.Sqlite.DataService
                 connection.SetPassword("<DATABASE_PASSWORD>");
                 connection.Open();
                 var command = new SQLiteCommand("SELECT name FROM SQLITE_MASTER WHERE type='table'", connection);
-                var reader = command.ExecuteReader();
-                while (reader.Read())
+                using (var reader = command.ExecuteReader())
                 {
-                    // Exact, case-sensitive match on the table name, so "Alarm_a1" does not match
-                    // model "A1".
-                    if (reader.FieldCount > 0 && reader[0].ToString().Equals(tableName))
+                    while (reader.Read())
                     {
-                        return true;
+                        // Exact, case-sensitive match on the table name, so "Alarm_a1" does not match
+                        // model "A1".
+                        if (reader.FieldCount > 0 && reader[0].ToString().Equals(tableName))
+                        {
+                            return true;
+                        }
                     }
                 }
 
