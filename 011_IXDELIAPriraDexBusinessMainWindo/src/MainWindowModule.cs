@@ -4,7 +4,6 @@ using IXDELIA.PriraDex.Business.MainWindow.ViewModels;
 using IXDELIA.PriraDex.Business.MainWindow.Views;
 using IXDELIA.PriraDex.Business.Monitor;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
-using IXDELIA.PriraDex.Global.Shared.Services;
 
 namespace IXDELIA.PriraDex.Business.MainWindow
 {

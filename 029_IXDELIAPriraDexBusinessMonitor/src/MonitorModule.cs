@@ -1,8 +1,6 @@
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
-using IXDELIA.PriraDex.Global.Shared.Managers;
 using IXDELIA.PriraDex.Global.Shared.Models;
-using IXDELIA.PriraDex.Logic.Database.Models;
 using NLog;
 using System.Windows;
 

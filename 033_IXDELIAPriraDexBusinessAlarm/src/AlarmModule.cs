@@ -1,6 +1,6 @@
 using IXDELIA.PriraDex.Business.Alarm.Models;
 using IXDELIA.PriraDex.Business.Alarm.ViewModels;
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using NLog;
 using System;

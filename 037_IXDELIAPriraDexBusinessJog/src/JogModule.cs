@@ -1,7 +1,7 @@
 using System.Windows.Controls;
 using IXDELIA.PriraDex.Business.Jog.Views;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
-using IXDELIA.PriraDex.Global.Shared.Events;
+using static IXDELIA.PriraDex.Global.Shared.Events;
 
 namespace IXDELIA.PriraDex.Business.Jog
 {

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using IXDELIA.PriraDex.Business.LinearCurrentLoopParametersAdjust.Annotations;
 using IXDELIA.PriraDex.Business.LinearCurrentLoopParametersAdjust.ItemsSources;
 using IXDELIA.PriraDex.Business.LinearCurrentLoopParametersAdjust.Properties;
+using IXDELIA.Controls.UserControls;
 using IXDELIA.PriraDex.Business.Toolkit.PropertyGridEditors;
 using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Attributes;

@@ -7,6 +7,7 @@ using IXDELIA.PriraDex.Business.LinearCurrentLoopParametersAdjust.ViewModels;
 using IXDELIA.PriraDex.Global.Shared.Extensions.OxyPlot;
 using OxyPlot;
 using OxyPlot.Series;
+using UIElement = System.Windows.UIElement;
 
 namespace IXDELIA.PriraDex.Business.LinearCurrentLoopParametersAdjust.Views
 {

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using IXDELIA.PriraDex.Business.LinearHoming.Enumerations;
 using IXDELIA.PriraDex.Business.Toolkit.Properties;
 using IXDELIA.PriraDex.Global.Shared;
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using IXDELIA.PriraDex.Logic.Database.Providers;
 using NLog;

@@ -11,6 +11,7 @@ using IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.Annot
 using IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.Enumerations;
 using IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.ItemsSources;
 using IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.Properties;
+using IXDELIA.Controls.UserControls;
 using IXDELIA.PriraDex.Business.Toolkit.PropertyGridEditors;
 using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Attributes;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using TextBox = Xceed.Wpf.Toolkit.PropertyGrid.Editors.TextBox;
 
 namespace IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.Views
 {

@@ -11,7 +11,6 @@ using IXDELIA.PriraDex.Business.Toolkit.Extensions;
 using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
 using IXDELIA.PriraDex.Global.Shared.Models;
-using IXDELIA.PriraDex.Global.Shared.Models.Interfaces;
 using Application = System.Windows.Application;
 
 namespace IXDELIA.PriraDex.Business.MainWindow.ViewModels

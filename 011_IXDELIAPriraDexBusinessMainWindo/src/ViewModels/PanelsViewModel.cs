@@ -12,16 +12,13 @@ using IXDELIA.PriraDex.Business.Homing.Views;
 using IXDELIA.PriraDex.Business.Monitor.Views;
 using IXDELIA.PriraDex.Business.Toolkit;
 using IXDELIA.PriraDex.Business.Toolkit.Extensions;
-using IXDELIA.PriraDex.Business.Toolkit.UserControls.BaseDialog;
-using IXDELIA.PriraDex.Business.Toolkit.UserControls.ManualPanel;
-using IXDELIA.PriraDex.Business.Toolkit.UserControls.SavedLinesViewer;
+using IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls.SavedLinesViewer;
 using IXDELIA.PriraDex.Business.ManualParametersTuning.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
-using IXDELIA.PriraDex.Global.Shared.Exceptions;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using System.Windows;
 using IXDELIA.PriraDex.Business.MainWindow.Properties;
@@ -42,6 +39,7 @@ using IXDELIA.PriraDex.Business.LinearLoadInertiaDetecting.Views;
 using IXDELIA.PriraDex.Business.LinearCurrentLoopParametersAdjust.Views;
 using IXDELIA.PriraDex.Business.LinearDebuggingStep.Views;
 using IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.Views;
+using Events = IXDELIA.PriraDex.Global.Shared.Events;
 
 namespace IXDELIA.PriraDex.Business.MainWindow.ViewModels
 {

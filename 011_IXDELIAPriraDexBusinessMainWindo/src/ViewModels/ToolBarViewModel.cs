@@ -4,6 +4,7 @@ using IXDELIA.PriraDex.Global.Shared.Enumerations;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using System;
 using System.Windows.Input;
+using Events = IXDELIA.PriraDex.Global.Shared.Events;
 
 
 namespace IXDELIA.PriraDex.Business.MainWindow.ViewModels

@@ -18,7 +18,7 @@ using IXDELIA.PriraDex.Business.Toolkit.Extensions;
 using IXDELIA.PriraDex.Business.Toolkit.UserControls.SavedLinesViewer;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
 using IXDELIA.PriraDex.Global.Shared.Extensions;
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using Microsoft.Win32;

@@ -6,7 +6,7 @@ using IXDELIA.PriraDex.Business.ManualParametersTuning.ViewModels;
 using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
 using IXDELIA.PriraDex.Global.Shared.Extensions.OxyPlot;
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using OxyPlot.Series;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
@@ -14,7 +14,6 @@ using Point = OxyPlot.DataPoint;
 using System.Windows.Input;
 using System.Windows.Media;
 using IXDELIA.PriraDex.Global.Shared.Models;
-using Xceed.Wpf.Toolkit.Core.Utilities;
 using Xceed.Wpf.Toolkit.PropertyGrid;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using OxyPlot;
@@ -24,6 +23,7 @@ using DescriptionAttribute = System.ComponentModel.DescriptionAttribute;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using ListBox = System.Windows.Controls.ListBox;
 using TraversalRequest = System.Windows.Input.TraversalRequest;
+using UIElement = System.Windows.UIElement;
 
 namespace IXDELIA.PriraDex.Business.ManualParametersTuning.Views
 {

@@ -1,6 +1,7 @@
 using IXDELIA.PriraDex.Business.Oscilloscope.Annotations;
 using IXDELIA.PriraDex.Business.Oscilloscope.Enumerations;
 using IXDELIA.PriraDex.Business.Oscilloscope.Properties;
+using IXDELIA.Controls.UserControls;
 using IXDELIA.PriraDex.Business.Toolkit.PropertyGridEditors;
 using IXDELIA.PriraDex.Global.Shared.Attributes;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;

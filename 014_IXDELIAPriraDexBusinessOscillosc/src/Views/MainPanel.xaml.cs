@@ -9,6 +9,7 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Wpf;
+using UIElement = System.Windows.UIElement;
 
 namespace IXDELIA.PriraDex.Business.Oscilloscope.Views
 {

@@ -13,6 +13,13 @@ namespace IXDELIA.PriraDex.Global.Shared.Models
         private int? _subSeries;
         private int? _parametersVersion;
 
+        /// <summary>
+        /// For reading a saved number back from XML (saved parameter files).
+        /// </summary>
+        public ServoNumber()
+        {
+        }
+
         public ServoNumber(int series)
         {
             Series = (ServoSeries) series;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using IXDELIA.PriraDex.Business.Toolkit.Extensions;
-using IXDELIA.PriraDex.Business.Toolkit.UserControls;
+using IXDELIA.Controls.UserControls;
 using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
 using IXDELIA.PriraDex.Global.Shared.Extensions;

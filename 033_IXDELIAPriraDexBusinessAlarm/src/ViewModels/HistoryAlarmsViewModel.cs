@@ -1,7 +1,7 @@
 using IXDELIA.PriraDex.Business.Alarm.DataServices;
 using IXDELIA.PriraDex.Business.Alarm.Models;
 using IXDELIA.PriraDex.Global.Shared.Extensions;
-using IXDELIA.PriraDex.Global.Shared.Instances;
+using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using NLog;

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using IXDELIA.PriraDex.Business.Do.Models;
 using IXDELIA.PriraDex.Business.Toolkit.Extensions;
-using IXDELIA.PriraDex.Business.Toolkit.UserControls;
+using IXDELIA.Controls.UserControls;
 using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
 using IXDELIA.PriraDex.Global.Shared.Extensions;

@@ -1,5 +1,5 @@
 using IXDELIA.PriraDex.Business.Do.ViewModels;
-using IXDELIA.PriraDex.Business.Toolkit.UserControls;
+using IXDELIA.Controls.UserControls;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using System.Windows;

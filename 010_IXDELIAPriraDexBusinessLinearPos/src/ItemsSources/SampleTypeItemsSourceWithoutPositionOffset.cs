@@ -1,0 +1,20 @@
+using IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.Enumerations;
+using System;
+using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
+
+namespace IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.ItemsSources
+{
+    /// <summary>
+    /// Sample types of the left axis: WriteSampleTypesAsync takes Velocity, Position or Current there.
+    /// </summary>
+    public class SampleTypeItemsSourceWithoutPositionOffset : IItemsSource
+    {
+        public ItemCollection GetValues()
+        {
+            ItemCollection res = ItemCollectionProvider.CreateItemCollectionFromEnumItemType(typeof(SampleType));
+            int index = res.FindIndex(x => Convert.ToInt32(x.Value) == (int)SampleType.PositionOffset);
+            res.RemoveAt(index);
+            return res;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace IXDELIA.PriraDex.Business.LinearMagneticDetectionMethodSetting.Views
+{
+    /// <summary>
+    /// The panel the main window opens for this feature. Only the view is in the tree: it has no
+    /// content of its own.
+    /// </summary>
+    public partial class MainPanel : UserControl
+    {
+        public MainPanel()
+        {
+            InitializeComponent();
+        }
+    }
+}
