@@ -153,7 +153,7 @@ namespace IXDELIA.PriraDex.Models.Communicate
 
         private void Publish(string request, string reply)
         {
-            _eventAggregator.GetEvent<USBCommunicateEvent>().Publish(new USBCommunicateEventArgs(request, reply?.Trim(':', '\r', '\n')));
+            _eventAggregator.GetEvent<USBCommunicateEvent>().Publish(new USBCommunicateEventArgs(reply?.Trim(':', '\r', '\n'), request));
         }
     }
 }

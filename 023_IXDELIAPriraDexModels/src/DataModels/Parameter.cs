@@ -24,6 +24,7 @@ namespace IXDELIA.PriraDex.Models.DataModels
         private bool _isVisible = true;
         private bool _hasError;
         private bool _isDiff;
+        private bool? _isInRecipe;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -82,7 +83,11 @@ namespace IXDELIA.PriraDex.Models.DataModels
 
         public bool NeedRestart { get; set; }
 
-        public bool? IsInRecipe { get; set; }
+        public bool? IsInRecipe
+        {
+            get => _isInRecipe;
+            set { _isInRecipe = value; OnPropertyChanged(); }
+        }
 
         /// <summary>
         /// Axis the value belongs to on a multi-axis drive.

@@ -35,7 +35,7 @@ namespace PriraDex.Tests.Models
 
             device.Replies.Enqueue(":010302FFFFFC\r\n");
             Assert.Equal(-1, await service.ReadAsync(command));
-            Assert.Equal(("01030F010001", "010302FFFFFC"), (published.To, published.From));
+            Assert.Equal(("010302FFFFFC", "01030F010001"), (published.To, published.From));
 
             device.Replies.Enqueue(":01060F010020C9\r\n");
             Assert.True(await service.WriteAsync(command, 0x20));
