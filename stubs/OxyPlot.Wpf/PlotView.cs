@@ -1,10 +1,14 @@
 // Stand-in for OxyPlot.Wpf (not the real library): PlotView shows the PlotModel given in Model; Plot
-// shows a model of its own built from the axes declared on it.
+// shows a model of its own built from the axes and series declared on it.
+using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using OxyPlot.Axes;
+using OxyPlot.Wpf.XamlSeries;
 
 namespace OxyPlot.Wpf
 {
@@ -30,12 +34,28 @@ namespace OxyPlot.Wpf
     {
         private readonly PlotModel _model = new PlotModel();
 
-        public Plot() => ((IPlotModel)_model).AttachPlotView(this);
+        public Plot()
+        {
+            ((IPlotModel)_model).AttachPlotView(this);
+            Series.CollectionChanged += OnSeriesChanged;
+        }
 
         /// <summary>The axes of the plot; a change shows at the next InvalidatePlot.</summary>
         public List<PlotAxis> Axes { get; } = new List<PlotAxis>();
 
+        /// <summary>The series of the plot, logical children so their bindings see the plot's DataContext.</summary>
+        public ObservableCollection<LineSeries> Series { get; } = new ObservableCollection<LineSeries>();
+
         public override PlotModel ActualModel => _model;
+
+        protected override IEnumerator LogicalChildren => Series.GetEnumerator();
+
+        private void OnSeriesChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            e.OldItems?.OfType<LineSeries>().ToList().ForEach(RemoveLogicalChild);
+            e.NewItems?.OfType<LineSeries>().ToList().ForEach(AddLogicalChild);
+            InvalidatePlot();
+        }
 
         protected override void UpdateModel(bool updateData)
         {
@@ -46,6 +66,12 @@ namespace OxyPlot.Wpf
                 {
                     _model.Axes.Clear();
                     axes.ForEach(_model.Axes.Add);
+                }
+                var series = Series.Select(a => a.Sync()).ToList();
+                if (!series.SequenceEqual(_model.Series))
+                {
+                    _model.Series.Clear();
+                    series.ForEach(_model.Series.Add);
                 }
             }
             base.UpdateModel(updateData);

@@ -2,4 +2,5 @@
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://oxyplot.org/wpf", "OxyPlot.Wpf")]
+[assembly: XmlnsDefinition("http://oxyplot.org/wpf", "OxyPlot.Wpf.XamlSeries")]
 [assembly: XmlnsPrefix("http://oxyplot.org/wpf", "oxy")]
