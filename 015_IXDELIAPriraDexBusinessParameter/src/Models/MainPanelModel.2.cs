@@ -35,6 +35,8 @@ namespace IXDELIA.PriraDex.Business.ParametersEditor.Models
         private bool _showDifferenceOnly;
         private bool _showSecondaryParameters;
         private string _searchKeyword;
+        private string _servoName;
+        private string _motorName;
 
         /// <summary>
         /// Read live from the current device on each get, with no change notice.
@@ -44,8 +46,25 @@ namespace IXDELIA.PriraDex.Business.ParametersEditor.Models
         public bool NeedEnableEditor => Instances.CurrentDevice.ServoStatus == ServoStatus.Offline
                                         && Instances.CurrentAuthority != Authority.Normal;
         public bool NeedEnableSearch => Instances.CurrentDevice.ServoStatus == ServoStatus.Offline;
-        public string ServoName { get; set; }
-        public string MotorName { get; set; }
+        // Notifying, as in MainPanelModel.cs: the names are set after the page has bound them.
+        public string ServoName
+        {
+            get { return _servoName; }
+            set
+            {
+                _servoName = value;
+                OnPropertyChanged();
+            }
+        }
+        public string MotorName
+        {
+            get { return _motorName; }
+            set
+            {
+                _motorName = value;
+                OnPropertyChanged();
+            }
+        }
         public string BusyIndicatorHeader
         {
             get { return _busyIndicatorHeader; }
