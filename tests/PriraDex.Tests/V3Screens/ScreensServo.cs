@@ -20,7 +20,8 @@ namespace PriraDex.Tests.V3Screens
 
     /// <summary>
     /// A servo of family 71 in the program's database (<see cref="DataSqlite.TestDatabase"/>),
-    /// with the homing and input reference parameters, made the current device over a
+    /// with the homing, linear homing and input reference parameters and an alarm table, made the
+    /// current device over a
     /// <see cref="RegisterAdapter"/>.
     /// </summary>
     public static class ScreensServo
@@ -44,13 +45,14 @@ namespace PriraDex.Tests.V3Screens
                 connection.SetPassword(ConstantValues.DefaultDatabasePassword);
                 connection.Open();
                 new SQLiteCommand("CREATE TABLE `Parameters_71` (Id INTEGER, PrimaryNo INTEGER, SubNo INTEGER, Address INTEGER, Name TEXT, Description TEXT, " +
-                                  "DataType INTEGER, Authority INTEGER, DefaultValue INTEGER, MinValue INTEGER, MaxValue INTEGER, Unit TEXT, Property INTEGER)",
-                    connection).ExecuteNonQuery();
+                                  "DataType INTEGER, Authority INTEGER, DefaultValue INTEGER, MinValue INTEGER, MaxValue INTEGER, Unit TEXT, Property INTEGER); " +
+                                  "CREATE TABLE `Alarm_71` (Id INTEGER, Name TEXT, Description TEXT)", connection).ExecuteNonQuery();
                 var id = 0;
                 foreach (var row in new[]
                          {
                              Tuple.Create(4, (int?) null, DataType.Hex), Tuple.Create(4, (int?) 2, DataType.Hex),
                              Tuple.Create(300, (int?) null, DataType.Short), Tuple.Create(501, (int?) null, DataType.Short),
+                             Tuple.Create(680, (int?) null, DataType.Short),
                              Tuple.Create(685, (int?) null, DataType.Short), Tuple.Create(686, (int?) null, DataType.Short),
                              Tuple.Create(690, (int?) null, DataType.Short), Tuple.Create(691, (int?) null, DataType.Short)
                          })
@@ -62,6 +64,17 @@ namespace PriraDex.Tests.V3Screens
                         command.Parameters.AddWithValue("@sub", (object) row.Item2 ?? DBNull.Value);
                         command.Parameters.AddWithValue("@name", "Pn" + row.Item1 + (row.Item2.HasValue ? "." + row.Item2 : ""));
                         command.Parameters.AddWithValue("@type", (int) row.Item3);
+                        command.ExecuteNonQuery();
+                    }
+                }
+
+                foreach (var alarm in new[] { Tuple.Create(0, "Normal", "No alarm"), Tuple.Create(5, "A.05", "Overcurrent"), Tuple.Create(9, "A.09", "Encoder broken") })
+                {
+                    using (var command = new SQLiteCommand("INSERT INTO `Alarm_71` VALUES (@id, @name, @description)", connection))
+                    {
+                        command.Parameters.AddWithValue("@id", alarm.Item1);
+                        command.Parameters.AddWithValue("@name", alarm.Item2);
+                        command.Parameters.AddWithValue("@description", alarm.Item3);
                         command.ExecuteNonQuery();
                     }
                 }

@@ -15,7 +15,7 @@ namespace PriraDex.Tests.V3Screens2
         [Fact]
         public async Task EachMotorsCurrentAndHistoryAlarmsAreReadAndNamedFromTheServosTable()
         {
-            var adapter = Screens2Servo.Connect();
+            var adapter = ScreensServo.Connect();
             var commands = Instances.CurrentDevice.ServoConfiguration.ServoAddresses;
             adapter[0, commands.Alarm_CurrentAlarmCommand.Address] = 5;
             adapter[1, commands.Alarm_CurrentAlarmCommand.Address] = 0;

@@ -13,7 +13,7 @@ namespace PriraDex.Tests.V3Screens2
         [Fact]
         public async Task TheOriginSignalGivenToTwoPortsLeavesTheOriginPortUndefined()
         {
-            var adapter = Screens2Servo.Connect();
+            var adapter = ScreensServo.Connect();
             var config1 = Instances.CurrentDevice.ServoConfiguration.ServoAddresses.Di_Config1Command.Address;
             // Pins 0..7 carry input functions 0..7, a nibble each, lowest first.
             adapter[1, config1] = 0x3210;

@@ -14,7 +14,7 @@ namespace PriraDex.Tests.V3Screens2
         [Fact]
         public async Task TheChosenHomingMethodIsWrittenToPn680OfTheMotorsAxis()
         {
-            var adapter = Screens2Servo.Connect();
+            var adapter = ScreensServo.Connect();
             adapter[1, 680] = 17;
             var model = new MainPanelModel { Motor = new Motor { AxisNumber = 1 } };
             Assert.Equal(Enumerable.Range(0, 36), model.HomingMethodEnumItems.Select(i => i.Value));
@@ -31,7 +31,7 @@ namespace PriraDex.Tests.V3Screens2
         [Fact]
         public async Task AnUnknownMethodOnTheDriveLeavesNoSelection()
         {
-            var adapter = Screens2Servo.Connect();
+            var adapter = ScreensServo.Connect();
             adapter[0, 680] = 36;
             var model = new MainPanelModel();
             await model.InitializeParametersAsync();
