@@ -163,6 +163,13 @@ namespace IXDELIA.PriraDex.Models.DataModels
                 {
                     EditValue = null;
                 }
+                // A digit's edit is folded into its parent's word, which Write and Save send.
+                if (Parent is Parameter parent && SubNo != null && EditValue != null && parent.EditValue != null)
+                {
+                    var parentValue = (uint)parent.EditValue.Value;
+                    Methods.SetNumberBit(ref parentValue, SubNo.Value, (uint)EditValue.Value, parent.DataType.ToBase());
+                    parent.EditString = Methods.ConvertNumberToReadableString(parent.MaxValue, parentValue, parent.DataType.ToBase(), parent.Children.Count);
+                }
             }
         }
 
