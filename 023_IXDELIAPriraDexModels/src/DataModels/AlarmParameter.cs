@@ -14,11 +14,12 @@ namespace IXDELIA.PriraDex.Models.DataModels
         public int Id { get; set; }
 
         /// <summary>
-        /// Display form of the alarm number, "A." and two digits (A.04) unless set otherwise.
+        /// Display form of the alarm number, "A." and two hex digits as the alarm popup shows it
+        /// (16 is A.10) unless set otherwise.
         /// </summary>
         public string AlarmId
         {
-            get => _alarmId ?? $"A.{Id:D2}";
+            get => _alarmId ?? $"A.{Id:X2}";
             set => _alarmId = value;
         }
 
