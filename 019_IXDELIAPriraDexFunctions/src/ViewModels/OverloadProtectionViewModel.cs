@@ -615,7 +615,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
                         CoefficientC, out valueA, out valueB);
 
                     PiecewiseFitter pwFitter = new PiecewiseFitter();
-                    FittingResult fittingResult = pwFitter.Fit(currentList, overloadTimeList, valueA, valueB);
+                    FittingResult fittingResult = pwFitter.Fit(currentList, overloadTimeList, valueA, valueB, CoefficientC);
                     //添加A和B的值
                     CoefficientA = fittingResult.A;
                     CoefficientB = fittingResult.B;

@@ -21,26 +21,44 @@ namespace PriraDex.Tests.Functions
         private static Parameter Pn(int no, long value = 0) =>
             new Parameter { PrimaryNo = no, MaxValue = int.MaxValue, Value = value };
 
-        [Fact]
-        public async Task FittingPointsOfACurveFromTheStartCurrentFindsItAndSetsItsParameters()
+        private static readonly double[] Currents = { 1.5, 2, 2.5, 3 };
+
+        /// <summary>
+        /// The page after fitting points of t = 10 / (I^2 - start^2).
+        /// </summary>
+        private static async Task<OverloadProtectionViewModel> FitAsync(double start)
         {
             var page = new OverloadProtectionViewModel(PageContainer.Make());
             (page.Pn841, page.Pn842, page.Pn843) = (Pn(841), Pn(842), Pn(843));
-            foreach (var current in new[] { 1.5, 2, 2.5, 3 })
+            foreach (var current in Currents)
             {
                 page.AddItemCommand.Execute(null);
                 page.OverloadParameters.Last().Current = current;
-                page.OverloadParameters.Last().OverloadTime = 10 / (current * current - 1.15 * 1.15);
+                page.OverloadParameters.Last().OverloadTime = 10 / (current * current - start * start);
             }
 
             page.FittingCommand.Execute(null);
             await PageContainer.Until(() => !page.IsGenerating);
+            return page;
+        }
+
+        [Fact]
+        public async Task FittingPointsOfACurveFromTheStartCurrentFindsItAndSetsItsParameters()
+        {
+            var page = await FitAsync(1.15);
 
             Assert.Equal((10, 2, 1.15), (Math.Round(page.CoefficientA, 4), Math.Round(page.CoefficientB, 4), page.CoefficientC));
             // The drive holds each coefficient times 10000, cut to a whole number.
             Assert.Equal(new long?[] { 99999, 19999, 11500 }, new[] { page.Pn841.Value, page.Pn842.Value, page.Pn843.Value });
             Assert.Equal((1.5, 3.0), (page.OverloadParametersFitting.First().Current, page.OverloadParametersFitting.Last().Current));
             Assert.Equal(2, page.Model.Series.Count);
+
+            // Points of a curve from 1: A and B are fitted for the page's C, written with it, and
+            // that curve passes within 5 % of every point.
+            page = await FitAsync(1);
+            Assert.Equal(11500, page.Pn843.Value);
+            Assert.All(Currents, i => Assert.InRange(
+                FittingHelper.OverloadTime(page.CoefficientA, page.CoefficientB, 1.15, i) * (i * i - 1) / 10, 0.95, 1.05));
         }
 
         [Fact]
