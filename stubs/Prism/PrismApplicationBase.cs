@@ -12,8 +12,9 @@ namespace Prism
     /// <summary>
     /// Starts the application on OnStartup: <see cref="Initialize"/> makes the container, registers
     /// the framework's services and then the application's (<see cref="RegisterTypes"/>), maps the
-    /// region adapters, creates the shell (main window, carrying the region manager) and
-    /// initializes the modules of <see cref="CreateModuleCatalog"/>; the shell is shown last.
+    /// region adapters, creates the shell (main window, carrying the region manager, whose named
+    /// regions are created then) and initializes the modules of <see cref="CreateModuleCatalog"/>;
+    /// the shell is shown last.
     /// </summary>
     public abstract class PrismApplicationBase : Application
     {
@@ -41,6 +42,7 @@ namespace Prism
             if (shell != null)
             {
                 RegionManager.SetRegionManager(shell, Container.Resolve<IRegionManager>());
+                RegionManager.UpdateRegions();
                 MainWindow = shell;
             }
             InitializeModules();

@@ -27,7 +27,9 @@ namespace Prism.Regions
     /// <summary>
     /// Holds the named regions. An element gets a region through the attached RegionName property;
     /// the region is created, by the adapter mapped to the element's type, once a region manager is
-    /// found on the element or one of its ancestors (the shell carries the application's one).
+    /// found on the element or one of its ancestors (the shell carries the application's one): at
+    /// once, on <see cref="UpdateRegions"/> (the start calls it when the shell has its manager) or
+    /// when the element is loaded.
     /// </summary>
     public class RegionManager : IRegionManager
     {
@@ -39,6 +41,8 @@ namespace Prism.Regions
 
         private static readonly DependencyProperty CreatedRegionProperty = DependencyProperty.RegisterAttached(
             "CreatedRegion", typeof(IRegion), typeof(RegionManager), new PropertyMetadata(null));
+
+        private static readonly List<WeakReference<DependencyObject>> DelayedRegions = new List<WeakReference<DependencyObject>>();
 
         private readonly IRegionViewRegistry _viewRegistry;
 
@@ -56,6 +60,15 @@ namespace Prism.Regions
         public static void SetRegionManager(DependencyObject target, IRegionManager value) => target.SetValue(RegionManagerProperty, value);
 
         public static IRegionManager GetRegionManager(DependencyObject target) => (IRegionManager)target.GetValue(RegionManagerProperty);
+
+        /// <summary>Creates the regions still waiting for a region manager that can now be found.</summary>
+        public static void UpdateRegions()
+        {
+            foreach (var reference in DelayedRegions.ToArray())
+            {
+                if (!reference.TryGetTarget(out var element) || TryCreateRegion(element, false)) DelayedRegions.Remove(reference);
+            }
+        }
 
         public IRegionManager RegisterViewWithRegion(string regionName, Type viewType)
         {
@@ -90,8 +103,9 @@ namespace Prism.Regions
 
         private static void OnRegionPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (DesignerProperties.GetIsInDesignMode(d)) return;
-            if (!TryCreateRegion(d, false) && d is FrameworkElement element && !element.IsLoaded)
+            if (DesignerProperties.GetIsInDesignMode(d) || TryCreateRegion(d, false) || GetRegionName(d) == null) return;
+            DelayedRegions.Add(new WeakReference<DependencyObject>(d));
+            if (d is FrameworkElement element && !element.IsLoaded)
             {
                 RoutedEventHandler onLoaded = null;
                 onLoaded = (s, args) =>
