@@ -144,7 +144,7 @@ namespace Xceed.Wpf.AvalonDock
             var docked = shown.Where(a => !a.IsAutoHidden).ToList<LayoutContent>();
             if (docked.Count == 0) return side;
             var tabs = BuildTabs(docked, Dock.Bottom);
-            tabs.MinWidth = pane.DockMinWidth;
+            tabs.SetBinding(MinWidthProperty, new Binding(nameof(LayoutAnchorablePane.DockMinWidth)) { Source = pane });
             DockPanel.SetDock(side, Dock.Left);
             return new DockPanel { Children = { side, tabs } };
         }

@@ -1,9 +1,11 @@
 // Stand-in for Xceed AvalonDock (not the real library): the layout tree. Each change in it raises
-// LayoutRoot.Updated, on which the DockingManager lays the tree out again.
+// LayoutRoot.Updated, on which the DockingManager lays the tree out again; a pane's DockMinWidth
+// raises PropertyChanged only, which the DockingManager's binding takes to its own dispatcher.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -19,8 +21,12 @@ namespace Xceed.Wpf.AvalonDock.Layout
         IEnumerable<ILayoutElement> Children { get; }
     }
 
-    public abstract class LayoutElement : System.Windows.DependencyObject, ILayoutElement
+    public abstract class LayoutElement : System.Windows.DependencyObject, ILayoutElement, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
         internal LayoutElement Parent { get; set; }
 
         internal LayoutRoot Root
@@ -111,8 +117,9 @@ namespace Xceed.Wpf.AvalonDock.Layout
             get => _dockMinWidth;
             set
             {
+                if (_dockMinWidth == value) return;
                 _dockMinWidth = value;
-                RaiseUpdated();
+                RaisePropertyChanged(nameof(DockMinWidth));
             }
         }
     }
