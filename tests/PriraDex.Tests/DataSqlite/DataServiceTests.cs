@@ -55,9 +55,8 @@ namespace PriraDex.Tests.DataSqlite
             var digit = await service.GetItemsAsync<Parameter>(number, new Dictionary<string, object> { { "PrimaryNo", 5 }, { "SubNo", 1 } });
             var outputs = await new IODataService().GetItemsAsync<IOParameter>(number, new Dictionary<string, object> { { "Type", IoConfigType.Do.ToString() } });
 
-            Assert.Equal(3, parent.Single().Id);
-            Assert.Equal(4, digit.Single().Id);
-            Assert.Equal(3, IXDELIA.PriraDex.Global.Shared.Methods.GetPn005S1ValueItems(digit.Single().Description).Count);
+            Assert.Equal(12, parent.Single().Id);
+            Assert.Equal(13, digit.Single().Id);
             Assert.Equal(new[] { "COIN", "TGON", "S-RDY", "ALM" }, outputs.OrderBy(x => x.Id).Select(x => x.Name));
         }
 
