@@ -1,12 +1,16 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using IXDELIA.PriraDex.DataSource.DataProcess;
 using IXDELIA.PriraDex.Models;
 using IXDELIA.PriraDex.Models.Address;
 using IXDELIA.PriraDex.Models.Connection;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Models.OfflineServos;
+using Newtonsoft.Json;
 using PriraDex.Tests.DataSqlite;
 using Prism.Ioc;
 using Xunit;
@@ -77,6 +81,34 @@ namespace PriraDex.Tests.Models
             var pn005 = servo.Parameters.First(p => p.PrimaryNo == 5);
             var pn005S1 = servo.Parameters.Single(p => p.PrimaryNo == 5 && p.SubNo == 1);
             Assert.Equal(pn005S1.DefaultValue, Methods.GetNumberBit((uint)pn005.DefaultValue, 1, 16));
+        }
+
+        [Fact]
+        public async Task TheParameterEditorsFileHoldsTheRowsTheServoReads()
+        {
+            TestDatabase.EnsureMade();
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            try
+            {
+                // As the build makes them, from the shipped script alone.
+                var database = Path.Combine(folder, "PriraDex.sqlite");
+                MakeDatabase.Program.Make(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PriraDex.sql"), database);
+                MakeDatabase.Program.WriteParameterFiles(database, folder);
+                var servo = await ConnectAsync("ED3L-04APA");
+
+                // Read and adapted as DataBinHelper.GetItemsAsync does.
+                var items = JsonConvert.DeserializeObject<List<IXDELIA.PriraDex.DataSource.Model.Parameter>>(File.ReadAllText(Path.Combine(folder, "10_4_1_Pn.json")));
+                new ParameterDataProcess().ProcessData(items, servo);
+
+                Assert.Equal(
+                    servo.Parameters.Select(p => (p.PrimaryNo, p.SubNo, p.Name, p.Description, p.DataType, p.Authority, p.Address, p.DefaultValue, p.MinValue, p.MaxValue)),
+                    items.Select(p => (p.PrimaryNo, p.SubNo, p.Name, p.Description, p.DataType, p.Authority, p.Address, p.DefaultValue, p.MinValue, p.MaxValue)));
+                Assert.All(items, p => Assert.False(string.IsNullOrEmpty(p.Description)));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
