@@ -9,6 +9,10 @@
 -- signal types) and by number elsewhere.
 -- tools/MakeDatabase turns this script into the encrypted Data/PriraDex.sqlite.
 
+-- Parameters: Name and Description are string keys (<servo number>_Pn<3-digit number>[_<sub>]_Name and
+-- _Description) with their texts in IXDELIA.PriraDex.Utility's Resource.<culture>.xaml; Address is
+-- 496 + 2 x PrimaryNo. tools/MakeDatabase also writes these rows as the parameter editor's file
+-- Modules/DataJson/<servo number>_Pn.json.
 CREATE TABLE `Parameters_10_4_1` (
     `Id` INTEGER PRIMARY KEY, `PrimaryNo` INTEGER NOT NULL, `SubNo` INTEGER, `Name` TEXT NOT NULL,
     `Description` TEXT, `DataType` TEXT NOT NULL, `Authority` TEXT NOT NULL, `Address` INTEGER NOT NULL,
