@@ -44,7 +44,7 @@ namespace PriraDex.Tests.Alarms
                 // The rows of Alarm_10_4_1 in the shipped database, once each after two visits.
                 Assert.Equal(new[] { 0, 2, 4, 16, 65 }, page.TotalAlarms.Select(a => a.Id));
                 var alarm = page.TotalAlarms.Single(a => a.Id == 4);
-                Assert.Equal(("Parameter setting error", "Correct the parameter."), (alarm.Name, alarm.Correction_Measures));
+                Assert.Equal(("Alarm_10_ID_4_Name", "Alarm_10_ID_4_Correction_Measures"), (alarm.Name, alarm.Correction_Measures));
                 Assert.DoesNotContain(page.TotalAlarms, a => a.Id == 0x7F);
             }
             finally

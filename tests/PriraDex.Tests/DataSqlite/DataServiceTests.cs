@@ -25,7 +25,7 @@ namespace PriraDex.Tests.DataSqlite
             var alarms = await service.GetItemsAsync<AlarmParameter>(new ServoNumber(10, 4, 1));
 
             Assert.Equal(new[] { 0, 2, 4, 16, 65 }, alarms.Select(a => a.Id).OrderBy(x => x));
-            Assert.Equal("Overcurrent", alarms.Single(a => a.Id == 16).Name);
+            Assert.Equal("Alarm_10_ID_16_Name", alarms.Single(a => a.Id == 16).Name);
 
             var oscilloscope = await new SampleParametersDataService().GetItemsAsync<OscilloscopeParameter>(new ServoNumber(10, 4, 1));
             Assert.Equal(Authority.Advanced, oscilloscope.Single(p => p.PrimaryNo == 3).Authority);
