@@ -1,5 +1,6 @@
 using Ixdelia.Db.Orm.Interfaces;
 using System.Data.SQLite;
+using IXDELIA.PriraDex.Global.Shared.ConstantValues;
 
 namespace Ixdelia.Db.Orm
 {
@@ -12,7 +13,7 @@ namespace Ixdelia.Db.Orm
         {
             string sqliteFile = "Data/PriraDex.sqlite";
             SQLiteConnection conn = new SQLiteConnection($"Data Source={sqliteFile}; Read Only=False");
-            conn.SetPassword("DB_PASSWORD_PLACEHOLDER");
+            conn.SetPassword(ConstantValues.DefaultDatabasePassword);
             return new SqliteSql(conn);
         }
     }

@@ -131,3 +131,19 @@ CREATE TABLE `DatagramDecoder_10_4_1` (
     `Id` INTEGER PRIMARY KEY, `Name` TEXT NOT NULL, `Address` INTEGER NOT NULL, `Group` INTEGER NOT NULL);
 INSERT INTO `DatagramDecoder_10_4_1` VALUES
     (1, 'Ready to switch on', 24641, 1), (2, 'Switched on', 24641, 1), (3, 'Operation enabled', 24641, 1);
+
+-- The tables the parameter adjustment page edits through Ixdelia.Db.Orm (Parameter_E, one per entry
+-- of its model list): "Parameter_10" (ED3L, the series of 10_4_1) holds the rows of Parameters_10_4_1;
+-- the other models have none here.
+CREATE TABLE `Parameter_10` (
+    `Id` INTEGER PRIMARY KEY, `PrimaryNo` INTEGER NOT NULL, `SubNo` INTEGER, `Name` TEXT NOT NULL,
+    `Description` TEXT, `DataType` TEXT NOT NULL, `Authority` TEXT NOT NULL, `Address` INTEGER NOT NULL,
+    `DefaultValue` INTEGER NOT NULL, `MinValue` INTEGER NOT NULL, `MaxValue` INTEGER NOT NULL,
+    `Unit` TEXT, `Property` INTEGER NOT NULL DEFAULT 1, `Name_zh_CN` TEXT, `Description_zh_CN` TEXT);
+CREATE TABLE `Parameter_2` AS SELECT * FROM `Parameter_10` WHERE 0;
+CREATE TABLE `Parameter_10_2` AS SELECT * FROM `Parameter_10` WHERE 0;
+CREATE TABLE `Parameter_2_4_1` AS SELECT * FROM `Parameter_10` WHERE 0;
+INSERT INTO `Parameter_10` (`Id`, `PrimaryNo`, `SubNo`, `Name`, `Description`, `DataType`, `Authority`,
+    `Address`, `DefaultValue`, `MinValue`, `MaxValue`, `Unit`, `Property`)
+    SELECT `Id`, `PrimaryNo`, `SubNo`, `Name`, `Description`, `DataType`, `Authority`,
+    `Address`, `DefaultValue`, `MinValue`, `MaxValue`, `Unit`, `Property` FROM `Parameters_10_4_1`;
