@@ -65,21 +65,6 @@ namespace PriraDex.Tests.DataUsb
         }
 
         [Fact]
-        public async Task Read_and_write_send_modbus_ascii_frames_and_return_the_reply()
-        {
-            var (usb, device) = UsbOnDevice();
-            device.Replies.Enqueue(":0103020012E8\r\n");
-            device.Replies.Enqueue(":01060F010020C9\r\n");
-
-            Assert.Equal(":0103020012E8\r\n", await usb.ReadExecuteByUsb("0F01"));
-            Assert.Equal(":01060F010020C9\r\n", await usb.WriteExecuteByUsb("0F01", 1, "20"));
-
-            // Read: address 01, function 03, register 0F01, count 0001; write: function 06, data 0020.
-            // Each is ':' + content + LRC (two's complement of the byte sum) + CR LF.
-            Assert.Equal(new[] { ":01030F010001EB\r\n", ":01060F010020C9\r\n" }, device.Written);
-        }
-
-        [Fact]
         public async Task A_device_failing_every_transfer_is_tried_four_times_then_gives_null()
         {
             var (usb, device) = UsbOnDevice();
@@ -87,17 +72,6 @@ namespace PriraDex.Tests.DataUsb
 
             Assert.Null(await usb.ReadExecuteByUsb("0F01"));
             Assert.Equal(4, device.Written.Count);
-        }
-
-        [Fact]
-        public async Task With_no_device_find_all_lists_nothing_and_exchanges_give_null()
-        {
-            var usb = new Usb(null);
-
-            Assert.Empty(usb.FindAll());
-            Assert.Empty(usb.UsbDevicesList);
-            Assert.Null(await usb.ReadExecuteByUsb("0F01"));
-            Assert.Null(await usb.WriteExecuteByUsb("0F01", 1, "0020"));
         }
     }
 

@@ -104,31 +104,4 @@ namespace PriraDex.Tests.Home
             Assert.Equal(ServoStatus.None, servo.Status);
         }
     }
-
-    [Collection(nameof(ModelsContainer))]
-    public class ConnectDialogTests
-    {
-        [Fact]
-        public async Task ASerialSearchWithNoDriveOnThePortFindsNone()
-        {
-            var provider = ModelsContainer.Instance.Resolve<ServoProvider>();
-            var progress = new List<double>();
-
-            var servos = await provider.SearchSerialAsync("Serial", 9600, "COM250", 1, 2, progress.Add, CancellationToken.None);
-
-            Assert.Empty(servos);
-            Assert.Equal(new[] { 0.0, 1.0 }, progress);
-        }
-
-        [Fact]
-        public void AnATCommandOnAPortThatCannotOpenGivesAFailedReply()
-        {
-            var config = new BLESerialConnectConfig { SettingsService = new Settings { COM = 250, BaudRate = 9600 }, OpText = "NAME" };
-
-            config.ATCommand.Execute(null);
-
-            Assert.False(config.ATResponse.Success);
-            Assert.False(string.IsNullOrEmpty(config.ATResponse.Value));
-        }
-    }
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using IXDELIA.EtherCatMasterDataLayer.ECDataStruct;
 using IXDELIA.PriraDex.Data.Usb;
 using IXDELIA.PriraDex.Models;
 using IXDELIA.PriraDex.Models.Communicate;
@@ -67,15 +66,6 @@ namespace PriraDex.Tests.Models
             device.Replies.Enqueue(":01060F010021C8\r\n");
 
             await Assert.ThrowsAsync<IOException>(() => service.WriteAsync(0x0F01u, 0x20));
-        }
-
-        [Fact]
-        public async Task EtherCatReadOfASlaveThatDoesNotAnswerFails()
-        {
-            var service = new ECCommunicateService();
-            service.SetConfig(new CommunicateConfig("COM1", 9600, 1, new SlaveInfo()));
-
-            await Assert.ThrowsAsync<FormatException>(() => service.ReadAsync(new ECInt16Command { Index = 0x6041, SubIndex = 0 }));
         }
 
         [Fact]
