@@ -1,8 +1,7 @@
 namespace IXDELIA.PriraDex.Business.Device.Models
 {
     /// <summary>
-    /// Model of the multi-axis feature tree; the axes come from FeaturesTreeModel.Motors, so it holds
-    /// no state of its own.
+    /// Model of the multi-axis feature tree; it holds no state of its own.
     /// </summary>
     public class MultiAxisFeaturesTreeModel
     {

@@ -1,14 +1,11 @@
-using System.Collections.Generic;
 using IXDELIA.PriraDex.Business.Homing.Models;
-using IXDELIA.PriraDex.Business.Homing.Views;
-using IXDELIA.PriraDex.Business.Toolkit.UserControls.Wizard;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using IXDELIA.PriraDex.Global.Shared.Models;
 
 namespace IXDELIA.PriraDex.Business.Homing.ViewModels
 {
     /// <summary>
-    /// Homing panel: a wizard over the homing parameter pages of the panel's motor.
+    /// Homing panel: a wizard for the panel's motor.
     /// </summary>
     public class MainPanelViewModel : IPanel
     {
@@ -19,14 +16,6 @@ namespace IXDELIA.PriraDex.Business.Homing.ViewModels
         public void OnLoaded(Motor motor = null)
         {
             Model.Motor = motor;
-            Model.PageTypes = new List<WizardPageType>
-            {
-                new WizardPageType
-                {
-                    Type = typeof(HomingControlStep2),
-                    Motor = motor
-                }
-            };
         }
 
         public void OnRender()
@@ -44,7 +33,6 @@ namespace IXDELIA.PriraDex.Business.Homing.ViewModels
 
         public void Dispose()
         {
-            Model.PageTypes = new List<WizardPageType>();
         }
     }
 }
