@@ -9,12 +9,6 @@ namespace Modbus
         public SlaveException(byte functionCode, byte slaveExceptionCode)
             : base($"Function code {functionCode}: slave exception code {slaveExceptionCode}.")
         {
-            FunctionCode = functionCode;
-            SlaveExceptionCode = slaveExceptionCode;
         }
-
-        public byte FunctionCode { get; }
-
-        public byte SlaveExceptionCode { get; }
     }
 }

@@ -1,13 +1,8 @@
-// Stand-in for Prism 7 (not the real library): Prism.Services.Dialogs, which the program only imports.
+// Stand-in for Prism 7 (not the real library): Prism.Services.Dialogs, which the program only
+// imports and calls nothing of, so the internal type below only declares the namespace.
 namespace Prism.Services.Dialogs
 {
-    /// <summary>The button a dialog was closed with.</summary>
-    public enum ButtonResult
+    internal static class NamespaceDeclaration
     {
-        None = 0,
-        OK = 1,
-        Cancel = 2,
-        Yes = 6,
-        No = 7,
     }
 }

@@ -57,8 +57,9 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Constructor)]
     public class ExpandableObjectAttribute : Attribute
     {
-        public ExpandableObjectAttribute(bool isExpandable) => IsExpandable = isExpandable;
-        public bool IsExpandable { get; }
+        public ExpandableObjectAttribute(bool isExpandable)
+        {
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
