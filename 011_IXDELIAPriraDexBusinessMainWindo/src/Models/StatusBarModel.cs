@@ -1,8 +1,7 @@
 namespace IXDELIA.PriraDex.Business.MainWindow.Models
 {
     /// <summary>
-    /// Model of the main window's status bar. Nothing in the tree reads a member of it: the status
-    /// bar view is part of the earlier version's main window, which is not in the tree.
+    /// Model of the main window's status bar.
     /// </summary>
     public class StatusBarModel
     {

@@ -42,7 +42,6 @@ namespace IXDELIA.PriraDex.Business.ParametersEditor.Models
         /// Read live from the current device on each get, with no change notice.
         /// </summary>
         public int CurrentDeviceAxisCount => Instances.CurrentDevice.Motors.Count;
-        // Merged from MainPanelModel.cs, which stays out of the build.
         public bool NeedEnableEditor => Instances.CurrentDevice.ServoStatus == ServoStatus.Offline
                                         && Instances.CurrentAuthority != Authority.Normal;
         public bool NeedEnableSearch => Instances.CurrentDevice.ServoStatus == ServoStatus.Offline;

@@ -3,8 +3,7 @@ using System.Windows.Controls;
 namespace IXDELIA.PriraDex.Business.LinearParametersSetting.Views
 {
     /// <summary>
-    /// The panel the main window opens for this feature. Only the view is in the tree: it has no
-    /// content of its own.
+    /// The panel the main window opens for this feature; it has no content of its own.
     /// </summary>
     public partial class MainPanel : UserControl
     {
