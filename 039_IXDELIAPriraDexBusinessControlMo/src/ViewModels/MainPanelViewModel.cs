@@ -1,12 +1,7 @@
 using System;
-using System.Data;
-using System.IO;
-using System.Windows.Input;
 using IXDELIA.PriraDex.Business.ControlMode.Models;
 using IXDELIA.PriraDex.Business.ControlMode.Properties;
-using IXDELIA.PriraDex.Business.ControlMode.Views;
 using IXDELIA.PriraDex.Business.Toolkit.Extensions;
-using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using NLog;
@@ -15,23 +10,13 @@ namespace IXDELIA.PriraDex.Business.ControlMode.ViewModels
 {
     /// <summary>
     /// Control mode panel: reads the motor's control mode, bus type and CANopen baud rate when
-    /// loaded and writes the chosen ones on confirm.
+    /// loaded.
     /// </summary>
     public class MainPanelViewModel : IPanel
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-        public MainPanelViewModel()
-        {
-            ConfirmCommand = new RelayCommand(Confirm);
-            CancelCommand = new RelayCommand(Cancel);
-        }
-
         public MainPanelModel Model { get; } = new MainPanelModel();
-
-        public ICommand ConfirmCommand { get; }
-
-        public ICommand CancelCommand { get; }
 
         public int HashCode { get; set; }
 
@@ -66,43 +51,6 @@ namespace IXDELIA.PriraDex.Business.ControlMode.ViewModels
 
         public void Dispose()
         {
-        }
-
-        /// <summary>
-        /// Confirm is disabled while writing, so a second click does not write again.
-        /// </summary>
-        private async void Confirm()
-        {
-            if (!Model.ConfimEnabled)
-            {
-                return;
-            }
-
-            Model.ConfimEnabled = false;
-            try
-            {
-                await Model.WriteParametersAsync();
-                MessageBoxHelper.ShowMessageBox(WarningLevel.Info, Resources.DownloadDone, Resources.ControlMode);
-            }
-            catch (Exception e)
-            {
-                Logger.Error(e, "Failed to write the control mode.");
-                MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.FailedToWriteParameters, Resources.ControlMode);
-            }
-            finally
-            {
-                Model.ConfimEnabled = true;
-            }
-        }
-
-        private void Cancel()
-        {
-            Events.ClosePanel(this, new PanelDescription
-            {
-                ViewType = typeof(MainPanel),
-                Motor = Model.Motor,
-                HashCode = HashCode
-            });
         }
     }
 }
