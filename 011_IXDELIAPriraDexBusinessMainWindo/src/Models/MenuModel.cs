@@ -1,6 +1,4 @@
-using System.ComponentModel;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using IXDELIA.PriraDex.Business.MainWindow.Properties;
 using IXDELIA.PriraDex.Global.Shared.Models;
 
@@ -10,15 +8,9 @@ namespace IXDELIA.PriraDex.Business.MainWindow.Models
     /// State of the main menu: the language, the dock panels shown, whether a connection can be
     /// set up, and the features of the drive in use.
     /// </summary>
-    public class MenuModel : INotifyPropertyChanged
+    public class MenuModel
     {
         private string _cultureName = CultureInfo.CurrentUICulture.Name;
-        private bool _isDeviceDockPanelVisible = true;
-        private bool _isMonitorDockPanelVisible;
-        private bool _openConnnectionSettingsEnabled = true;
-        private ServoFeatures _servoFeatures;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// The language chosen; it is stored in the user settings for the program's next start.
@@ -31,9 +23,6 @@ namespace IXDELIA.PriraDex.Business.MainWindow.Models
                 _cultureName = value;
                 Settings.Default.CultureName = value;
                 Settings.Default.Save();
-                OnPropertyChanged();
-                OnPropertyChanged(nameof(IsZhCnSelected));
-                OnPropertyChanged(nameof(IsEnUsSelected));
             }
         }
 
@@ -41,52 +30,15 @@ namespace IXDELIA.PriraDex.Business.MainWindow.Models
 
         public bool IsEnUsSelected => CultureName == Settings.Default.EnUs;
 
-        public bool IsDeviceDockPanelVisible
-        {
-            get { return _isDeviceDockPanelVisible; }
-            set
-            {
-                _isDeviceDockPanelVisible = value;
-                OnPropertyChanged();
-            }
-        }
+        public bool IsDeviceDockPanelVisible { get; set; } = true;
 
         /// <summary>
         /// The monitor panel starts hidden (Panels hides it when it is made).
         /// </summary>
-        public bool IsMonitorDockPanelVisible
-        {
-            get { return _isMonitorDockPanelVisible; }
-            set
-            {
-                _isMonitorDockPanelVisible = value;
-                OnPropertyChanged();
-            }
-        }
+        public bool IsMonitorDockPanelVisible { get; set; }
 
-        public bool OpenConnnectionSettingsEnabled
-        {
-            get { return _openConnnectionSettingsEnabled; }
-            set
-            {
-                _openConnnectionSettingsEnabled = value;
-                OnPropertyChanged();
-            }
-        }
+        public bool OpenConnnectionSettingsEnabled { get; set; } = true;
 
-        public ServoFeatures ServoFeatures
-        {
-            get { return _servoFeatures; }
-            set
-            {
-                _servoFeatures = value;
-                OnPropertyChanged();
-            }
-        }
-
-        private void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
+        public ServoFeatures ServoFeatures { get; set; }
     }
 }
