@@ -31,9 +31,6 @@ namespace OxyPlot.Wpf
         public OxyRect ClientArea => new OxyRect(0, 0, ActualWidth, ActualHeight);
 
         public Cursor PanCursor { get; set; } = Cursors.Hand;
-        public Cursor ZoomRectangleCursor { get; set; } = Cursors.SizeNWSE;
-        public Cursor ZoomHorizontalCursor { get; set; } = Cursors.SizeWE;
-        public Cursor ZoomVerticalCursor { get; set; } = Cursors.SizeNS;
 
         /// <summary>Updates the model (with its data when updateData) and redraws; callable from any thread.</summary>
         public void InvalidatePlot(bool updateData = true)
@@ -59,9 +56,9 @@ namespace OxyPlot.Wpf
         public void SetCursorType(CursorType cursorType)
         {
             Cursor = cursorType == CursorType.Pan ? PanCursor
-                : cursorType == CursorType.ZoomRectangle ? ZoomRectangleCursor
-                : cursorType == CursorType.ZoomHorizontal ? ZoomHorizontalCursor
-                : cursorType == CursorType.ZoomVertical ? ZoomVerticalCursor
+                : cursorType == CursorType.ZoomRectangle ? Cursors.SizeNWSE
+                : cursorType == CursorType.ZoomHorizontal ? Cursors.SizeWE
+                : cursorType == CursorType.ZoomVertical ? Cursors.SizeNS
                 : Cursors.Arrow;
         }
 
