@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using IXDELIA.PriraDex.Business.Alarm.ViewModels;
 using IXDELIA.PriraDex.Global.Shared.Models;
 using static IXDELIA.PriraDex.Global.Shared.Instances;
 
@@ -27,22 +26,13 @@ namespace IXDELIA.PriraDex.Business.Alarm.DataServices
         }
 
         /// <summary>
-        /// Asks every motor to clear its current alarm; the panel is busy meanwhile.
+        /// Asks every motor to clear its current alarm.
         /// </summary>
         public static async Task ClearCurrentAlarmAsync(object mainPanelViewModel)
         {
-            var panel = mainPanelViewModel as MainPanelViewModel;
-            if (panel != null) panel.IsBusy = true;
-            try
+            foreach (var motor in CurrentDevice.Motors)
             {
-                foreach (var motor in CurrentDevice.Motors)
-                {
-                    await Adapter.WriteAsync(CurrentDevice.ServoConfiguration.ServoAddresses.Alarm_ClearCurrentAlarmCommand, 1, motor.AxisNumber);
-                }
-            }
-            finally
-            {
-                if (panel != null) panel.IsBusy = false;
+                await Adapter.WriteAsync(CurrentDevice.ServoConfiguration.ServoAddresses.Alarm_ClearCurrentAlarmCommand, 1, motor.AxisNumber);
             }
         }
     }

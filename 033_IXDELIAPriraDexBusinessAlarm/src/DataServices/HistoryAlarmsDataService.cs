@@ -32,21 +32,13 @@ namespace IXDELIA.PriraDex.Business.Alarm.DataServices
         }
 
         /// <summary>
-        /// Asks every motor to clear its history; the panel is busy meanwhile.
+        /// Asks every motor to clear its history.
         /// </summary>
         public static async Task ClearHistoryAlarmsAsync(MainPanelViewModel mainPanelViewModel)
         {
-            if (mainPanelViewModel != null) mainPanelViewModel.IsBusy = true;
-            try
+            foreach (var motor in CurrentDevice.Motors)
             {
-                foreach (var motor in CurrentDevice.Motors)
-                {
-                    await Adapter.WriteAsync(CurrentDevice.ServoConfiguration.ServoAddresses.Alarm_ClearHistoryAlarmCommand, 1, motor.AxisNumber);
-                }
-            }
-            finally
-            {
-                if (mainPanelViewModel != null) mainPanelViewModel.IsBusy = false;
+                await Adapter.WriteAsync(CurrentDevice.ServoConfiguration.ServoAddresses.Alarm_ClearHistoryAlarmCommand, 1, motor.AxisNumber);
             }
         }
     }
