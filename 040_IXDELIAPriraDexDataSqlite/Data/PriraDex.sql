@@ -84,10 +84,10 @@ CREATE TABLE `Datagram_10_4_1` (
     `Address` INTEGER NOT NULL, `DataType` TEXT NOT NULL, `CalculateMethod` INTEGER NOT NULL DEFAULT 0,
     `DatagramType` INTEGER NOT NULL, `Groups` INTEGER NOT NULL);
 INSERT INTO `Datagram_10_4_1` VALUES
-    (1, 'Control word', 0, NULL, 24640, 'Hex', 6, 1, 1),
-    (2, 'Target speed', 1, NULL, 24831, 'Int16', 6, 1, 1),
-    (3, 'Status word', 2, NULL, 24641, 'Hex', 6, 0, 1),
-    (4, 'Actual speed', 3, NULL, 24684, 'Int16', 6, 0, 1);
+    (1, 'Control word', 0, NULL, 24640, 'Hex', 0, 1, 1),
+    (2, 'Target speed', 1, NULL, 24831, 'Int16', 0, 1, 1),
+    (3, 'Status word', 2, NULL, 24641, 'Hex', 0, 0, 1),
+    (4, 'Actual speed', 3, NULL, 24684, 'Int16', 0, 0, 1);
 
 CREATE TABLE `DatagramDecoder_10_4_1` (
     `Id` INTEGER PRIMARY KEY, `Name` TEXT NOT NULL, `Address` INTEGER NOT NULL, `Group` INTEGER NOT NULL);

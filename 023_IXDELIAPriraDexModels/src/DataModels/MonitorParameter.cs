@@ -15,7 +15,7 @@ namespace IXDELIA.PriraDex.Models.DataModels
     public class MonitorParameter : IAddressItem
     {
         private long? _int64Value;
-        private bool _isMonitoring;
+        private bool _isMonitoring = true;
         private string _name;
 
         public event PropertyChangedEventHandler PropertyChanged;

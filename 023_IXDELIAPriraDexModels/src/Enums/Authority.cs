@@ -1,33 +1,35 @@
 namespace IXDELIA.PriraDex.Models.Enums
 {
     /// <summary>
-    /// User authority. Common, Advanced and Developer keep the values of the earlier version; the
-    /// other members are the names the pages use. Stored as text and read back with Enum.Parse.
+    /// User authority, ordered: a common user (0) below an advanced user (1) below a
+    /// researcher/manufacturer (2), the values of the earlier version. The servos start Common; the
+    /// password dialog sets AdvancedUser or Researcher. The other members are the names the pages
+    /// use, each one of the three levels. Stored as text and read back with Enum.Parse.
     /// </summary>
     public enum Authority
     {
         Common,
         Advanced,
         Developer,
-        Manufacturer,
-        EquipmentManager,
-        Administrator,
-        Adminstrator,
-        Admin,
-        AdvancedUser,
-        Viewer,
-        ViewOnly,
-        Researcher,
-        Guest,
-        TraceProAuthority,
-        ProAuthority,
-        Author,
-        Operator,
-        Technician,
-        High,
-        General,
-        Engineer,
-        Minimum,
-        广播地址写
+        General = Common,
+        Guest = Common,
+        Operator = Common,
+        Viewer = Common,
+        ViewOnly = Common,
+        Minimum = Common,
+        AdvancedUser = Advanced,
+        Technician = Advanced,
+        ProAuthority = Advanced,
+        EquipmentManager = Advanced,
+        Researcher = Developer,
+        Manufacturer = Developer,
+        High = Developer,
+        Engineer = Developer,
+        Administrator = Developer,
+        Adminstrator = Developer,
+        Admin = Developer,
+        Author = Developer,
+        TraceProAuthority = Developer,
+        广播地址写 = Developer
     }
 }

@@ -2,7 +2,8 @@ namespace IXDELIA.PriraDex.Models.Enums
 {
     /// <summary>
     /// Data type of a register value. The first eight keep the numbering of the earlier version;
-    /// the others are the names the pages use. Stored as text and read back with Enum.Parse.
+    /// FloatPoint and Uint8 are types of their own; the others are the names the pages use for
+    /// them. Stored as text and read back with Enum.Parse.
     /// </summary>
     public enum DataType
     {
@@ -14,20 +15,20 @@ namespace IXDELIA.PriraDex.Models.Enums
         Hex,
         Int64,
         UInt64,
-        Int16,
-        Int16U,
-        UInt16,
-        UInt16Hex,
-        Int32,
-        UInt32,
-        Uint8,
-        Uint16,
-        Uint32,
-        Uint64,
-        UINT,
-        Boolean,
-        HexaDecimal,
         FloatPoint,
-        Unsigned
+        Uint8,
+        Int16U = UnsignedShort,
+        UInt16 = UnsignedShort,
+        Uint16 = UnsignedShort,
+        UINT = UnsignedShort,
+        Unsigned = UnsignedShort,
+        Int16 = Short,
+        UInt32 = UnsignedInt,
+        Uint32 = UnsignedInt,
+        Int32 = Int,
+        Boolean = Binary,
+        HexaDecimal = Hex,
+        UInt16Hex = Hex,
+        Uint64 = UInt64
     }
 }

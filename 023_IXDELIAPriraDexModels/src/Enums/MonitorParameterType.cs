@@ -1,16 +1,16 @@
 namespace IXDELIA.PriraDex.Models.Enums
 {
     /// <summary>
-    /// Data and Io keep the numbering of the earlier version; the others are the names the monitor
-    /// pages use.
+    /// Data (0, a value) and Io (1, a word of switch bits) keep the numbering of the earlier
+    /// version, stored by number; the others are the names the monitor pages use for them.
     /// </summary>
     public enum MonitorParameterType
     {
         Data,
         Io,
-        Channel,
-        Status,
-        数值型参数,
-        开关量参数
+        Status = Data,
+        数值型参数 = Data,
+        Channel = Io,
+        开关量参数 = Io
     }
 }

@@ -1,8 +1,9 @@
 namespace IXDELIA.PriraDex.Models.Enums
 {
     /// <summary>
-    /// How register words are combined into a value. The first four keep the numbering of the
-    /// earlier version; the others are the names the pages use.
+    /// How register words are combined into a value: one word, two words as high * 10000 + low,
+    /// two words and four words low word first. The numbering is the earlier version's, stored by
+    /// number; the others are the names the pages use for them.
     /// </summary>
     public enum RawValueCalculateMethod
     {
@@ -10,15 +11,15 @@ namespace IXDELIA.PriraDex.Models.Enums
         CombineByMultiplyBy10000,
         CombineByShift,
         CombineByShift64,
-        Raw,
-        NoCalculation,
-        U16_8Bit,
-        U32_16Bit,
-        One,
-        Two,
-        Two_II,
-        Four,
-        CombineByGreateThan0xFFFF,
-        CombineByGreateThan0xFFFFFFFF
+        Raw = Common,
+        NoCalculation = Common,
+        U16_8Bit = Common,
+        One = Common,
+        Two_II = CombineByMultiplyBy10000,
+        U32_16Bit = CombineByShift,
+        Two = CombineByShift,
+        CombineByGreateThan0xFFFF = CombineByShift,
+        Four = CombineByShift64,
+        CombineByGreateThan0xFFFFFFFF = CombineByShift64
     }
 }

@@ -21,20 +21,10 @@ namespace IXDELIA.PriraDex.Models.Extensions
                 case DataType.Short:
                 case DataType.UnsignedInt:
                 case DataType.Int:
-                case DataType.Int16:
-                case DataType.Int16U:
-                case DataType.UInt16:
-                case DataType.Uint16:
-                case DataType.Int32:
-                case DataType.UInt32:
-                case DataType.Uint32:
-                case DataType.Unsigned:
                     return 10;
                 case DataType.Binary:
                     return 2;
                 case DataType.Hex:
-                case DataType.HexaDecimal:
-                case DataType.UInt16Hex:
                     return 16;
                 default:
                     Logger.Error("DataType {0} is out of range.", dataType);
@@ -50,7 +40,7 @@ namespace IXDELIA.PriraDex.Models.Extensions
         public static bool IsSigned(this DataType dataType)
         {
             // Only Short and Int count as signed. Binary and Hex values are treated as unsigned.
-            return dataType == DataType.Short || dataType == DataType.Int || dataType == DataType.Int16 || dataType == DataType.Int32;
+            return dataType == DataType.Short || dataType == DataType.Int;
         }
 
         readonly static Logger Logger = LogManager.GetCurrentClassLogger();
