@@ -101,7 +101,9 @@ namespace PriraDex.Tests.Home
             answer = true;
             device.RemoveCurrentServoCommand.Execute(servo);
             Assert.Same(servo, stopped.Single());
-            Assert.Equal(ServoStatus.None, servo.Status);
+            // The status the pane's connect handler drops a drive on (that handler runs on the WPF
+            // dispatcher, so not under Mono).
+            Assert.Equal(ServoStatus.Broken, servo.Status);
         }
     }
 

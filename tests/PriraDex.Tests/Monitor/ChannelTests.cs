@@ -2,15 +2,19 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using IXDELIA.PriraDex.Data.Sqlite.DataService;
 using IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls.OsilloscopeSampleEditor;
 using IXDELIA.PriraDex.Models.DataModels;
 using IXDELIA.PriraDex.Models.Enums;
+using IXDELIA.PriraDex.Models.Extensions;
 using IXDELIA.PriraDex.Monitor.DataModels.Models;
 using IXDELIA.PriraDex.Utility.Interfaces;
 using IXDELIA.PriraDex.Utility.Localization;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
+using PriraDex.Tests.DataSqlite;
 using PriraDex.Tests.Home;
 using PriraDex.Tests.Models;
 using PriraDex.Tests.Utility;
@@ -83,6 +87,9 @@ namespace PriraDex.Tests.Monitor
         [InlineData(DataType.UnsignedInt, RawValueCalculateMethod.Two, SpecifyDataType.Int32U, 2)]
         [InlineData(DataType.FloatPoint, RawValueCalculateMethod.Two, SpecifyDataType.Float, 2)]
         [InlineData(DataType.Int64, RawValueCalculateMethod.Four, SpecifyDataType.Int64, 4)]
+        // As the database stores them, and as the status monitor names them.
+        [InlineData(DataType.Hex, RawValueCalculateMethod.CombineByGreateThan0xFFFF, SpecifyDataType.Int32U, 2)]
+        [InlineData(DataType.Int32, RawValueCalculateMethod.CombineByShift64, SpecifyDataType.Int64, 4)]
         public void ChoosingAParameterInTheGridPicksTheDataTypeOfItsWords(DataType dataType, RawValueCalculateMethod method, SpecifyDataType expected, int words)
         {
             var parameter = AddParameter("ID_36_Name", 0x0E10, dataType, method);
@@ -139,6 +146,34 @@ namespace PriraDex.Tests.Monitor
 
             _channel.SelectedParameter = speed;
             Assert.Equal(new[] { 1d, 2d }, _channel.Series.Points.Select(p => p.Y));
+        }
+    }
+
+    /// <summary>
+    /// The status monitor's rows of the shipped drive (10_4_1), read as its view model reads them.
+    /// The page's view and view model use WPF (filters, dispatcher) and do not load under Mono, so
+    /// the view's filters and the poll loop's type tests are restated on the rows.
+    /// </summary>
+    public class StatusMonitorRowsTests
+    {
+        [Fact]
+        public async Task RowsLoadMonitoredUnderTheTypesTheViewShowsAndThePollLoopDecodes()
+        {
+            TestDatabase.EnsureMade();
+            var rows = await DataService.GetItemsAsync<MonitorParameter>("10_4_1");
+            rows.Sort();
+            rows.LinkParentAndChildren();
+
+            // StatusMonitor.xaml.cs: monitored value rows, and switch bits of a monitored word.
+            var values = rows.Where(r => r.Type == MonitorParameterType.数值型参数 && r.SubNo == null && r.IsMonitoring).ToList();
+            var bits = rows.Where(r => r.Type == MonitorParameterType.开关量参数 && r.SubNo != null && ((MonitorParameter)r.Parent).IsMonitoring).ToList();
+            Assert.Contains(values, r => r.PrimaryNo == 0);
+            Assert.Contains(bits, r => r.PrimaryNo == 5 && r.SubNo == 0);
+
+            // The poll loop reads a value row as Status of one word, a switch word as Channel.
+            Assert.All(values, r => Assert.Equal(MonitorParameterType.Status, r.Type));
+            Assert.Contains(values, r => r.CalculateMethod == RawValueCalculateMethod.NoCalculation);
+            Assert.All(bits, r => Assert.Equal(MonitorParameterType.Channel, ((MonitorParameter)r.Parent).Type));
         }
     }
 }
