@@ -217,11 +217,11 @@ INSERT INTO `Oscilloscope_10_4_1` VALUES
     (36, 'Oscilloscope_10_ID_36_Name', 4, NULL, 3856, 0, 'Int16', 'Common', NULL, 0, NULL),
     (23, 'Oscilloscope_10_ID_23_Name', 5, NULL, 3857, 0, 'Int16', 'Common', NULL, 0, NULL),
     (4, 'Oscilloscope_10_ID_4_Name', 6, NULL, 3859, 0, 'Int16', 'Common', NULL, 0, NULL),
-    (5, 'Oscilloscope_10_ID_5_Name', 7, NULL, 3862, 0, 'Int', 'Common', 'h', 0, NULL),
+    (5, 'Oscilloscope_10_ID_5_Name', 7, NULL, 3862, 2, 'Int', 'Common', 'h', 0, NULL),
     (18, 'Oscilloscope_10_ID_18_Name', 8, NULL, 3872, 0, 'Int16', 'Common', NULL, 0, NULL),
     (46, 'Oscilloscope_10_ID_46_Name', 9, NULL, 3887, 0, 'Int16', 'Common', NULL, 0, NULL),
-    (8, 'Oscilloscope_10_ID_8_Name', 10, NULL, 3890, 0, 'Int', 'Common', NULL, 0, NULL),
-    (11, 'Oscilloscope_10_ID_11_Name', 11, NULL, 3894, 0, 'Int', 'Common', NULL, 0, NULL);
+    (8, 'Oscilloscope_10_ID_8_Name', 10, NULL, 3890, 2, 'Int', 'Common', NULL, 0, NULL),
+    (11, 'Oscilloscope_10_ID_11_Name', 11, NULL, 3894, 2, 'Int', 'Common', NULL, 0, NULL);
 
 CREATE TABLE `BlackBoxOscilloscope_10_4_1` (
     `Id` INTEGER PRIMARY KEY, `Name` TEXT NOT NULL, `PrimaryNo` INTEGER NOT NULL, `SubNo` INTEGER,
@@ -235,7 +235,7 @@ INSERT INTO `BlackBoxOscilloscope_10_4_1` VALUES
     (23, 'Oscilloscope_10_ID_23_Name', 11, NULL, 3857, 0, 'Int16', 'Common', NULL, 0),
     (3, 'Oscilloscope_10_ID_3_Name', 12, NULL, 3858, 0, 'Int16', 'Common', NULL, 0),
     (4, 'Oscilloscope_10_ID_4_Name', 13, NULL, 3859, 0, 'Int16', 'Common', NULL, 0),
-    (5, 'Oscilloscope_10_ID_5_Name', 14, NULL, 3862, 0, 'Int', 'Common', 'h', 0),
+    (5, 'Oscilloscope_10_ID_5_Name', 14, NULL, 3862, 2, 'Int', 'Common', 'h', 0),
     (14, 'Oscilloscope_10_ID_14_Name', 15, NULL, 3868, 0, 'Int16', 'Common', NULL, 0),
     (15, 'Oscilloscope_10_ID_15_Name', 16, NULL, 3869, 0, 'Int16', 'Common', NULL, 0),
     (16, 'Oscilloscope_10_ID_16_Name', 17, NULL, 3870, 0, 'Int16', 'Common', NULL, 0),
@@ -249,8 +249,8 @@ INSERT INTO `BlackBoxOscilloscope_10_4_1` VALUES
     (44, 'Oscilloscope_10_ID_44_Name', 25, NULL, 3885, 0, 'Int16', 'Common', NULL, 0),
     (45, 'Oscilloscope_10_ID_45_Name', 26, NULL, 3886, 0, 'Int16', 'Common', NULL, 0),
     (46, 'Oscilloscope_10_ID_46_Name', 27, NULL, 3887, 0, 'Int16', 'Common', NULL, 0),
-    (8, 'Oscilloscope_10_ID_8_Name', 28, NULL, 3890, 0, 'Int', 'Common', NULL, 0),
-    (11, 'Oscilloscope_10_ID_11_Name', 29, NULL, 3894, 0, 'Int', 'Common', NULL, 0),
+    (8, 'Oscilloscope_10_ID_8_Name', 28, NULL, 3890, 2, 'Int', 'Common', NULL, 0),
+    (11, 'Oscilloscope_10_ID_11_Name', 29, NULL, 3894, 2, 'Int', 'Common', NULL, 0),
     (64, 'Oscilloscope_10_ID_64_Name', 30, NULL, 3898, 0, 'Int16', 'Common', '%', 0),
     (58, 'Oscilloscope_10_ID_58_Name', 31, NULL, 3899, 0, 'Int16', 'Common', 'pulse', 0),
     (48, 'Oscilloscope_10_ID_48_Name', 32, NULL, 3908, 0, 'Int16', 'Common', 'rpm', 0),
