@@ -306,7 +306,6 @@ namespace IXDELIA.PriraDex.Monitor.DataModels.Models
         {
             var parameter = SelectedParameter;
             var signed = parameter.DataType == DataType.Short || parameter.DataType == DataType.Int
-                         || parameter.DataType == DataType.Int16 || parameter.DataType == DataType.Int32
                          || parameter.DataType == DataType.Int64;
             SpecifyDataType type;
             switch (parameter.CalculateMethod)
