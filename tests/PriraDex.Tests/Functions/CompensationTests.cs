@@ -15,16 +15,17 @@ using static PriraDex.Tests.Functions.FunctionsDrive;
 namespace PriraDex.Tests.Functions
 {
     /// <summary>
-    /// The position compensation and error correction pages on a USB drive of model 3_1_1, its
-    /// parameter table made in the program's database: Pn009 (with its digit 1, the compensation
-    /// switch), Pn215 (the unit), Pn1280-1282 (points, start, interval), the compensation points
-    /// from Pn1100 and the ten position and error pairs Pn966-985.
+    /// The position compensation page on a USB drive of model 3_1_1, its parameter table made in
+    /// the program's database: Pn009 (with its digit 1, the compensation switch), Pn215 (the unit),
+    /// Pn1280-1282 (points, start, interval) and the compensation points from Pn1100. The error
+    /// correction page on a drive of the shipped model 10_4_1, its ten position and error pairs
+    /// Pn966-985 from the shipped rows.
     /// </summary>
     [Collection(nameof(ModelsContainer))]
     public class CompensationTests
     {
         private static readonly int[] Numbers =
-            new[] { 215, 1280, 1281, 1282, 1100, 1101, 1102 }.Concat(Enumerable.Range(966, 20)).ToArray();
+            new[] { 215, 1280, 1281, 1282, 1100, 1101, 1102 };
 
         private static void MakeTables()
         {
@@ -109,8 +110,8 @@ CREATE TABLE IF NOT EXISTS PinConfig_3_1_1 (Id INTEGER, Name TEXT, PrimaryNo INT
         [Fact]
         public async Task ErrorCorrectionPutsTheTableIntoItsTenPointsAndWritesThem()
         {
-            MakeTables();
-            var (container, drive, servo) = await ConnectAsync("ED3L-CORR", 3, 1, 1);
+            TestDatabase.EnsureMade();
+            var (container, drive, servo) = await ConnectAsync("ED3L-15APA", 10, 4, 1);
             try
             {
                 SetPn(drive, 966, 7);
@@ -120,18 +121,19 @@ CREATE TABLE IF NOT EXISTS PinConfig_3_1_1 (Id INTEGER, Name TEXT, PrimaryNo INT
                 Assert.Equal(7, page.PnDataSource[0].DPosParameter.Value);
                 Assert.Equal((975, 985), (page.PnDataSource[9].DPosParameter.PrimaryNo, page.PnDataSource[9].FEParameter.PrimaryNo));
 
+                // A laser file's targets from 2.5 mm every 5 mm, in 0.1 um.
                 for (var i = 0; i < 10; i++)
                 {
-                    page.DataSource.Add(new ErrCorrectTableData { Index = i + 1, Position = 100.7 + 50 * i, Corrections = 0.5 * i });
+                    page.DataSource.Add(new ErrCorrectTableData { Index = i + 1, Position = 25000.7 + 50000 * i, Corrections = 0.25 * i });
                 }
                 page.DownLoadCommand.Execute(null);
                 // Positions are cut to whole numbers, corrections scaled by 10000.
-                Assert.Equal((100L, 0L), (page.PnDataSource[0].DPosParameter.Value.Value, page.PnDataSource[0].FEParameter.Value.Value));
-                Assert.Equal((550L, 45000L), (page.PnDataSource[9].DPosParameter.Value.Value, page.PnDataSource[9].FEParameter.Value.Value));
+                Assert.Equal((25000L, 0L), (page.PnDataSource[0].DPosParameter.Value.Value, page.PnDataSource[0].FEParameter.Value.Value));
+                Assert.Equal((475000L, 22500L), (page.PnDataSource[9].DPosParameter.Value.Value, page.PnDataSource[9].FEParameter.Value.Value));
 
                 page.ApplyCommand.Execute(null);
-                await PageContainer.Until(() => Pn(drive, 985) == 45000);
-                Assert.Equal(Enumerable.Range(0, 10).Select(i => (100 + 50 * i, 5000 * i)),
+                await PageContainer.Until(() => Pn(drive, 985) == 22500);
+                Assert.Equal(Enumerable.Range(0, 10).Select(i => (25000 + 50000 * i, 2500 * i)),
                     Enumerable.Range(0, 10).Select(i => (Pn(drive, 966 + i), Pn(drive, 976 + i))));
             }
             finally
