@@ -30,7 +30,7 @@ namespace IXDELIA.PriraDex.Advance.Converters
 
             // The read starts here. Accessing Result below blocks the calling thread until the
             // drive answers.
-            Task<List<int>> result =   GetResultAsync();
+            Task<List<int>> result =   Task.Run(() => GetResultAsync());
             var item = Model.BlackBoxChannelCollection[0];
 
             if (result.Result[0] == 0xF26)
