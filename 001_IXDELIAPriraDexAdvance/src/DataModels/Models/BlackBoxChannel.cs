@@ -165,7 +165,7 @@ namespace IXDELIA.PriraDex.Advance.DataModels.Models
                     _selectedParameter = value;
                     // A parameter with address 0 hides the channel. A channel hidden from the grid
                     // stays hidden.
-                    ShowChannel = _selectedParameter.Address != 0 && Browsable;
+                    ShowChannel = _selectedParameter != null && _selectedParameter.Address != 0 && Browsable;
                     this.UpdateSeriesPoints();
                     UpdatePlotAxisInfomation();
                     // The "OtherSampleParameter" entry keeps the address typed by the user. Every
@@ -202,11 +202,11 @@ namespace IXDELIA.PriraDex.Advance.DataModels.Models
                 {
                     _specifyAddress = value;
                                         
-                    // The lookup is limited to entries on the same axis as the current selection,
-                    // so SelectedParameter must not be null here. An address with no match falls
+                    // The lookup is limited to entries on the same axis as the current selection;
+                    // with no selection nothing matches here. An address with no match falls
                     // back to the "OtherSampleParameter" entry.
                     var param = Parameters.Items
-                        .Where(p => p.AxisIndex == SelectedParameter.AxisIndex)
+                        .Where(p => p.AxisIndex == SelectedParameter?.AxisIndex)
                         .ToList()
                         .FirstOrDefault(p => p.Address == _specifyAddress)
                         ?? Parameters.Items.FirstOrDefault(p => p.Name == "OtherSampleParameter");
