@@ -255,9 +255,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
 
         private void onConnect(ConnectEventArgs obj)
         {
-            // The block also runs when no servo has been selected yet, but the linear-motor checks
-            // below read _servo rather than the connected servo, so they depend on _servo already
-            // being set.
+            // The block also runs when no servo has been selected yet, so the linear-motor checks
+            // below read the connected servo rather than _servo.
             if (obj.ConnectedServo.Equals(_servo) || _servo == null)
             {
                 var seriesId = obj.ConnectedServo.ServoNumber;
@@ -272,12 +271,12 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
 
                 // Only the linear case sets the key here, so a rotary servo keeps whatever key an
                 // earlier selection left. OnSelectedServoChanged sets both cases.
-                if (_servo.IsLinearMotorType())
+                if (obj.ConnectedServo.IsLinearMotorType())
                 {
                     this.LoadInertiaID = "Advance_LoadInertiaID_Liner";
                 }
                 //线机屏蔽未授权用户
-                this.CanUseLinerAdvanced = !_servo.IsLinearMotorType() || (_servo.IsLinearMotorType() && this.Authority == Authority.EquipmentManager);
+                this.CanUseLinerAdvanced = !obj.ConnectedServo.IsLinearMotorType() || (obj.ConnectedServo.IsLinearMotorType() && this.Authority == Authority.EquipmentManager);
             }
         }
 
