@@ -336,7 +336,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                     }
                     await Task.Delay(300);
                     AlarmNo = "None";
-                    // On an exception, busy is left set and AlarmNo keeps its old value.
+                    // On an exception, AlarmNo keeps its old value.
                     BlackBoxClearIsBusy = false;
                 }
                 catch (Exception ex)
@@ -347,6 +347,10 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                         Title = _localizationManager.GetString(TitleKey),
                         Content = _localizationManager.GetString("FailedToResetParameters")
                     });
+                }
+                finally
+                {
+                    BlackBoxClearIsBusy = false;
                 }
             }
         }
@@ -512,12 +516,14 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         private async void BlackBoxParaSetAsync()
         {
             // This guard blocks a second click while the awaits below are still running. It is
-            // reset at 535 on every path that reaches it.
+            // reset in the finally block on every path that reaches it.
             if (_buttonClicked)
             {
                 return;
             }
             _buttonClicked = true;
+            try
+            {
             var confirmation = new Confirmation
             {
                 Title = _localizationManager.GetString(TitleKey),
@@ -560,7 +566,15 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                     BlackBoxParaSet = false;
                 }
             }
-            _buttonClicked =false;
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Failed to set BlackBox parameters.");
+            }
+            finally
+            {
+                _buttonClicked =false;
+            }
         }
         /// <summary>
         /// 读取黑匣子错误码
@@ -914,6 +928,10 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         /// </summary>
         private async void ReadBlackBoxDataAsync()
         {
+            if (Model.IsBusy)
+            {
+                return;
+            }
             //清除电机当前波形，用当前黑匣子参数读新数据替代
             if(Model.HasDataPoint)
             {
@@ -1097,6 +1115,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                                 // pass, so no data is dropped.
                                 if (!_updatingPlot)// 正在更新绘图时，不提取进行数据更新绘图的任务出队列
                                 {
+                                    lock (Model.PlotModel.SyncRoot)
                                     while (queue.Count >= channelCount)
                                     {
                                         foreach (BlackBoxChannel channel in Model.BlackBoxChannelCollection)
@@ -1294,11 +1313,14 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         #region IDestructible
         public override bool OnClosing(IRegion region)
         {
-            // Closing is allowed in both cases. Unsubscribing and unregistering happen only when
+            // Closing is refused only when PreviewClose declines. Unsubscribing and unregistering happen only when
             // the view was enabled.
             if (Enabled)
             {
-                PreviewClose();
+                if (!PreviewClose())
+                {
+                    return false;
+                }
                 _eventAggregator.GetEvent<LocalizedEvent>().Unsubscribe(OnLocalized);
                 _containerProvider.Resolve<OnDisconnectingCompositeCommand>().UnregisterCommand(StopCommand);
                 return true;
@@ -1529,10 +1551,17 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                 }
                 else
                 {
-                    // XML saves do not catch exceptions, unlike the text branch.
-                    Models.Methods.SerializeObjectToXml(data, saveFileDialog.FileName);
-                    _dataHasBeenSaved = true;
-                    Models.Methods.OpenContainingFolder(saveFileDialog.FileName);
+                    // XML save failures are reported the same way as in the text branch.
+                    try
+                    {
+                        Models.Methods.SerializeObjectToXml(data, saveFileDialog.FileName);
+                        _dataHasBeenSaved = true;
+                        Models.Methods.OpenContainingFolder(saveFileDialog.FileName);
+                    }
+                    catch
+                    {
+                        _interactionRequest.Raise(new Notification { Title = _localizationManager.GetString(TitleKey), Content = _localizationManager.GetString("FailedToSaveFile") });
+                    }
                 }
             }
         }
