@@ -608,17 +608,17 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             // The old waveform is erased first, so curves from the previous recording never appear
             // next to the new channel assignments.
             Model.Erase();
-            // These checks compare against the exact literal texts, not against the localized
-            // entries in BlackBoxAreaSelect. When neither text matches, nothing is written to
+            // These checks compare against the localized entries in BlackBoxAreaSelect. When
+            // neither entry matches, nothing is written to
             // 8226, and the period, pre-trigger and channels are still read for whichever
             // recording the drive currently has selected.
-            if (BlackBoxAreaSelected == "读取最新数据")
+            if (BlackBoxAreaSelected == BlackBoxAreaSelect[0])
             {
                 // Writing 1 to 8226 selects the latest recording; 2 selects the history recording.
                 await _servo.WriteAsync(8226u, 1);
             }
 
-            if (BlackBoxAreaSelected == "读取历史数据")
+            if (BlackBoxAreaSelected == BlackBoxAreaSelect[1])
             {
                 await _servo.WriteAsync(8226u, 2);
             }
@@ -1377,11 +1377,21 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                 }
                 else
                 {
-                    // The data-file branch is not inside a try block, so a failure here propagates
-                    // out of this async void method.
-                    Methods.SerializeObjectToXml(linesToSave, dialog.FileName);
-                    _dataHasBeenSaved = true;
-                    Methods.OpenContainingFolder(dialog.FileName);
+                    // A failure in the data-file branch is reported to the user, as for text files.
+                    try
+                    {
+                        Methods.SerializeObjectToXml(linesToSave, dialog.FileName);
+                        _dataHasBeenSaved = true;
+                        Methods.OpenContainingFolder(dialog.FileName);
+                    }
+                    catch
+                    {
+                        _interactionRequest.Raise(new Notification
+                        {
+                            Title = _localizationManager.GetString(TitleKey),
+                            Content = _localizationManager.GetString("FailedToSaveFile"),
+                        });
+                    }
                 }
             }
         }
