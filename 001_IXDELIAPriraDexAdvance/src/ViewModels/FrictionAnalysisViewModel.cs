@@ -132,23 +132,30 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                 string filefullname = openFileDialog.FileName;
                 if (filefullname.EndsWith(".esvfa"))
                 {
-                    XmlDocument xml = new XmlDocument();
-                    xml.Load(filefullname);
-                    // ServoName may be absent. The three integer elements must be present and
-                    // parse as int.
-                    FrictionAnalysisModel.ServoName = xml.GetElementsByTagName("ServoName").Item(0)?.InnerText;
-                    FrictionAnalysisModel.SelectedCircleCount = int.Parse(xml.GetElementsByTagName("SelectedCircleCount").Item(0).InnerText);
-                    FrictionAnalysisModel.FrictionCompensationGain = int.Parse(xml.GetElementsByTagName("FrictionCompensationGain").Item(0).InnerText);
-                    FrictionAnalysisModel.FrictionDampingProportion = int.Parse(xml.GetElementsByTagName("FrictionDampingProportion").Item(0).InnerText);
+                    try
+                    {
+                        XmlDocument xml = new XmlDocument();
+                        xml.Load(filefullname);
+                        // ServoName may be absent. The three integer elements must be present and
+                        // parse as int.
+                        FrictionAnalysisModel.ServoName = xml.GetElementsByTagName("ServoName").Item(0)?.InnerText;
+                        FrictionAnalysisModel.SelectedCircleCount = int.Parse(xml.GetElementsByTagName("SelectedCircleCount").Item(0).InnerText);
+                        FrictionAnalysisModel.FrictionCompensationGain = int.Parse(xml.GetElementsByTagName("FrictionCompensationGain").Item(0).InnerText);
+                        FrictionAnalysisModel.FrictionDampingProportion = int.Parse(xml.GetElementsByTagName("FrictionDampingProportion").Item(0).InnerText);
 
-                    // X and Y values are paired by position in document order.
-                    List<double> xdataList = (from XmlNode node
-                                              in xml.GetElementsByTagName("X")
-                                              select double.Parse(node.InnerText)).ToList();
-                    List<double> ydataList = (from XmlNode node
-                                              in xml.GetElementsByTagName("Y")
-                                              select double.Parse(node.InnerText)).ToList();
-                    PlotSampleOfflineData(xdataList, ydataList);
+                        // X and Y values are paired by position in document order.
+                        List<double> xdataList = (from XmlNode node
+                                                  in xml.GetElementsByTagName("X")
+                                                  select double.Parse(node.InnerText)).ToList();
+                        List<double> ydataList = (from XmlNode node
+                                                  in xml.GetElementsByTagName("Y")
+                                                  select double.Parse(node.InnerText)).ToList();
+                        PlotSampleOfflineData(xdataList, ydataList);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.Error(ex, "Failed to open esvfa data.");
+                    }
                 }
             }
         }
@@ -555,15 +562,22 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             }
             if (IsServoON)
             {
-                if (!_servo.SupportMultiAxies)
+                try
                 {
-                    await _servo.WriteAsync(CommandKey.CONTROLWORD, 3);
+                    if (!_servo.SupportMultiAxies)
+                    {
+                        await _servo.WriteAsync(CommandKey.CONTROLWORD, 3);
+                    }
+                    else
+                    {
+                        await _servo.MultiAxisProvider.WriteAsync(CommandKey.CONTROLWORD, 3, CurAxis);
+                    }
+                    IsServoON = false;
                 }
-                else
+                catch (Exception ex)
                 {
-                    await _servo.MultiAxisProvider.WriteAsync(CommandKey.CONTROLWORD, 3, CurAxis);
+                    _logger.Error(ex, "Failed to servo off.");
                 }
-                IsServoON = false;
             }
             if (IsServoRun)
             {
@@ -892,10 +906,11 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             // array. An empty selection passes a length of 0.
             FrictionMeasure(xdata, ydata, list.Count, frictionCompensationGain);
 
-            // Both fitted values must fall inside their parameter limits before the model is
-            // updated. Otherwise the model keeps its previous values.
-            if (frictionCompensationGain[0] >= Pn130.MinValue && frictionCompensationGain[0] <= Pn130.MaxValue
-                && frictionCompensationGain[1] >= Pn132.MinValue && frictionCompensationGain[1] <= Pn132.MaxValue)
+            // When the parameters are loaded, both fitted values must fall inside their limits
+            // before the model is updated. Otherwise the model keeps its previous values.
+            if (Pn130 == null || Pn132 == null
+                || (frictionCompensationGain[0] >= Pn130.MinValue && frictionCompensationGain[0] <= Pn130.MaxValue
+                && frictionCompensationGain[1] >= Pn132.MinValue && frictionCompensationGain[1] <= Pn132.MaxValue))
             {
                 // Detaching the handler stops each of the two property sets below from redrawing
                 // the line. PlotRegression then runs once with both new values. Removing before
@@ -1089,7 +1104,6 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             catch (Exception ex)
             {
                 _logger.Error(ex, "Failed to create connection.");
-                throw ex;
             }
         }
 
