@@ -84,13 +84,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             {
                 SetProperty(ref _selectedMotor, value);
 
-                foreach (var servoMotor in _servo.Motors)
-                {
-                    SelectedToggleOnOff();
-                    ServoOn = false;
-                }
-
-                OnLoadedCommand_OnExecute();
+                ServoOn = false;
+                SelectedToggleOnOff();
             }
 
             get { return _selectedMotor; }
@@ -102,6 +97,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             {
                 await _servo.MultiAxisProvider.WriteAsync(4140u, 3, servoMotor.AxisInfo);
             }
+
+            OnLoadedCommand_OnExecute();
         }
 
         public DelegateCommand<bool?> ServoOnOffCommand { get; }
@@ -406,7 +403,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
 
         private bool CanSave()
         {
-            return Finished && Pn106.Value != null;
+            return Finished && Pn106?.Value != null;
         }
 
         private void Save()
@@ -525,6 +522,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                             var value = await _servo.ReadAsync(0x0F05);
                             ServoOn = (value >> 4) % 2 == 1;
 
+                            DetachParameterHandlers();
+
                             // Linear motors use Pn141 and Pn142 in place of Pn172. Their edits are
                             // written to the drive as soon as they change.
                             if (!_servo.IsLinearMotorType())
@@ -567,6 +566,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                             var value = await _servo.MultiAxisProvider.ReadAsync(0x0F05, axis);
                             ServoOn = (value >> 4) % 2 == 1;
 
+                            DetachParameterHandlers();
+
                             if (!_servo.IsLinearMotorType())
                             {
                                 Pn172 = _servo.Parameters.Where(s => s.AxisNo == axis.AxisNumber).First(p => p.PrimaryNo == 172);
@@ -605,7 +606,14 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         {
             if (sender is Parameter p && e.PropertyName == "Value")
             {
-                await _servo.Download(p.PrimaryNo, (int)p.Value.Value);
+                if (!_servo.SupportMultiAxies)
+                {
+                    await _servo.Download(p.PrimaryNo, (int)p.Value.Value);
+                }
+                else
+                {
+                    await _servo.MultiAxisProvider.Download(p.PrimaryNo, (int)p.Value.Value, GetSelectedAxis());
+                }
             }
         }
 
@@ -660,6 +668,14 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         {
             _containerProvider.Resolve<OnDisconnectingCompositeCommand>().UnregisterCommand(StopCommand);
             _eventAggregator.GetEvent<ConnectEvent>().Unsubscribe(OnConnect);
+            DetachParameterHandlers();
+        }
+
+        private void DetachParameterHandlers()
+        {
+            if (Pn172 != null) Pn172.PropertyChanged -= OnParametersPropertyChanged;
+            if (Pn141 != null) Pn141.PropertyChanged -= Pn141_PropertyChanged;
+            if (Pn142 != null) Pn142.PropertyChanged -= Pn141_PropertyChanged;
         }
 
         /// <summary>
