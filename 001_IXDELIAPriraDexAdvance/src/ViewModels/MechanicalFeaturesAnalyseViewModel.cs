@@ -394,12 +394,12 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                 {
                     if (_servo.SupportMultiAxies)
                     {
-                        _servo.MultiAxisProvider.WriteAsync(OffsetAddress(_servo.ServoConfig.OldServoCommands.Oscilloscope_StartOrStopCommand.Address), 0, CurAxis);
+                        _servo.MultiAxisProvider.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_StartOrStopCommand.Address, 0, CurAxis);
                         _servo.MultiAxisProvider.WriteAsync(OffsetAddress(_servo.ServoConfig.OldServoCommands.MechanicalFeatures_ServoOnOrOffConfigCommand.Address), 0, CurAxis);
                     }
                     else
                     {
-                        _servo.WriteAsync(OffsetAddress(_servo.ServoConfig.OldServoCommands.Oscilloscope_StartOrStopCommand.Address), 0);
+                        _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_StartOrStopCommand.Address, 0);
                         _servo.WriteAsync(OffsetAddress(_servo.ServoConfig.OldServoCommands.MechanicalFeatures_ServoOnOrOffConfigCommand.Address), 0);
                     }
                     _cts?.Cancel();
@@ -591,6 +591,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         /// <param name="smoothValue"></param>
         private async void MechanicalFeatureAlgorithm(int[] input1, int[] input2, int smoothValue)
         {
+            try
+            {
             // Callers get control back at the first await here that does not complete at once.
             // Code they run after the call, such as Model.Stop() or SmoothOperation = false, can
             // therefore run before the plot is redrawn. This method ends with its own
@@ -643,6 +645,12 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             // set.
             DataConvertToDraw();
             Model.Stop();//Erase mask
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Mechanical feature analysis failed.");
+                Model.Stop();
+            }
         }
 
         /// <summary>
