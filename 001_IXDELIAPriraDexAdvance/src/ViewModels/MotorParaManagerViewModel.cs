@@ -229,6 +229,11 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         /// </summary>
         private async void ResetShowableParamters()
         {
+            await ResetShowableParamtersAsync();
+        }
+
+        private async Task ResetShowableParamtersAsync()
+        {
             try
             {
                 // 初始化电机参数列表
@@ -295,9 +300,17 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         private async void ReadFromServo()
         {
             // 重置可显示的参数项
-            ResetShowableParamters();
+            await ResetShowableParamtersAsync();
 
-            await _servo.WriteAsync(0x002e, 2008);
+            try
+            {
+                await _servo.WriteAsync(0x002e, 2008);
+            }
+            catch (Exception exp)
+            {
+                _logger.Error(exp, "Failed to prepare reading motor parameters.");
+                return;
+            }
 
             foreach (var parameter in MotorParameters)
             {
@@ -391,9 +404,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             }
 
             MotorParameters = new ObservableCollection<Parameter>();
-            // Matching uses Contains on the full file name, so a name that is part of another
-            // file's name can pick up the first file listed instead.
-            var targetFile = _targetFiles.FirstOrDefault(t => t.Name.Contains(fileName));
+            // Matching compares the file name without its extension to the selected name.
+            var targetFile = _targetFiles.FirstOrDefault(t => Path.GetFileNameWithoutExtension(t.Name).Equals(fileName));
 
             if (targetFile != null)
             {
