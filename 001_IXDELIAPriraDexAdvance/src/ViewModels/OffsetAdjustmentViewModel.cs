@@ -145,7 +145,18 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
 
             // Status word 3841 is read with bits 11..14 taken as a 4-bit field; a field value of 3
             // is treated as servo on and refuses the adjustment.
-            if ((await _servo.ReadAsync(3841u) >> 11 & 15) == 3)
+            bool servoOn;
+            try
+            {
+                servoOn = (await _servo.ReadAsync(3841u) >> 11 & 15) == 3;
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, "Failed to read device status before adjusting reference offset.");
+                _adjustEnable = true;
+                return false;
+            }
+            if (servoOn)
             {
                 _interactionRequest.Raise(new Notification
                 {
