@@ -59,9 +59,9 @@ namespace IXDELIA.PriraDex.Alarms.ViewModels
 
         private async void PopupAlarm(AlarmEventArgs args)
         {
-            var servo = _containerProvider.Resolve<ServoProvider>().GetCurrentServo();
-            // Notices are suppressed only when the current servo has an explicit false entry; the
-            // check uses the current servo, not the one in args.
+            var servo = args.Servo;
+            // Notices are suppressed only when the servo in args has an explicit false entry; the
+            // check uses the servo that raised the alarm, not the currently selected one.
             if (servo == null || _allowShowAlarmTipRecord.ContainsKey(servo.Name) && !_allowShowAlarmTipRecord[servo.Name]) return;
             if (!servo.SupportMultiAxies)
             {
