@@ -307,6 +307,7 @@ namespace IXDELIA.PriraDex.Business.Device.ViewModels
                             catch (Exception e)
                             {
                                 Logger.Error(e, "Cannot read driver and motor name.");
+                                Adapter.Close();
                                 MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.CannotConnectToServoTip, Resources.CommunicationSetting);
                                 Model.IsConnecting = false;
                                 return;
