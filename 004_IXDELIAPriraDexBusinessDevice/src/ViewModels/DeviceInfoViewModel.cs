@@ -97,6 +97,7 @@ namespace IXDELIA.PriraDex.Business.Device.ViewModels
             CurrentDevice.Motors = new List<Motor>();
             CurrentDevice.ServoStatus = ServoStatus.Detached;
             Model.ServoStatus = ServoStatus.Detached;
+            Model.IsConnected = false;
             Events.ServoDisConnected(this);
 
             // Only IOException is caught here; any other exception from Close propagates to the
