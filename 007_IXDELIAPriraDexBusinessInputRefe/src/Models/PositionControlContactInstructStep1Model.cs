@@ -15,6 +15,8 @@ namespace IXDELIA.PriraDex.Business.InputReference.Models
     internal class PositionControlContactInstructStep1Model : ModelBase
     {
         private ObservableCollection<Parameter> _parameters;
+        private readonly ObservableCollection<Parameter> _parametersPart1 = new ObservableCollection<Parameter>();
+        private readonly ObservableCollection<Parameter> _parametersPart2 = new ObservableCollection<Parameter>();
 
 	    public PositionControlContactInstructStep1Model()
         {
@@ -29,10 +31,7 @@ namespace IXDELIA.PriraDex.Business.InputReference.Models
         {
             get
             {
-                ObservableCollection<Parameter> parameters = new ObservableCollection<Parameter>();
-                _parameters.ForEach(p => { if (p.PrimaryNo % 2 == 0) { parameters.Add(p); } });
-                parameters.Sort();
-                return parameters;
+                return _parametersPart1;
             }
             
         }
@@ -41,11 +40,17 @@ namespace IXDELIA.PriraDex.Business.InputReference.Models
         {
             get
             {
-                ObservableCollection<Parameter> parameters = new ObservableCollection<Parameter>();
-                _parameters.ForEach(p => { if (p.PrimaryNo % 2 != 0) { parameters.Add(p); } });
-                parameters.Sort();
-                return parameters;
+                return _parametersPart2;
             }
+        }
+
+        private static void FillColumn(ObservableCollection<Parameter> target, ObservableCollection<Parameter> source, bool even)
+        {
+            ObservableCollection<Parameter> sorted = new ObservableCollection<Parameter>();
+            source.ForEach(p => { if ((p.PrimaryNo % 2 == 0) == even) { sorted.Add(p); } });
+            sorted.Sort();
+            target.Clear();
+            sorted.ForEach(p => target.Add(p));
         }
 
         public string PositionControlContactInstructStep1DescriptionHelper
@@ -71,6 +76,8 @@ namespace IXDELIA.PriraDex.Business.InputReference.Models
                     _parameters.Add(p);
                 }
             });
+            FillColumn(_parametersPart1, _parameters, true);
+            FillColumn(_parametersPart2, _parameters, false);
         }
 
 
