@@ -91,7 +91,7 @@ namespace IXDELIA.PriraDex.Business.InputReference.ViewModels
                 // number changes.
                 if (CurrentDevice.ServoNumber.ToString() != _servoNumber)
                 {
-                    ExtractControlModeItems();
+                    await ExtractControlModeItems();
                     _servoNumber = CurrentDevice.ServoNumber.ToString();
                 }
 
@@ -132,7 +132,7 @@ namespace IXDELIA.PriraDex.Business.InputReference.ViewModels
             return true;
         }
 
-        private async void ExtractControlModeItems()
+        private async System.Threading.Tasks.Task ExtractControlModeItems()
         {
             // Selects the parameter with PrimaryNo 5 and SubNo 1 for the current servo number; its
             // description lists the control-mode options.
