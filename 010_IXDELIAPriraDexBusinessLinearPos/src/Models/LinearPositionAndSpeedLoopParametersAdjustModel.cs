@@ -65,7 +65,7 @@ namespace IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.M
         /// <summary>
         /// The token is shared by the range-polling task and its delay.
         /// </summary>
-        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private CancellationTokenSource _cts = new CancellationTokenSource();
 
         private string _busyHeader;
         private bool _isBusy;
@@ -888,7 +888,7 @@ namespace IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.M
             PlotModel = plotModel;
             LeftSampleType = (int) Enumerations.SampleType.Velocity;
             RightSampleType = (int) Enumerations.SampleType.Position;
-            // Every call to Reset starts another polling task on the same token.
+            // Every call to Reset stops the previous polling task and starts a new one.
             StartMonitorXyRange();
         }
 
@@ -1305,15 +1305,19 @@ namespace IXDELIA.PriraDex.Business.LinearPositionAndSpeedLoopParametersAdjust.M
         {
             // The loop has no exit of its own. It ends only when _cts is cancelled, which makes
             // Task.Delay throw.
+            _cts.Cancel();
+            _cts.Dispose();
+            _cts = new CancellationTokenSource();
+            var token = _cts.Token;
             Task.Run(async () =>
             {
                 while (true)
                 {
                     RefreshXyRangeProperties();
-                    await Task.Delay(TimeSpan.FromMilliseconds(100), _cts.Token);
+                    await Task.Delay(TimeSpan.FromMilliseconds(100), token);
                 }
                 // ReSharper disable once FunctionNeverReturns
-            }, _cts.Token);
+            }, token);
         }
 
         /// <summary>
