@@ -259,7 +259,7 @@ namespace IXDELIA.PriraDex.Business.MainWindow.ViewModels
                 // several match, the last one is removed.
                 for (int i = 0; i < Model.Panels.Count; ++i)
                 {
-                    if (Model.Panels[i].Content.GetType() == e.ViewType && Model.Panels[i].Motor == e.Motor && Model.Panels[i].HashCode == e.HashCode)
+                    if (Model.Panels[i].Content?.GetType() == e.ViewType && Model.Panels[i].Motor == e.Motor && Model.Panels[i].HashCode == e.HashCode)
                     {
                         index = i;
                     }
@@ -269,14 +269,20 @@ namespace IXDELIA.PriraDex.Business.MainWindow.ViewModels
 
                     // The panel's view model is disposed before the panel is removed, so it can
                     // release its resources before the view is detached.
-                    if (Model.Panels[index].Content is UserControl vm)
+                    try
                     {
-                        if (vm.DataContext is IPanel panel)
+                        if (Model.Panels[index].Content is UserControl vm)
                         {
-                            panel?.Dispose();
+                            if (vm.DataContext is IPanel panel)
+                            {
+                                panel?.Dispose();
+                            }
                         }
                     }
-                    Model.Panels.RemoveAt(index);
+                    finally
+                    {
+                        Model.Panels.RemoveAt(index);
+                    }
 
                     // A full collection is forced after each close so the memory held by the
                     // closed panel is released at once; with many panels open, closing all of them
