@@ -313,10 +313,13 @@ namespace IXDELIA.PriraDex.Business.ManualParametersTuning.ViewModels
                         Resources.ManualTuning);
                 switch (saveData)
                 {
-                    // Yes saves and No discards, and both erase the chart and allow closing.
-                    // Cancel keeps the window open.
+                    // No discards, erases the chart and allows closing. Yes does the same only
+                    // after the save succeeds; otherwise, like Cancel, it keeps the window open.
                     case true:
-                        SaveData();
+                        if (!SaveData())
+                        {
+                            return false;
+                        }
                         Model.Erase();
                         return success;
                     case false:
@@ -632,7 +635,7 @@ namespace IXDELIA.PriraDex.Business.ManualParametersTuning.ViewModels
             }
         }
 
-        private void SaveData()
+        private bool SaveData()
         {
             // Saved properties are the browsable ones of three categories, in a fixed order: test
             // command wave, test parameters, then servo parameters. Other categories are not
@@ -821,17 +824,18 @@ namespace IXDELIA.PriraDex.Business.ManualParametersTuning.ViewModels
                                 // follow the user's locale. They are padded to 10 characters for
                                 // aligned columns.
                                 streamWriter.Write(
-                                    $@"{allDataPoints[j][i].ToString(CultureInfo.InvariantCulture).PadRight(10, ' ')}");
+                                    $@"{(i < allDataPoints[j].Count ? allDataPoints[j][i].ToString(CultureInfo.InvariantCulture) : string.Empty).PadRight(10, ' ')}");
                             }
 
                             streamWriter.Write("\r\n");
                         }
 
                         streamWriter.Flush();
+                        return true;
                     }
-                    catch
+                    catch (Exception exception)
                     {
-                        // ignored
+                        Logger.Error(exception, "Failed to save data as text.");
                     }
                 }
                 else
@@ -840,8 +844,11 @@ namespace IXDELIA.PriraDex.Business.ManualParametersTuning.ViewModels
                     Methods.SerializeObjectToXml(savedLinesData, saveFileDialog.FileName);
                     _dataHasBeenSaved = true;
                     Methods.OpenContainingFolder(saveFileDialog.FileName);
+                    return true;
                 }
             }
+
+            return false;
         }
 
         private void SaveDataCommand_OnExecute(object e)
