@@ -162,13 +162,14 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
 
         /// <summary>
         /// Runs the full rebuild only on a series change. OnRender records the new series, so
-        /// repeated connect events for the same series do nothing. Each rebuild adds the property
-        /// handler again.
+        /// repeated connect events for the same series do nothing. Each rebuild attaches the
+        /// property handler once.
         /// </summary>
         public void OnLoaded(Motor motor = null)
         {
             if (_currentServoSeries != CurrentDevice.ServoNumber.Series)
             {
+                Model.PropertyChanged -= OnIsFastStart_PropertyChanged;
                 Model.PropertyChanged += OnIsFastStart_PropertyChanged;
                 OnRender();
             }
@@ -184,9 +185,13 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             // The address table is taken once per render. Every later read and write uses it, so
             // this must run before any start.
             _servoCommands = CurrentDevice.ServoConfiguration.ServoAddresses;
+            Events.ServoConnectedEvent -= Global_ServoConnectedEvent;
             Events.ServoConnectedEvent += Global_ServoConnectedEvent;
+            Events.CreateOfflineSeriesEvent -= Events_CreateOfflineSeriesEvent;
             Events.CreateOfflineSeriesEvent += Events_CreateOfflineSeriesEvent;
+            Events.ServoDisConnectedEvent -= Global_ServoDisConnectedEvent;
             Events.ServoDisConnectedEvent += Global_ServoDisConnectedEvent;
+            Events.UserAuthorityChangedEvent -= Global_UserAuthorityChangedEvent;
             Events.UserAuthorityChangedEvent += Global_UserAuthorityChangedEvent;
             Model.Reset();
             await InitializeSampleParametersAsync();
@@ -219,12 +224,13 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
                     var temp = result.Value;
                     if (temp)
                     {
-                        // temp is already true here, so this always matches defaultResult. The
-                        // data is saved, even if the user cancels the file dialog, and then
-                        // erased.
+                        // temp is already true here, so this always matches defaultResult. If the
+                        // user cancels the file dialog, the panel stays open and the data is kept.
                         if (temp.Equals(defaultResult))
                         {
                             SaveData();
+                            if (!_dataHasBeenSaved)
+                                return false;
                             Model.Erase();
                             return true;
                         }
@@ -595,9 +601,11 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
                         case SpecifyDataType.Float32:
                             // Example: a threshold of 70000 gives high 1 and low 4464. The low
                             // word goes to the first register and the high word to the second. A
-                            // negative or fractional threshold goes through the uint cast first.
-                            var high = ((uint) threshold).GetHigh16Bit();
-                            var low = ((uint) threshold).GetLow16Bit();
+                            // negative threshold is written in two's complement; a fraction is
+                            // truncated.
+                            var raw32 = unchecked((uint) (long) threshold);
+                            var high = raw32.GetHigh16Bit();
+                            var low = raw32.GetLow16Bit();
                             await Adapter.WriteAsync(_servoCommands.Oscilloscope_TriggerThresholdLowOrderCommand.Address, low);
                             await Adapter.WriteAsync(_servoCommands.Oscilloscope_TriggerThresholdLowOrder2Command.Address,
                                 high);
@@ -607,10 +615,11 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
                         case SpecifyDataType.Float64:
                             // A 64-bit value is spread over four registers, from the lowest 16
                             // bits to the highest.
-                            var high2 = ((ulong) threshold).GetHigh32Bit2();
-                            var high1 = ((ulong) threshold).GetHigh32Bit1();
-                            var low2 = ((ulong) threshold).GetLow32Bit2();
-                            var low1 = ((ulong) threshold).GetLow32Bit1();
+                            var raw64 = threshold < 0 ? unchecked((ulong) (long) threshold) : (ulong) threshold;
+                            var high2 = raw64.GetHigh32Bit2();
+                            var high1 = raw64.GetHigh32Bit1();
+                            var low2 = raw64.GetLow32Bit2();
+                            var low1 = raw64.GetLow32Bit1();
                             await Adapter.WriteAsync(_servoCommands.Oscilloscope_TriggerThresholdLowOrderCommand.Address, low1);
                             await Adapter.WriteAsync(_servoCommands.Oscilloscope_TriggerThresholdLowOrder2Command.Address, low2);
                             await Adapter.WriteAsync(_servoCommands.Oscilloscope_TriggerThresholdHighOrderCommand.Address,
@@ -634,8 +643,9 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             {
                 // Drives without 8-channel sampling always take a 32-bit threshold, split into a
                 // low register and a high register.
-                var high = ((uint) threshold).GetHigh16Bit();
-                var low = ((uint) threshold).GetLow16Bit();
+                var rawValue = unchecked((uint) (long) threshold);
+                var high = rawValue.GetHigh16Bit();
+                var low = rawValue.GetLow16Bit();
                 try
                 {
                     await Adapter.WriteAsync(_servoCommands.Oscilloscope_TriggerThresholdLowOrderCommand.Address, low);
@@ -831,7 +841,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
                                 // Decodes one interleaved row per pass, taking each active
                                 // channel's words in channel order. Words left over stay queued
                                 // until the next block brings the rest.
-                                while (queue.Count >= Model.ChannelCollection.Count)
+                                while (queue.Count >= tempCount)
                                 {
                                     foreach (var channel in Model.ChannelCollection)
                                         if (channel.Browsable && channel.IsValid)
