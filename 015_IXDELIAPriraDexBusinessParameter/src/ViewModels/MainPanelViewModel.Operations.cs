@@ -452,9 +452,8 @@ namespace IXDELIA.PriraDex.Business.ParametersEditor.ViewModels
                             {
                                 if (pc.Keys.Contains(foundParameter.Address))
                                 {
-                                    // The cache gets the neighbor's old Value before it is
-                                    // replaced on the next line.
-                                    pc[foundParameter.Address] = foundParameter.Value;
+                                    // The cache gets the value just written to the neighbor.
+                                    pc[foundParameter.Address] = neighbor.Value;
                                 }
                             });
 
@@ -906,35 +905,45 @@ namespace IXDELIA.PriraDex.Business.ParametersEditor.ViewModels
             ReportProgress(0);
 
             var confictParameters = new List<ConflictRangeParameterDescription>();
-            for (int i = 0; i < Model.Parameters.Count; i++)
+            try
             {
-                ReportProgress((double) i / Model.Parameters.Count);
-
-                var p = Model.Parameters[i];
-                if (!p.SubNo.HasValue)
+                for (int i = 0; i < Model.Parameters.Count; i++)
                 {
-                    if (Instances.CurrentDevice.ServoStatus == ServoStatus.Online)
+                    ReportProgress((double) i / Model.Parameters.Count);
+
+                    var p = Model.Parameters[i];
+                    if (!p.SubNo.HasValue)
                     {
-                        // Request, minimum and maximum are read one after another; the drive
-                        // answers the range for the address just requested.
-                        await Instances.Adapter.WriteAsync(Instances.CurrentDevice.ServoConfiguration.ServoAddresses.Parameter_RequestToReadRangeCommand,p.Address,Model.Motor.AxisNumber);
-                        var servoMinimum = await Instances.Adapter.ReadAsync(Instances.CurrentDevice.ServoConfiguration.ServoAddresses.Parameter_ReadMinimumCommand, Model.Motor.AxisNumber);
-                        var servoMaximum = await Instances.Adapter.ReadAsync(Instances.CurrentDevice.ServoConfiguration.ServoAddresses.Parameter_ReadMaximumCommand, Model.Motor.AxisNumber);
-
-                        if (p.DataType == DataType.Int16)
+                        if (Instances.CurrentDevice.ServoStatus == ServoStatus.Online)
                         {
-                            // For Int16 parameters the 32-bit words are cast to short to restore
-                            // the sign, for example 0xFFFF becomes -1.
-                            servoMinimum = (short) servoMinimum;
-                            servoMaximum = (short) servoMaximum;
-                        }
+                            // Request, minimum and maximum are read one after another; the drive
+                            // answers the range for the address just requested.
+                            await Instances.Adapter.WriteAsync(Instances.CurrentDevice.ServoConfiguration.ServoAddresses.Parameter_RequestToReadRangeCommand,p.Address,Model.Motor.AxisNumber);
+                            var servoMinimum = await Instances.Adapter.ReadAsync(Instances.CurrentDevice.ServoConfiguration.ServoAddresses.Parameter_ReadMinimumCommand, Model.Motor.AxisNumber);
+                            var servoMaximum = await Instances.Adapter.ReadAsync(Instances.CurrentDevice.ServoConfiguration.ServoAddresses.Parameter_ReadMaximumCommand, Model.Motor.AxisNumber);
 
-                        if (servoMinimum != p.MinValue || servoMaximum != p.MaxValue)
-                        {
-                            confictParameters.Add(new ConflictRangeParameterDescription(p,servoMinimum,servoMaximum));
+                            if (p.DataType == DataType.Int16)
+                            {
+                                // For Int16 parameters the 32-bit words are cast to short to restore
+                                // the sign, for example 0xFFFF becomes -1.
+                                servoMinimum = (short) servoMinimum;
+                                servoMaximum = (short) servoMaximum;
+                            }
+
+                            if (servoMinimum != p.MinValue || servoMaximum != p.MaxValue)
+                            {
+                                confictParameters.Add(new ConflictRangeParameterDescription(p,servoMinimum,servoMaximum));
+                            }
                         }
                     }
                 }
+            }
+            catch (Exception e)
+            {
+                Model.IsBusy = false;
+                Logger.Error(e, "Failed to check parameters range.");
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.FailedToReadParameters, Resources.ParametersEditor);
+                return;
             }
             Model.IsBusy = false;
 
