@@ -37,7 +37,15 @@ namespace IXDELIA.PriraDex.Business.ParametersEditor.ViewModels
         private async void Global_UserAuthorityChangedEvent(object sender, EventArgs e)
         {
             Model.SearchKeyword = null;
-            await LoadParametersFromDatabaseAsync(_currentServoNumber);
+            try
+            {
+                await LoadParametersFromDatabaseAsync(_currentServoNumber);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, $"Failed to open parameters table, the servo number is {_currentServoNumber}.");
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.FailedToLoadDatabase, Resources.ParametersEditor);
+            }
         }
 
         public void OnIsActiveChanged(bool isActive)
@@ -111,11 +119,14 @@ namespace IXDELIA.PriraDex.Business.ParametersEditor.ViewModels
         }
 
         /// <summary>
-        /// Called again on every render and reconnect, each time adding the handlers without
-        /// removing the earlier ones first.
+        /// Called again on every render and reconnect, each time removing the earlier handlers
+        /// before adding them.
         /// </summary>
         public async void OnLoaded(Motor motor=null)
         {
+            Events.ServoConnectedEvent -= Global_ServoConnectedEvent;
+            Events.ServoDisConnectedEvent -= Global_ServoDisConnectedEvent;
+            Events.UserAuthorityChangedEvent -= Global_UserAuthorityChangedEvent;
             Events.ServoConnectedEvent += Global_ServoConnectedEvent;
             Events.ServoDisConnectedEvent += Global_ServoDisConnectedEvent;
             Events.UserAuthorityChangedEvent += Global_UserAuthorityChangedEvent;
