@@ -126,13 +126,16 @@ namespace IXDELIA.PriraDex.Business.Toolkit.UserControls
         }
 
         /// <summary>
-        /// Every key is swallowed on the tunnelling pass, busy or not. So content inside the
-        /// indicator never gets keyboard input, and once Focus() has run, keys such as Tab cannot
-        /// move focus elsewhere.
+        /// Every key is swallowed on the tunnelling pass while busy. So content inside the
+        /// indicator gets no keyboard input while busy, and once Focus() has run, keys such as Tab
+        /// cannot move focus elsewhere until it turns idle.
         /// </summary>
         private void AutoFocusedBusyIndicator_OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = true;
+            if (IsBusy)
+            {
+                e.Handled = true;
+            }
         }
     }
 }
