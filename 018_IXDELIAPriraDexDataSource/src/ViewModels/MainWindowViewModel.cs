@@ -964,7 +964,7 @@ namespace IXDELIA.PriraDex.DataSource.ViewModels
 
             // This ServoNum keeps the text up to "Pn" in the file name, so "...\\ES_Pn.xlsx" gives
             // "ES_" and the expected key becomes "ES_PN100_NAME".
-            string ServoNum = FilePath.Split(new string[] { "Pn" }, StringSplitOptions.None)[0].Split(new char[] { '\\' }).Last();
+            string ServoNum = FilePath.Split(new string[] { "Pn" }, StringSplitOptions.None)[0].Split(new char[] { '\\' }).Last().ToUpper();
 
             // A three-digit Pn is used as written in the name and description keys, with "_sub"
             // added only when a SubNo is present.
