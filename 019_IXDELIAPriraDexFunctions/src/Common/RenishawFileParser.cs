@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using IXDELIA.Controls;
 
 namespace IXDELIA.PriraDex.Functions.Common
@@ -42,7 +43,7 @@ namespace IXDELIA.PriraDex.Functions.Common
                 return;
             }
             List<double> targetData = GetTargets(inputData, fileName, targetNum);
-            if (targetData != null)
+            if (targetData != null && targetData.Count >= 2)
             {
                 // Spacing is taken from the first two targets only. For example, targets 0.5 and
                 // 1.0 scale to 5000 and 10000, giving interval 5000 and start 5000.
@@ -68,6 +69,10 @@ namespace IXDELIA.PriraDex.Functions.Common
             }
 
             int endIndex = fileData.IndexOf("\r\n", SpecialDataIndex);
+            if (endIndex < 0)
+            {
+                return -1;
+            }
             string tmpStr = fileData.Substring(SpecialDataIndex, endIndex - SpecialDataIndex);
             tmpStr = tmpStr.Substring(PatternNumOfTargets.Length);
             int result;
@@ -106,7 +111,7 @@ namespace IXDELIA.PriraDex.Functions.Common
                 {
                     continue;
                 }
-                if (!double.TryParse(d, out temdata))
+                if (!double.TryParse(d, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temdata))
                 {
                     //File content error!!!
                     continue;
@@ -150,7 +155,7 @@ namespace IXDELIA.PriraDex.Functions.Common
                 double temdata;
                 // A line counts only if it has three or more fields and its first field is exactly
                 // "1". The last field is rounded to three places, so 0.01234 becomes -0.012.
-                if (datas.Length >= 3 && datas[0] == "1" && double.TryParse(datas[datas.Length - 1], out temdata))
+                if (datas.Length >= 3 && datas[0] == "1" && double.TryParse(datas[datas.Length - 1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temdata))
                 {
                     //坐标反转,取反
                     temdata = Math.Round(temdata * -1, 3);
