@@ -185,12 +185,13 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
 
                 // The telegram number is read from 0x1700 and mapped by name, so 102 becomes
                 // Group.G102. A number with no matching member makes Enum.Parse throw, and the
-                // catch below drops that silently.
+                // catch below logs it.
                 var poster = await _servo.ReadAsync(0x1700);
                 CurrentPoster = (Group)Enum.Parse(typeof(Group), $"G{poster}");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logger.Error(ex, "Failed to initialize datagram monitor.");
             }
         }
 
