@@ -178,7 +178,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
             if (args.ConnectedServo.Equals(_servo))
             {
                 if (!args.Successful)
-                    _tokenSource.Cancel();
+                    _tokenSource?.Cancel();
                 HideEVersionPara();
             }
         }
@@ -201,18 +201,29 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
 
         private async void Apply()
         {
-            await _servo.WriteAsync(_servo.Address.Device_EncoderType, FirstType);
-            await _servo.WriteAsync(3898u, FirstCircles);
+            if (_servo.SupportMultiAxies && CurAxis.AxisNumber == (uint)1)
+                await _servo.WriteAsync(55u, FirstType);
+            else
+                await _servo.WriteAsync(_servo.Address.Device_EncoderType, FirstType);
+            await WriteAxisAsync(3898u, FirstCircles);
             // Pulse is split into the same low/high word pair at 3899/3900 that UpdateCircles
             // reads back.
-            await _servo.WriteAsync(3899u, (int)Methods.GetLow16Bit((long)Pulse));
-            await _servo.WriteAsync(3900u, (int)Methods.GetHigh16Bit((long)Pulse));
+            await WriteAxisAsync(3899u, (int)Methods.GetLow16Bit((long)Pulse));
+            await WriteAxisAsync(3900u, (int)Methods.GetHigh16Bit((long)Pulse));
 
             await _servo.Download(Pn200.PrimaryNo, (int)Pn200.Value);
             await DownloadPn211S0ValueAsync();
             await _servo.Download(Pn212.PrimaryNo, (int)Pn212.Value);
             await _servo.Download(Pn213.PrimaryNo, (int)Pn213.Value);
             await _servo.Download(Pn214.PrimaryNo, (int)Pn214.Value);
+        }
+
+        private async Task WriteAxisAsync(uint address, int value)
+        {
+            if (!_servo.SupportMultiAxies)
+                await _servo.WriteAsync(address, value);
+            else
+                await _servo.MultiAxisProvider.WriteAsync(address, value, CurAxis);
         }
 
 
@@ -380,6 +391,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
             // The source is disposed after cancel. The next OnNavigatedTo creates a new one before
             // polling starts.
             _tokenSource?.Dispose();
+            _tokenSource = null;
         }
     }
 }
