@@ -96,6 +96,8 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
         {
             foreach (var item in PnDataSource)
             {
+                if (PnDataSource.IndexOf(item) >= DataSource.Count)
+                    break;
                 item.DPosParameter.Value = (long)DataSource[PnDataSource.IndexOf(item)].Position;
 
                 item.FEParameter.Value = (long)(DataSource[PnDataSource.IndexOf(item)].Corrections * 10000);
