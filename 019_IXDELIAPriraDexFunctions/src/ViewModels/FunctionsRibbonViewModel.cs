@@ -107,6 +107,8 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
 
                 // The multi-axis layout replaces the single-axis one only when the drive also has
                 // sub-series 2.
+                SingleProperty = System.Windows.Visibility.Visible;
+                MultiProperty = System.Windows.Visibility.Collapsed;
                 if (newServo.SupportMultiAxies)
                 {
                     if (newServo.ServoNumber.SubSeries == 2)
@@ -115,6 +117,8 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
                         MultiProperty = System.Windows.Visibility.Visible;
                     }
                 }
+                IsPnServo = System.Windows.Visibility.Collapsed;
+                IsLinerServo = System.Windows.Visibility.Collapsed;
                 if (newServo.ServoNumber.Series == ServoSeries.ES210N)
                 {
                     if (newServo.ServoNumber.SubSeries == 4)
