@@ -465,7 +465,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
                         canStartDiagnosis = (await _servo.ReadAsync(0x1334)) == 0;
                     }
 
-                    if (canStartDiagnosis)
+                    if (!canStartDiagnosis)
                     {
                         _interactionRequest.Raise(new Notification
                         {
@@ -589,7 +589,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
                         canStartDiagnosis = (await _servo.MultiAxisProvider.ReadAsync(0x1334, CurAxis)) == 0;
                     }
 
-                    if (canStartDiagnosis)
+                    if (!canStartDiagnosis)
                     {
                         _interactionRequest.Raise(new Notification
                         {
@@ -1188,7 +1188,16 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
             {
                 return;
             }
-            var parameters = await _containerProvider.Resolve<IDataSource<Parameter>>().GetHelper(_servo.ServoNumber.ToString(), _servo);
+            List<Parameter> parameters;
+            try
+            {
+                parameters = await _containerProvider.Resolve<IDataSource<Parameter>>().GetHelper(_servo.ServoNumber.ToString(), _servo);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("Failed to load paramters: " + ex.Message);
+                return;
+            }
 
             foreach (var info in this.GetType().GetProperties())
             {
