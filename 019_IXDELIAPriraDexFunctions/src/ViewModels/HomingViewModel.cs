@@ -243,6 +243,10 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
 
 		private async void HomeStop()
 		{
+			if (_homeProvider == null)
+			{
+				return;
+			}
 			IsHoming = false;
 			await _homeProvider?.WriteAddress(HomeOperation.Home_Stop);
 			int tempState = await _homeProvider?.ReadAddress(HomeOperation.Home_State);
@@ -255,6 +259,10 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
 
 		private async void HomeStart()
 		{
+			if (_homeProvider == null)
+			{
+				return;
+			}
 			IsHoming = true;
 			await _homeProvider?.WriteAddress(HomeOperation.Home_Run);
 			int tempState = await _homeProvider?.ReadAddress(HomeOperation.Home_State);
@@ -436,7 +444,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
 					var tempState = await _homeProvider?.ReadAddress(HomeOperation.Home_State);
 					// No monitor starts here. A drive already homing shows its state once, and
 					// polling begins only with HomeStart.
-					_cts = new CancellationTokenSource();
+					_cts = _cts ?? new CancellationTokenSource();
 					HomeStateChanged(tempState);
 					var drvSt0 = await _servo.MultiAxisProvider.ReadAsync(6145u, CurAxis);
 					IsPhaseSearchOk = drvSt0;
