@@ -127,10 +127,10 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
 
                 if (_canUpdateConfigs == null) return;
 
-                // Picks the first refresher of this IO type whose ServoNo occurs as a substring of
-                // the servo number text.
+                // Picks the first refresher of this IO type whose ServoNo equals the servo number
+                // text.
                 var refresher = _canUpdateConfigs.FirstOrDefault(s =>
-                    s.IoType == _ioConfigType && _servo.ServoNumber.ToString().Contains(s.ServoNo));
+                    s.IoType == _ioConfigType && _servo.ServoNumber.ToString() == s.ServoNo);
 
                 if (refresher != null)
                     CanUpdateIoConfigStatus = refresher;
