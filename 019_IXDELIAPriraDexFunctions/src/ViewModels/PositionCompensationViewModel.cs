@@ -138,7 +138,10 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
                     var position = _startPosition + (i - 1) * _interval;
                     errData.Position = Math.Round(position, 3);
                     // Point i is read from parameter 1100 + i - 1.
-                    errData.Corrections = await _servo.Upload(_servo.Parameters.First(s => s.PrimaryNo == 1100 + i - 1));
+                    var correctionParameter = _servo.Parameters.Where(s => s.AxisNo == CurAxis.AxisNumber).First(s => s.PrimaryNo == 1100 + i - 1);
+                    errData.Corrections = _servo.SupportMultiAxies
+                        ? await _servo.MultiAxisProvider.Upload(correctionParameter, CurAxis)
+                        : await _servo.Upload(correctionParameter);
                     DataSource.Add(errData);
                     // Subscribing here means any edit to a correction redraws the chart.
                     errData.PropertyChanged += ErrCorrectTableData_PropertyChanged;
@@ -156,8 +159,8 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
             try
             {
                 // Same 180-point limit as CalculateData. Here nothing is written when the count is
-                // larger.
-                if (_numberPoints > 180)
+                // larger, or when the table holds fewer rows than the count.
+                if (_numberPoints > 180 || DataSource.Count < _numberPoints)
                 {
                     return;
                 }
@@ -175,8 +178,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
                     await _servo.MultiAxisProvider.Download(_pnC82.PrimaryNo, (int)_interval, CurAxis);
                 }
                 // Points are written after the three header parameters, one per parameter from
-                // 1100 upward. This assumes DataSource holds at least _numberPoints rows;
-                // otherwise indexing throws after the header is already written.
+                // 1100 upward. DataSource holds at least _numberPoints rows, as checked above.
                 for (int i = 0; i < _numberPoints; i++)
                 {
                     if (!_servo.SupportMultiAxies)
