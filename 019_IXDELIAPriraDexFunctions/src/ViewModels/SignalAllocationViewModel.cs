@@ -139,9 +139,9 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
                 if (viewModel != null)
                     CanUpdateIoConfigStatus = viewModel;
             }
-            // A failed connection closes the document. The close is raised through the dispatcher
-            // so it runs on the UI thread.
-            if (!args.Successful)
+            // A failed connection of this servo closes the document. The close is raised through
+            // the dispatcher so it runs on the UI thread.
+            if (!args.Successful && args.ConnectedServo.Equals(_servo))
             {
                 Application.Current.Dispatcher.Invoke(() => CloseRequested?.Invoke(this, EventArgs.Empty));
             }
@@ -174,8 +174,15 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
         /// </summary>
         private async void Apply()
         {
-            await ApplyValueAsync();
-            await ApplyStateAsync();
+            try
+            {
+                await ApplyValueAsync();
+                await ApplyStateAsync();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         async Task ApplyValueAsync()
