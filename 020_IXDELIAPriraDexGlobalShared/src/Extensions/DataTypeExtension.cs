@@ -19,12 +19,13 @@ namespace IXDELIA.PriraDex.Global.Shared.Extensions
             {
                 case DataType.UnsignedShort:
                 case DataType.Short:
+                case DataType.Int:
                     return 10;
                 case DataType.Binary:
                     return 2;
                 case DataType.Hex:
                     return 16;
-                // Only the four listed types have a base; any other value, Int included, is logged
+                // Only the listed types have a base; any other value is logged
                 // and throws.
                 default:
                     Logger.Error("DataType {0} is out of range.", dataType);
