@@ -106,7 +106,7 @@ namespace IXDELIA.PriraDex.Global.Shared.Extensions.OxyPlot
 
         public static void UnbindControlMouseWheelEvent(this IPlotController plotController)
         {
-            plotController.UnbindAll();
+            plotController.Unbind(new OxyMouseWheelGesture(OxyModifierKeys.Control));
         }
 
         public static void UnbindRightMouseDownEvent(this IPlotController plotController)
