@@ -96,7 +96,15 @@ namespace IXDELIA.PriraDex.Home.ViewModels
 
             if (passwordStr == "<ADVANCED_USER_PASSWORD>")
             {
-                await _servo.WriteAsync(_servo.Address.Device_UserPwdAddress, 2008);
+                try
+                {
+                    await _servo.WriteAsync(_servo.Address.Device_UserPwdAddress, 2008);
+                }
+                catch (Exception ex)
+                {
+                    _interactionRequest.Raise(new Notification { Title = Title, Content = ex.Message });
+                    return;
+                }
 
                 _servo.CurrentAuthority = Authority.AdvancedUser;
                 GlobalVariables.CurrentPageAuthority = Authority.AdvancedUser;
@@ -110,7 +118,15 @@ namespace IXDELIA.PriraDex.Home.ViewModels
             }
             else if (passwordStr == "<RESEARCHER_PASSWORD>")
             {
-                await _servo.WriteAsync(_servo.Address.Device_UserPwdAddress, 2008);
+                try
+                {
+                    await _servo.WriteAsync(_servo.Address.Device_UserPwdAddress, 2008);
+                }
+                catch (Exception ex)
+                {
+                    _interactionRequest.Raise(new Notification { Title = Title, Content = ex.Message });
+                    return;
+                }
 
                 GlobalVariables.CurrentPageAuthority = Authority.Researcher;
                 _servo.CurrentAuthority = Authority.Researcher;
