@@ -101,6 +101,7 @@ namespace IXDELIA.PriraDex.Home.ViewModels
                 // Results from the previous protocol are dropped so they cannot be connected under
                 // the new one.
                 Servos = null;
+                SelectedServo = null;
                 RaisePropertyChanged(nameof(SelectedProtocol));
             }
         }
@@ -225,7 +226,7 @@ namespace IXDELIA.PriraDex.Home.ViewModels
                     // Localized resources are reloaded for the connected drive's servo number.
                     _localizationManager.LoadResourceFromExcel(servo.ServoNumber.ToString());
 
-                    var currentServo = _servos.FirstOrDefault();
+                    var currentServo = servo;
                     // If the session already holds advanced-user authority, the same register
                     // write as in the password dialog is repeated here.
                     if (GlobalVariables.CurrentPageAuthority == Authority.AdvancedUser)
