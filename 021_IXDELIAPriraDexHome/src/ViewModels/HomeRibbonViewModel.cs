@@ -275,8 +275,8 @@ namespace IXDELIA.PriraDex.Home.ViewModels
         {
             try
             {
-                // D4 pads the decimal value to four digits; (0, 0) gives "USB\VID_0000&PID_0000".
-                String devicePathFormat = string.Format("USB\\VID_{0}&PID_{1}", vendorId.ToString("D4"), productId.ToString("D4"));
+                // X4 pads the uppercase hexadecimal value to four digits; (0, 0) gives "USB\VID_0000&PID_0000".
+                String devicePathFormat = string.Format("USB\\VID_{0}&PID_{1}", vendorId.ToString("X4"), productId.ToString("X4"));
 
                 IntPtr deviceInfoSet = SetupApi.SetupDiGetClassDevs(IntPtr.Zero, "USB", IntPtr.Zero, (uint)(SetupApi.DIGCF.DIGCF_ALLCLASSES | SetupApi.DIGCF.DIGCF_PRESENT));
                 if (deviceInfoSet == IntPtr.Zero) return null;
