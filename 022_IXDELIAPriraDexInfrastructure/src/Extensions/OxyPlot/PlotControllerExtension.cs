@@ -150,7 +150,7 @@ namespace IXDELIA.PriraDex.Infrastructure.Extensions.OxyPlot
 
         public static void UnbindControlMouseWheelEvent(this IPlotController plotController)
         {
-            plotController.UnbindAll();
+            plotController.Unbind(new OxyMouseWheelGesture(OxyModifierKeys.Control));
         }
 
         public static void UnbindRightMouseDownEvent(this IPlotController plotController)
