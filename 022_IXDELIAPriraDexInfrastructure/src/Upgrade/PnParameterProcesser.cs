@@ -50,6 +50,10 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
                 {
                     IRow enRow = enSheet.GetRow(row);
                     IRow zhRow = zhSheet.GetRow(row);
+                    if (zhRow == null)
+                    {
+                        continue;
+                    }
                     // "end" in the first column stops the whole import. Rows below it are never
                     // read.
                     if (NPOIEx.GetStringValue(zhRow.GetCell(0)) == "end")
@@ -68,12 +72,12 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
                             {
                                 var calor = cell.CellStyle.FillForegroundColorColor.RGB;
                                 var value = GetCellString(cell);
-                                var celltype = zhRow.GetCell(6).CellType;
+                                var celltype = zhRow.GetCell(6)?.CellType;
                                 ExcelParameterEntity entity = new ExcelParameterEntity();
                                 entity.RowNo = row;
                                 // Spaces are stripped so the code text matches the layout CalPnNo
                                 // expects.
-                                entity.PrimaryNo = zhRow.GetCell(0).StringCellValue.Replace(" ", "");
+                                entity.PrimaryNo = NPOIEx.GetStringValue(zhRow.GetCell(0)).Replace(" ", "");
                                 entity.SubNo = zhRow.GetCell(1).StringCellValue.Replace(" ", "");
                                 entity.Name_ZH = zhRow.GetCell(3).StringCellValue;
                                 entity.Name_EN = enRow.GetCell(3).StringCellValue;
@@ -265,7 +269,7 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
             for (int row = entity.RowNo; row >= 0; row--)
             {
                 IRow tempRow = sheet.GetRow(row);
-                if (!string.IsNullOrEmpty(tempRow.GetCell(0).StringCellValue))
+                if (!string.IsNullOrEmpty(tempRow.GetCell(0)?.StringCellValue))
                 {
                     entity.PrimaryNo = tempRow.GetCell(0).StringCellValue.Replace(" ", "");
                     entity.DataType = tempRow.GetCell(4).StringCellValue.Replace(" ", "");
