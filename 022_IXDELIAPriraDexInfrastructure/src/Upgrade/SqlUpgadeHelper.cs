@@ -15,51 +15,52 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
         public string ReplacePart { get; set; }
 
         /// <summary>
-        /// Each record is saved right after its change. If one record lacks OldPart, the exception
-        /// stops the loop, and the records already saved stay changed.
+        /// Every record is changed first and saved only after all changes succeeded. If one record
+        /// lacks OldPart, the exception stops the method before any record is saved.
         /// </summary>
         public void Update<T, T1>(Expression<Func<T, T1>> exp) where T : new()
         {
-            SqlClient.FindAll<T>().ForEach(s =>
-            {
-                Update<T, T1>(s, exp);
-                SqlClient.Update(s);
-            });
+            var all = SqlClient.FindAll<T>();
+            all.ForEach(s => Update<T, T1>(s, exp));
+            all.ForEach(s => SqlClient.Update(s));
         }
 
         public void Update<T, T1, T2>(Expression<Func<T, T1>> exp1, Expression<Func<T, T2>> exp2) where T : new()
         {
-            SqlClient.FindAll<T>().ForEach(s =>
+            var all = SqlClient.FindAll<T>();
+            all.ForEach(s =>
             {
                 Update<T, T1>(s, exp1);
                 Update<T, T2>(s, exp2);
-                SqlClient.Update(s);
             });
+            all.ForEach(s => SqlClient.Update(s));
         }
 
         public void Update<T, T1, T2, T3>(Expression<Func<T, T1>> exp1, Expression<Func<T, T2>> exp2,
             Expression<Func<T, T3>> exp3) where T : new()
         {
-            SqlClient.FindAll<T>().ForEach(s =>
+            var all = SqlClient.FindAll<T>();
+            all.ForEach(s =>
             {
                 Update<T, T1>(s, exp1);
                 Update<T, T2>(s, exp2);
                 Update<T, T3>(s, exp3);
-                SqlClient.Update(s);
             });
+            all.ForEach(s => SqlClient.Update(s));
         }
 
         public void Update<T, T1, T2, T3, T4>(Expression<Func<T, T1>> exp1, Expression<Func<T, T2>> exp2,
             Expression<Func<T, T3>> exp3, Expression<Func<T, T4>> exp4) where T : new()
         {
-            SqlClient.FindAll<T>().ForEach(s =>
+            var all = SqlClient.FindAll<T>();
+            all.ForEach(s =>
             {
                 Update<T, T1>(s, exp1);
                 Update<T, T2>(s, exp2);
                 Update<T, T3>(s, exp3);
                 Update<T, T4>(s, exp4);
-                SqlClient.Update(s);
             });
+            all.ForEach(s => SqlClient.Update(s));
 
         }
 
