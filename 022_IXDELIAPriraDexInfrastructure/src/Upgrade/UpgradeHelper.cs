@@ -88,7 +88,7 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
         /// <summary>
         /// Must run before any other member, since it creates the SQL client and both xaml helpers.
         /// Earlier copies in Target are deleted so that each Init starts again from the source
-        /// files. Only the English file is loaded here; the Chinese one is loaded by StartUpgrade.
+        /// files. Both the English and the Chinese files are loaded here.
         /// </summary>
         public void Init()
         {
@@ -134,6 +134,7 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
             {
                 FilePath = nativezhPath
             };
+            zhXamlHelper.StartLoad();
         }
 
         /// <summary>
@@ -145,9 +146,6 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
             pnParameterProcesser.sqlClient = sqlClient;
             pnParameterProcesser.EnXamlHelper = enXamlHelper;
             pnParameterProcesser.ZhXamlHelper = zhXamlHelper;
-            // The Chinese file is read from disk on every call, so each upgrade starts from its
-            // saved content.
-            zhXamlHelper.StartLoad();
             if ((type & UpgradeType.PnParameter) != 0)
             {
                 UpgradePnParaeter();
@@ -205,19 +203,19 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
                 for (int i = 0; i <= sheet.LastRowNum;i++)
                 {
                     var row = sheet.GetRow(i);
-                    if (row == null || row.Cells[0] == null)
+                    if (row == null || row.GetCell(0) == null)
                         continue;
-                    if( row.Cells[0].CellStyle.FillPattern == FillPattern.NoFill)
+                    if( row.GetCell(0).CellStyle.FillPattern == FillPattern.NoFill)
                     {
                         continue;
                     }
-                    var bgColor =row.Cells[0].CellStyle.FillForegroundColorColor.RGB;
+                    var bgColor =row.GetCell(0).CellStyle.FillForegroundColorColor.RGB;
                     // Only rows whose first cell is filled pure yellow (255, 255, 0) are imported.
                     if(bgColor[0]==255&&bgColor[1]==255 && bgColor[2] == 0)
                     {
                         // Ids are pre-incremented, so with a maximum of 20 the new rows get 21, 22
                         // and so on.
-                        if (row.Cells[0].StringCellValue.StartsWith("Pn"))
+                        if (row.GetCell(0).StringCellValue.StartsWith("Pn"))
                         {
                             ProcessIORow(row, ++maxPnid);
                         }
