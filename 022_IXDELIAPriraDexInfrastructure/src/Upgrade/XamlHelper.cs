@@ -95,7 +95,7 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
         /// </summary>
         public void AddFromBase(string baseKeyPattern, string targetKeyPattern)
         {
-            foreach(string key in Resouce.Keys)
+            foreach(string key in Resouce.Keys.Cast<string>().ToList())
             {
                 if (key.Contains(baseKeyPattern))
                 {
@@ -111,7 +111,7 @@ namespace IXDELIA.PriraDex.Infrastructure.Upgrade
         /// </summary>
         public void AddPnFromBase(string baseKeyPattern, string targetKeyPattern)
         {
-            foreach (string key in Resouce.Keys)
+            foreach (string key in Resouce.Keys.Cast<string>().ToList())
             {
                 if (key == baseKeyPattern)
                 {
