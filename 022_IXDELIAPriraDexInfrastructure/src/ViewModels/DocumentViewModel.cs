@@ -201,7 +201,7 @@ namespace IXDELIA.PriraDex.Infrastructure.ViewModels
             {
                 return false;
             }
-            if (servo.Motors.Count() >= 2 && servo.Motors.First(s => s.Selected).AxisNumber != this.AxisNumber)
+            if (servo.Motors.Count() >= 2 && (servo.Motors.FirstOrDefault(s => s.Selected)?.AxisNumber ?? 0u) != this.AxisNumber)
             {
                 return false;
             }
