@@ -64,10 +64,10 @@ namespace IXDELIA.PriraDex.Models.Connection
             {
                 case "Serial":
                     {
-                        // With endAddress of 255 the byte wraps to 0 after the last step, so the
-                        // loop would not end on its own.
-                        for (var address = startAddress; address <= endAddress; ++address)
+                        // The counter is an int so an endAddress of 255 does not wrap back to 0.
+                        for (int i = startAddress; i <= endAddress; ++i)
                         {
+                            var address = (byte)i;
                             // Cancellation only stops further addresses; results found so far are
                             // still returned.
                             if (token.IsCancellationRequested) break;
@@ -80,6 +80,10 @@ namespace IXDELIA.PriraDex.Models.Connection
                                 if (await servo.ExistAsync())
                                 {
                                     _searchResults.Add(servo);
+                                }
+                                else
+                                {
+                                    servo.Dispose();
                                 }
                             }
                             catch (Exception)
