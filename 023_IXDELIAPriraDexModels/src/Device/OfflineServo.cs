@@ -438,8 +438,14 @@ namespace IXDELIA.PriraDex.Models.Device
         {
             if (IsSampling) return false;
             IsSampling = true;
-            await func();
-            IsSampling = false;
+            try
+            {
+                await func();
+            }
+            finally
+            {
+                IsSampling = false;
+            }
             return true;
         }
 
