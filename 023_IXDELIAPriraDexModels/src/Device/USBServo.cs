@@ -139,13 +139,18 @@ namespace IXDELIA.PriraDex.Models.Device
                     await WriteAsync(CommandKey.Sampling_BufferOffset, i);
                     using (var timer = new Timer(4000))
                     {
+                        bool timedOut = false;
                         timer.Start();
-                        timer.Elapsed += (o, e) => { timer.Close(); throw new TimeoutException("Reading sampling buffer timed out!"); };
+                        timer.Elapsed += (o, e) => { timer.Close(); timedOut = true; };
                         int avaiableLength = 0;
                         // Keeps polling the available count until the drive reports at least a
                         // full section.
                         while (avaiableLength < sectionLength || ((totalLength - loadedLength) < sectionLength && avaiableLength < totalLength - loadedLength))
                         {
+                            if (timedOut)
+                            {
+                                throw new TimeoutException("Reading sampling buffer timed out!");
+                            }
                             avaiableLength = await ReadAsync(CommandKey.Sampling_ReturnDataCount);
                         }
                     }
