@@ -191,19 +191,19 @@ namespace IXDELIA.PriraDex.Monitor.OperatorStates
             DataPoint pre = default(DataPoint);
             DataPoint back = default(DataPoint);
             // Assumes points are sorted by ascending X. The loop stops at the first defined pair
-            // with pre.X <= point.X <= back.X.
+            // with back.X >= point.X, which brackets the target unless it lies before the start.
             for (int i = 0; i + 1 < points.Count; i++)
             {
                 pre = points[i];
                 back = points[i + 1];
                 if (pre.IsDefined() && back.IsDefined())
                 {
-                    if (pre.X <= point.X && back.X >= point.X)
+                    if (back.X >= point.X)
                         break;
                 }
             }
 
-            // Ties go to the left neighbour. If no pair brackets the target, the last pair
+            // Ties go to the left neighbour. If the target lies beyond the last point, the last pair
             // examined wins. With fewer than two points the default DataPoint is returned.
             return !(Math.Abs(pre.X - point.X) <= Math.Abs(back.X - point.X)) ? back : pre;
         }
