@@ -49,12 +49,10 @@ namespace IXDELIA.PriraDex.Monitor.OperatorStates
             // below throws on lineSeries.
             LineSeries lineSeries = PlotView.Model.Series.FirstOrDefault(s => (s as LineSeries)?.YAxisKey == RulerYAxisKeyProvider.RulerYAxisKey) as LineSeries;
             Axis rulerYAxis = PlotView.Model.Axes.FirstOrDefault(a => a.Key == RulerYAxisKeyProvider.RulerYAxisKey);
-            // Index 0 is the first plain LineAnnotation in model order. It is Cursor only when no
-            // other plain LineAnnotation comes earlier.
-            List<LineAnnotation> lineAnnotations = PlotView.Model.Annotations.Where(s => s.GetType() == typeof(LineAnnotation)).Select(s => s as LineAnnotation).ToList();
             // Values are shown without sign, so -3.2 appears as 3.20.
-            string cursorInfoText = string.Format("{0}: {1:F2} {2}\n", lineSeries.XAxis.Title, Math.Abs(lineAnnotations[0].X), lineSeries.XAxis.Unit) +
-                string.Format("{0}: {1:F2} {2}", lineSeries.YAxis.Title, Math.Abs(lineAnnotations[0].Y), lineSeries.YAxis.Unit);
+            DataPoint nearestPoint = GetNearestPoint(lineSeries.Points, new DataPoint(Cursor.X, 0));
+            string cursorInfoText = string.Format("{0}: {1:F2} {2}\n", lineSeries.XAxis.Title, Math.Abs(nearestPoint.X), lineSeries.XAxis.Unit) +
+                string.Format("{0}: {1:F2} {2}", lineSeries.YAxis.Title, Math.Abs(nearestPoint.Y), lineSeries.YAxis.Unit);
             CursorInfoAnnotation = new ScreenTextAnnotation
             {
                 TextColor = OxyColor.Parse(Colors.White.ToString()),
