@@ -8,6 +8,7 @@ using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -33,18 +34,19 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
         private string _selectedCmd = "All";
         private List<Task> _tasks = new List<Task>();
         private readonly object _tasksLock = new object();
+        private readonly CancellationTokenSource _loopCts = new CancellationTokenSource();
         public CommunicateMonitorViewModel(IContainerProvider containerProvider) : base(containerProvider)
         {
             TitleKey = "Monitor_Communicate";
             _eventAggregator.GetEvent<USBCommunicateEvent>().Subscribe(CommunicateHandler);
             ClearCommand = new DelegateCommand(Clear);
 
-            // Runs for the life of the process and starts queued tasks every 100 ms. Rows
+            // Runs until the document closes and starts queued tasks every 100 ms. Rows
             // therefore reach the list in batches instead of one UI call per packet.
             _ = Task.Run(async () =>
             {
                 //循环执行task
-                while (true)
+                while (!_loopCts.IsCancellationRequested)
                 {
                     lock (_tasksLock)
                     {
@@ -120,6 +122,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
         public bool OnClosing(IRegion region)
         {
             _eventAggregator.GetEvent<USBCommunicateEvent>().Unsubscribe(CommunicateHandler);
+            _loopCts.Cancel();
 
             _eventAggregator.GetEvent<LocalizedEvent>().Unsubscribe(OnLocalized);
             return true;
