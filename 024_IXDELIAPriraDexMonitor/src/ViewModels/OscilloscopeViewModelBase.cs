@@ -415,8 +415,8 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                         case SpecifyDataType.UNIGER32Bit:
                             //数据类型设置为“LONG”（32bit符号有）、“ULONG”（32bit符号无）
                             //将阈值保存到“tri_level 下位16bit” 中
-                            ushort high = Methods.GetHigh16Bit((uint)threshold);
-                            var low = Methods.GetLow16Bit((uint)threshold);
+                            ushort high = Methods.GetHigh16Bit((uint)(long)threshold);
+                            var low = Methods.GetLow16Bit((uint)(long)threshold);
                             await _servo.WriteAsync(
                                 _servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand,
                                 low);
@@ -427,8 +427,8 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                             break;
                         case SpecifyDataType.FLOAT32Bit://浮点
                             //数据类型设置为“FLOAT”（32bit浮点数型）
-                            ushort fHigh = Methods.GetFloatHigh16Bit((float)Model.TriggerThreshold);
-                            var fLow = Methods.GetFloatLow16Bit((float)Model.TriggerThreshold);
+                            ushort fHigh = Methods.GetFloatHigh16Bit((float)threshold);
+                            var fLow = Methods.GetFloatLow16Bit((float)threshold);
                             await _servo.WriteAsync(
                                 _servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand,
                                 fLow);
@@ -442,10 +442,10 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                            
                             // A 64-bit threshold takes four 16-bit words. They are written in the
                             // order low-low, low, high-low, high, to four separate registers.
-                            ushort high64HL = Methods.GetHigh32Bit2((ulong)threshold);
-                            ushort high64LH = Methods.GetHigh32Bit1((ulong)threshold);
-                            var low64 = Methods.GetLow32Bit2((ulong)threshold);
-                            var low64LL = Methods.GetLow32Bit1((ulong)threshold);
+                            ushort high64HL = Methods.GetHigh32Bit2((ulong)(long)threshold);
+                            ushort high64LH = Methods.GetHigh32Bit1((ulong)(long)threshold);
+                            var low64 = Methods.GetLow32Bit2((ulong)(long)threshold);
+                            var low64LL = Methods.GetLow32Bit1((ulong)(long)threshold);
                             await _servo.WriteAsync(
                                 _servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand,
                                 low64LL);
@@ -475,9 +475,9 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
             else
             {
                 //将阈值保存到“tri_level 上位16bit” 中
-                ushort high = Methods.GetHigh16Bit((uint)threshold);
+                ushort high = Methods.GetHigh16Bit((uint)(long)threshold);
                 //将阈值保存到“tri_level 下位16bit” 中
-                ushort low = Methods.GetLow16Bit((uint)threshold);
+                ushort low = Methods.GetLow16Bit((uint)(long)threshold);
                 try
                 {
                     await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand, (int)low);
