@@ -123,6 +123,8 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
             // returns to the caller's context.
             await Task.Run(()=> {
                 var datas = dataService.GetBatchValue(currentDateTime.Ticks);
+                lock (MyPlotModel.SyncRoot)
+                {
                 foreach (var values in MyPlotModel.Series)
                 {
                     (values as LineSeries)?.Points.Clear();
@@ -133,6 +135,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                     AddPoint(_lineSeries2, value.GenerateDateTime, value.Channel2Data);
                     AddPoint(_lineSeries3, value.GenerateDateTime, value.Channel3Data);
                     AddPoint(_lineSeries4, value.GenerateDateTime, value.Channel4Data);
+                }
                 }
             });
             MyPlotModel.InvalidatePlot(true);
