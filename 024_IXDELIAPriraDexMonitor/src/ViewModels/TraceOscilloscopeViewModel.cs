@@ -249,10 +249,10 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                                         maxPointsNum = c.Series.Points.Count;
                                     }
                                 });
-                                // The text table always writes 1000 rows; rows past the longest
+                                // The text table writes at least 1000 rows; rows past the longest
                                 // series are left empty, and a channel with fewer points leaves
                                 // later columns out.
-                                for (var i = 0; i < 1000; i++)
+                                for (var i = 0; i < Math.Max(1000, maxPointsNum); i++)
                                 {
                                     if (i < maxPointsNum)
                                     {
@@ -444,9 +444,12 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                             _canUpdatePlot = false;
                             // The visible series is held to about 1000 points; the full history is
                             // kept in _tmp.
-                            while (channel.Series.Points.Count > 1000 && !token.IsCancellationRequested)
+                            lock (Model.PlotModel.SyncRoot)
                             {
-                                channel.Series.Points.RemoveAt(0);
+                                while (channel.Series.Points.Count > 1000 && !token.IsCancellationRequested)
+                                {
+                                    channel.Series.Points.RemoveAt(0);
+                                }
                             }
 
                             _canUpdatePlot = true;
@@ -563,13 +566,16 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
             {
                 _canUpdatePlot = false;
                 var channel = Model.ChannelCollection[channelIndex];
-                while (_channelPointsCache[channelIndex].Count > 0)
+                lock (Model.PlotModel.SyncRoot)
                 {
-                    var element = _channelPointsCache[channelIndex].Dequeue();
-                    channel.Series.Points.Add(element);
-                }
+                    while (_channelPointsCache[channelIndex].Count > 0)
+                    {
+                        var element = _channelPointsCache[channelIndex].Dequeue();
+                        channel.Series.Points.Add(element);
+                    }
 
-                channel.Series.Points.Add(newPoint);
+                    channel.Series.Points.Add(newPoint);
+                }
                 _canUpdatePlot = true;
             }
             else
@@ -625,10 +631,10 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
 
         private void RefreshChannelSeries()
         {
-            if (Model.UseFaultAnalysis && _saveSampleTypesSucceed && !_isUnlimited)
+            if (Model.UseFaultAnalysis && _saveSampleTypesSucceed && !_isUnlimited && _tmp.Any(p => p.Count > 0))
             {
                 // The last partial batch is written using the shortest non-empty list so that
-                // every row has a value for each channel. Min throws when all lists are empty.
+                // every row has a value for each channel. Nothing is written when all lists are empty.
                 InsertSampleValueToSql(_tmp.Where(p => p.Count > 0).Min(p => p.Count));
             }
 
@@ -666,26 +672,24 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                     {
                         case RawValueCalculateMethod.One:
                             channelsCount++;
-                            // dicIndex records sequence, the word offset of this channel, and code
-                            // elsewhere uses it both as a ChannelCollection index and as a key.
-                            // The two agree only while every selected channel before it uses one
-                            // word.
+                            // dicIndex records sequence, the position of this channel in
+                            // ChannelCollection, and code elsewhere uses it both as a
+                            // ChannelCollection index and as a key.
                             dicIndex.Add(sequence);
-                            sequence++;
                             break;
                         case RawValueCalculateMethod.Two:
                         case RawValueCalculateMethod.Two_II:
                             channelsCount += 2;
                             dicIndex.Add(sequence);
-                            sequence += 2;
                             break;
                         case RawValueCalculateMethod.Four:
                             channelsCount += 4;
                             dicIndex.Add(sequence);
-                            sequence += 4;
                             break;
                     }
                 }
+
+                sequence++;
             }
         }
 
