@@ -341,7 +341,10 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                                                 data *= 0.1;
                                             }
 
-                                            (channel.Series as DataPointSeries).Points.Add(new DataPoint((channel.Series as DataPointSeries).Points.Count * Model.SamplePeriodInMillisecond, data));
+                                            lock (Model.PlotModel.SyncRoot)
+                                            {
+                                                (channel.Series as DataPointSeries).Points.Add(new DataPoint((channel.Series as DataPointSeries).Points.Count * Model.SamplePeriodInMillisecond, data));
+                                            }
                                         }
                                     }
                                 }
@@ -540,7 +543,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                                         maxPointsNum = (c.Series as DataPointSeries).Points.Count;
                                     }
                                 });
-                                for (int i = 0; i < 1000; i++)
+                                for (int i = 0; i < Math.Max(1000, maxPointsNum); i++)
                                 {
                                     if (i < maxPointsNum)
                                     {
