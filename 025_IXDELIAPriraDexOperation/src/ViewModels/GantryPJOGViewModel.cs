@@ -427,7 +427,10 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
             // InitPlot rebuilds both models so that titles pick up the new language. Plot() must
             // then redraw the curves into the new models.
             InitPlot();
-            Plot();
+            if (Pn164 != null && Pn168 != null)
+            {
+                Plot();
+            }
         }
 
         /// <summary>
@@ -979,7 +982,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                     // A value of 1 at 5890 sets the ON toggle. Any other value clears it.
                     var answer = await _servo.ReadAsync(5890u);
                     ServoOnOff = answer == 1;
-                    Pn164.Value = await _servo.Upload(Pn164);
+                    Pn164.Value = (short)await _servo.Upload(Pn164);
                     Pn165.Value = await _servo.Upload(Pn165);
                     Pn166.Value = await _servo.Upload(Pn166);
                     Pn167.Value = await _servo.Upload(Pn167);
