@@ -471,11 +471,12 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
 
         private async void ReadFeedBackAsync()
         {
+            var tokenSource = _tokenSource;
             await Task.Run(async () =>
             {
                 // Polls every 20 ms on a thread-pool thread until the token is cancelled. Any
                 // failed read cancels the token, which ends the loop.
-                while (!_tokenSource.IsCancellationRequested)
+                while (!tokenSource.IsCancellationRequested)
                 {
                     try
                     {
@@ -501,7 +502,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                     }
                     catch
                     {
-                        _tokenSource.Cancel();
+                        tokenSource.Cancel();
                     }
                 }
             });
@@ -515,15 +516,15 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         {
             try
             {
-                _tokenSource.Cancel();
-                _tokenSource.Dispose();
+                _tokenSource?.Cancel();
+                _tokenSource?.Dispose();
                 ToggleOnOff(bool.FalseString);
                 UnSubscribeEvent();
             }
             catch
             {
-                _tokenSource.Cancel();
-                _tokenSource.Dispose();
+                _tokenSource?.Cancel();
+                _tokenSource?.Dispose();
                 UnSubscribeEvent();
             }
         }
@@ -559,6 +560,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                 Pn307.Value = await _servo.MultiAxisProvider.Upload(Pn307, selectedAxis);
             }
 
+            _tokenSource?.Cancel();
             _tokenSource = new CancellationTokenSource();
             ReadFeedBackAsync();
         }
