@@ -80,14 +80,17 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         }
 
         /// <summary>
-        /// New plot models replace the old ones so titles are re-read in the new language. Plot
-        /// then redraws them, since the new models have no series.
+        /// New plot models replace the old ones so titles are re-read in the new language. Once
+        /// the parameters are assigned, Plot redraws them, since the new models have no series.
         /// </summary>
         protected override void OnLocalized(LocalizedEventArgs args)
         {
             base.OnLocalized(args);
             this.InitPlot();
-            this.Plot();
+            if (this.Pn164 != null && this.Pn168 != null)
+            {
+                this.Plot();
+            }
         }
 
         private void OnConnect(ConnectEventArgs args)
