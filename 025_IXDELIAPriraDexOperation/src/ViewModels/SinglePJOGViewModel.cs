@@ -810,6 +810,11 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
 
         private void Plot()
         {
+            if (this.Pn164 == null || this.Pn168 == null)
+            {
+                return;
+            }
+
             // The sign of Pn164 (forward) and Pn168 (backward) alone decides on which side of zero
             // each speed curve is drawn.
             if (this.Pn164.Value < 0)
