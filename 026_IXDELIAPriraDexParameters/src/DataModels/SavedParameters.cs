@@ -389,11 +389,11 @@ namespace IXDELIA.PriraDex.Parameters.DataModels
         {
             try
             {
-                // The JSON copy of sp starts right after the 172 + 6n table bytes. Encoding.ASCII
-                // turns any non-ASCII character, such as Chinese in ServoName, into '?'.
+                // The JSON copy of sp starts right after the 172 + 6n table bytes. It is written as
+                // UTF-8, so non-ASCII characters, such as Chinese in ServoName, are kept.
                 List<byte> rowdata = new List<byte>(getRowData(sp));
                 //在二进制文件的后面追加了sp的Json结构，用来在加载二进制文件的时候可以使用反序列化来加载。
-                rowdata.AddRange(Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(sp)));
+                rowdata.AddRange(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(sp)));
                 File.WriteAllBytes(filePath, rowdata.ToArray());
                 return true;
             }
