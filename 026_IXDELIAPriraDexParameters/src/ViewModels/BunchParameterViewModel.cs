@@ -123,6 +123,9 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 // no parentheses start and end are -1, Skip(0).Take(-1) yields nothing and the
                 // model name is empty.
                 var modelName = new string(item.SlaveName.Skip(start + 1).Take(end - start - 1).ToArray());
+                var words = modelName.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                ServoSeries series;
+                if (words.Length < 2 || !Enum.TryParse(words[1], out series)) continue;
                 TreeViewModel group = null;
                 if (!groups.ContainsKey(modelName)) {
                     group = new TreeViewModel();
@@ -142,9 +145,9 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 SlaveModel model = new SlaveModel();
                 model.Index = node.Index;
                 // The second space-separated word of the model name must parse as a ServoSeries;
-                // "FD 536S_F"-style input gives "536S_F", and fewer than two words throws
-                // IndexOutOfRangeException.
-                model.SlaveType = (ServoSeries)Enum.Parse(typeof(ServoSeries), modelName.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)[1]);
+                // "FD 536S_F"-style input gives "536S_F"; slaves with fewer than two words or an
+                // unknown series are skipped above.
+                model.SlaveType = series;
                 node.Tag = model;
                 node.Name = $"Slave{node.Index}";
                 node.RaseEvent += RaseMethod;
@@ -199,8 +202,9 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             }
             
             // When a group's model maps to no ServoNumber (MD500, MD580 or any other series),
-            // number stays null and number.ToString() throws, so only FD536S_F, FD544S_F and
+            // number stays null and the choice is ignored, so only FD536S_F, FD544S_F and
             // FD632P reach the parameter load.
+            if (number == null) return;
             if (_currentServo == null || _currentServo.ToString() != number.ToString() || Model.Parameters.Count == 0) {
                 _currentServo = number;
                 // Reloads only when the series changes or the list is empty, so switching between
@@ -338,9 +342,9 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                     if (item.Parent != null) continue;
                     if (!query.ContainsKey(item.PrimaryNo)) { item.HasError = true; continue; }
                     var member = query[item.PrimaryNo];
-                    // A fresh buffer per read sized from the object description;
-                    // BitConverter.ToInt32 below needs at least 4 bytes, so shorter objects throw
-                    // and are marked as errors.
+                    // A fresh buffer per read sized from the object description; shorter objects
+                    // are padded to 4 bytes before BitConverter.ToInt32 below, and a 2-byte Int16
+                    // value is then read as signed.
                     member.data = new byte[member.Length];
                     if (!_master.ReadSdo((ushort)model.Index,(ushort)member.MainIndex ,(ushort)member.SubIndex,member.data)) {
                         item.HasError = true;
@@ -349,7 +353,8 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                     int value;
                     switch (item.PrimaryNo) {
                         default:
-                            value= BitConverter.ToInt32(member.data, 0);
+                            value= BitConverter.ToInt32(member.data.Concat(new byte[4]).Take(4).ToArray(), 0);
+                            if (member.Length == 2 && item.DataType == DataType.Int16) value = (short)value;
                             break;
                     }
                     item.Value = value;
@@ -452,9 +457,9 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                         // read is never pushed back to the drives.
                         if (item.Value == null || item.HasError) continue;
                         var member = query[item.PrimaryNo];
-                        // Every value is written as a 4-byte little-endian int regardless of the
-                        // object's declared length.
-                        member.data =BitConverter.GetBytes((int)item.EditValue.Value);
+                        // Every value is written as a little-endian int cut to the object's
+                        // declared length.
+                        member.data =BitConverter.GetBytes((int)item.EditValue.Value).Take(member.Length).ToArray();
                         foreach (var model in targets) {
                             // The same value goes to every chosen slave of the current series; a
                             // failed write is logged and the remaining slaves are still written.
