@@ -186,7 +186,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         /// loads nothing into the model. Every added parameter starts visible and not flagged. A
         /// null servo number is ignored.
         /// </summary>
-        private async void LoadParametersFromDatabase(ServoNumber servoNumber, int compareModeNumber)
+        private async Task LoadParametersFromDatabase(ServoNumber servoNumber, int compareModeNumber)
         {
             if (servoNumber != null)
             {
@@ -350,7 +350,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
 
                     FilePath1 = path;
                     ModelServo.ParametersFromEsv.Clear();
-                    LoadParametersFromDatabase(savedParameters.ServoNumber, 2);
+                    await LoadParametersFromDatabase(savedParameters.ServoNumber, 2);
 
                     foreach (var para in ModelServo.ParametersFromEsv)
                     {
@@ -502,7 +502,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         /// The checks against the first file run only after a first file has filled
         /// ParametersFromEsv.
         /// </summary>
-        private void ImportDataFileCommand2_OnExecute()
+        private async void ImportDataFileCommand2_OnExecute()
         {
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.Filter = "Parameters Data Files|*.esvpa|Bin Data Files|*.bin|All Files|*.*";
@@ -560,7 +560,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                     // The servo side is replaced by the second file's values. Live drive values
                     // are no longer shown until the compare mode is changed back.
                     ModelServo.ParametersFromServo.Clear();
-                    LoadParametersFromDatabase(savedParameters.ServoNumber, 1);
+                    await LoadParametersFromDatabase(savedParameters.ServoNumber, 1);
 
                     foreach (var para in ModelServo.ParametersFromServo)
                     {
@@ -705,7 +705,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                     FilePath1 = null;
                     FilePath2 = null;
                     ModelServo.ParametersFromServo.Clear();
-                    LoadParametersFromDatabase(_servo.ServoNumber,1);
+                    await LoadParametersFromDatabase(_servo.ServoNumber,1);
                     await ReadAllParametersAsync();
                     break;
                 case 1:
@@ -713,7 +713,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                     FilePath1 = null;
                     FilePath2 = null;
                     ModelServo.ParametersFromServo.Clear();
-                    LoadParametersFromDatabase(_servo.ServoNumber,1);
+                    await LoadParametersFromDatabase(_servo.ServoNumber,1);
                     await ReadAllParametersAsync();
                     break;
                 case 2:
@@ -733,7 +733,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 return;
 
             _loaded = true;
-            LoadParametersFromDatabase(_servo.ServoNumber, 1);
+            await LoadParametersFromDatabase(_servo.ServoNumber, 1);
             await ReadAllParametersAsync();
         }
 
