@@ -657,7 +657,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
             // The sign of Pn164 and Pn168 decides which direction is drawn. The jog speeds read
             // back in CalculateAsync are plotted with that sign applied. A null value compares
             // false and is drawn positive.
-            if (Pn164.Value < 0)
+            if (Pn164?.Value < 0)
             {
                 Plot(ForwardPlotModel, PJOG0Acc, PJOG0Const, -PJOG0Top);
             }
@@ -666,7 +666,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                 Plot(ForwardPlotModel, PJOG0Acc, PJOG0Const, PJOG0Top);
             }
 
-            if (Pn168.Value < 0)
+            if (Pn168?.Value < 0)
             {
                 Plot(BackwardPlotModel, PJOG1Acc, PJOG1Const, -PJOG1Top);
             }
