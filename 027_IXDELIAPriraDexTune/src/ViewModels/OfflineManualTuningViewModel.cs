@@ -873,6 +873,8 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                         // first and the right block after it. A record that does not fit wholly in
                         // this chunk is not plotted, so records stay whole only when channelsCount
                         // divides 12 (2, 3, 4 or 6).
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
                         for (int j = 0; j < values.Count; j += channelsCount)
                         {
                             if (j + channelsCount < values.Count + 1)
@@ -959,6 +961,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                                 }
                             }
                         }
+                        });
 
                         // _progress and _leftSeconds are written only here. RefreshPlot on the UI
                         // thread reads them every 100 ms and redraws.
@@ -983,6 +986,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                 catch (Exception ex)
                 {
                     _logger.Error(ex, "Failed to read sample data.");
+                    _cts?.Cancel();
                 }
 
             });
@@ -1156,8 +1160,8 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                 // The .txt branch writes a header of series titles separated by two spaces. It
                 // then writes one row per point of the first series, each Y value in invariant
                 // culture padded to 10 characters (1.5 becomes "1.5" followed by seven spaces).
-                // Every series, hidden or not, gets a column, so each must have at least as many
-                // points as the first. Any failure returns without a message. EndsWith is
+                // Every series, hidden or not, gets a column, and one with fewer points than the
+                // first gets blank cells. Any failure returns without a message. EndsWith is
                 // case-sensitive, so ".TXT" goes to the XML branch.
                 if (saveFileDialog.FileName.EndsWith(".txt"))
                 {
@@ -1184,7 +1188,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                                 {
                                     for (int j = 0; j < valueLists.Count; j++)
                                     {
-                                        streamWriter.Write(valueLists[j][i].ToString(CultureInfo.InvariantCulture).PadRight(10, ' '));
+                                        streamWriter.Write((i < valueLists[j].Count ? valueLists[j][i].ToString(CultureInfo.InvariantCulture) : string.Empty).PadRight(10, ' '));
                                     }
                                     streamWriter.Write("\r\n");
                                 }
@@ -1644,6 +1648,8 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                         Title = _localizationManager.GetString(TitleKey),
                         Content = _localizationManager.GetString("DeviceIsSampling")
                     });
+                try
+                {
                 if (Model.IsServoOn)
                 {
                     if (!_servo.SupportMultiAxies)
@@ -1654,6 +1660,11 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                     {
                         await _servo.MultiAxisProvider.WriteAsync(5384u, 0, CurAxis);
                     }
+                }
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error(ex, "Failed to servo off.");
                 }
                 Model.IsServoOn = false;
             }
@@ -1668,8 +1679,14 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
             }
 
             _started = true;
-            await Start();
-            _started = false;
+            try
+            {
+                await Start();
+            }
+            finally
+            {
+                _started = false;
+            }
         }
 
         /// <summary>
