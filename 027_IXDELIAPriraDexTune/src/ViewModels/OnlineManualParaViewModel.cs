@@ -960,7 +960,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
         private void Button_FirstOrderWaveFilterOnCommand()
         {
             _mp = new MultiParasBoxPopup();
-            _mp.Parameters.Add(Pn308);
+            _mp.Parameters.Add(Pn310);
             _mp.OnSureToDownloadEvent += DownloadParamtersValue;
             UpdatePnValue();
             _mp.ShowDialog();
@@ -1720,8 +1720,8 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                     ? await _servo.MultiAxisProvider.Upload(Pn154, CurAxis)
                     : await _servo.Upload(Pn154);
 
-                // Pn005 is only looked up here. Its value is read in InitialComboBox, which splits
-                // it into the two feed-forward modes.
+                // Pn005 is looked up here, or in InitialComboBox if that runs first. Its value is
+                // read in InitialComboBox, which splits it into the two feed-forward modes.
                 Pn005 = _servo.SupportMultiAxies
                     ? _servo.Parameters.Where(s => s.AxisNo == (long)CurAxis.AxisNumber).First(p => p.PrimaryNo == 5)
                     : _servo.Parameters.First(p => p.PrimaryNo == 5);
@@ -1781,6 +1781,12 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
         /// </summary>
         private async void InitialComboBox()
         {
+            if (Pn005 == null)
+            {
+                Pn005 = _servo.SupportMultiAxies
+                    ? _servo.Parameters.Where(s => s.AxisNo == (long)CurAxis.AxisNumber).First(p => p.PrimaryNo == 5)
+                    : _servo.Parameters.First(p => p.PrimaryNo == 5);
+            }
             int data;
             if (_servo.SupportMultiAxies)
             {
