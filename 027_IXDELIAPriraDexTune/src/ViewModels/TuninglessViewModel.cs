@@ -43,6 +43,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
         private InteractionRequest<INotification> _interactionRequest = new InteractionRequest<INotification>();
         private int _selectedMotor;
         private bool _supportMultiAxies;
+        private IAxis _parametersAxis;
         public IList<string> Motors { get; } = new List<string>();
 
         public TuninglessViewModel(IContainerProvider containerProvider)
@@ -67,9 +68,10 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
 
             //判断是否支持多轴
             _supportMultiAxies = _servo.SupportMultiAxies;
-            // The motor list always holds exactly one entry, the current axis.
+            // The motor list holds at most one entry, the current axis.
             CurAxis = GetCurAxis();
-            Motors.Add(CurAxis.Name);
+            if (CurAxis != null)
+                Motors.Add(CurAxis.Name);
         }
 
         public string TitleKey { get; protected set; }
@@ -265,9 +267,8 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                         }
                         else //多轴
                         {
-                            // The axis is resolved again so the writes go to the motor selected
-                            // now.
-                            CurAxis = GetCurAxis();
+                            // The writes go to the axis the parameters were loaded from.
+                            CurAxis = _parametersAxis ?? GetCurAxis();
                             if (Pn136.Value != null)
                             {
                                 await _servo.MultiAxisProvider.WriteAsync((uint)Pn136.Address, (int)Pn136.Value.Value.GetLow16Bit(), CurAxis);
@@ -373,6 +374,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                 Pn138 = _servo.SupportMultiAxies == true ? _servo.Parameters.Where(s => s.AxisNo == (long)CurAxis.AxisNumber).First(p => p.PrimaryNo == 138) : _servo.Parameters.First(p => p.PrimaryNo == 138);
                 Pn139 = _servo.SupportMultiAxies == true ? _servo.Parameters.Where(s => s.AxisNo == (long)CurAxis.AxisNumber).First(p => p.PrimaryNo == 139) : _servo.Parameters.First(p => p.PrimaryNo == 139);
                 Pn140 = _servo.SupportMultiAxies == true ? _servo.Parameters.Where(s => s.AxisNo == (long)CurAxis.AxisNumber).First(p => p.PrimaryNo == 140) : _servo.Parameters.First(p => p.PrimaryNo == 140);
+                _parametersAxis = CurAxis;
 
                 // Values are read from the drive in order. If a read fails, parameters already
                 // read keep their new values and the rest keep their old ones.
