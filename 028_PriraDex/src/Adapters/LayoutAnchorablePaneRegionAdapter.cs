@@ -75,8 +75,9 @@ namespace PriraDex.Adapters
 
                     // Visibility changes start or stop the view model's monitor task.
                     _anchorable.VisibilityChangedEvent += (o, b) => anchorableViewModel.ToggleMonitorTask(b);
+                    var anchorable = _anchorable;
                     // Lets the view model toggle the pane between pinned and auto-hidden.
-                    anchorableViewModel.OnToggleVisibleEvent += (o, args) => _anchorable.ToggleAutoHide();
+                    anchorableViewModel.OnToggleVisibleEvent += (o, args) => anchorable.ToggleAutoHide();
                     var localizedBinding = new LocalizedBinding()
                     {
                         Key = new Binding("TitleKey") { Source = viewModel },
