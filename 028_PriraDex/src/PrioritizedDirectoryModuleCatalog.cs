@@ -48,16 +48,18 @@ namespace PriraDex
             var priorities = GetModulePriorities(modules);
             var modulesList = base.Sort(modules).ToList();
 
-            modulesList.Sort((x, y) =>
+            var sortedList = new List<IModuleInfo>();
+            while (modulesList.Count > 0)
             {
-                var nameX = x.ModuleName;
-                var nameY = y.ModuleName;
-                if (x.DependsOn.Contains(nameY)) return 1;
-                if (y.DependsOn.Contains(nameX)) return -1;
                 // Example: with no dependency between them, priority 0 sorts before priority 2.
-                return priorities[nameX].CompareTo(priorities[nameY]);
-            });
-            return modulesList;
+                var next = modulesList
+                    .Where(m => m.DependsOn.All(d => !modulesList.Any(o => o.ModuleName == d)))
+                    .OrderBy(m => priorities == null ? 0 : priorities[m.ModuleName])
+                    .First();
+                modulesList.Remove(next);
+                sortedList.Add(next);
+            }
+            return sortedList;
         }
 
         /// <summary>
