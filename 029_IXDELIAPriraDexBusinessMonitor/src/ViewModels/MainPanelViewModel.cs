@@ -25,9 +25,11 @@ namespace IXDELIA.PriraDex.Business.Monitor.ViewModels;
 public class MainPanelViewModel : IViewModel, IDisposable
 {
     private readonly MonitorParametersProvider _provider;
-    private CancellationTokenSource _cts;
+    private CancellationTokenSource _cts = new CancellationTokenSource();
 
     private Task _monitoringTask;
+
+    private Task _loadingTask = Task.CompletedTask;
 
     private EventHandler _servoConnectedEventHandler;
 
@@ -228,6 +230,7 @@ public class MainPanelViewModel : IViewModel, IDisposable
             var existCurrentDevice = false;
             await StopMonitoringAsync();
             ResetMonitorItems();
+            await _loadingTask;
 
             // Defaults are written only when no usable configuration exists. A new entry is added
             // only when the configuration has no entry for this device.
@@ -359,7 +362,7 @@ public class MainPanelViewModel : IViewModel, IDisposable
         {
             // Invoke with an async lambda returns that lambda's Task, so the await waits for the
             // whole load on the UI thread.
-            await Application.Current.Dispatcher.Invoke(async () =>
+            await (_loadingTask = Application.Current.Dispatcher.Invoke(async () =>
             {
                 MonitorModel.Items.Clear();
                 if (!_provider.CheckIfDataExist(Instances.CurrentDevice?.ServoNumber))
@@ -386,7 +389,7 @@ public class MainPanelViewModel : IViewModel, IDisposable
                         }
                     }
                 }
-            });
+            }));
         }
         catch (Exception e)
         {
