@@ -43,6 +43,8 @@ namespace IXDELIA.PriraDex.Business.Di.ViewModels
 
         private int[] _reverseData = new int[2];
 
+        private TaskCompletionSource<bool> _rowsColumnsLoaded = new TaskCompletionSource<bool>();
+
         #endregion
 
         #region constructor
@@ -114,15 +116,17 @@ namespace IXDELIA.PriraDex.Business.Di.ViewModels
         }
 
         /// <summary>
-        /// The row and column loads are async void and not awaited, so InitialPortState may start
-        /// before RowNames and ColumnNames are filled; it waits on the grid generator before
+        /// The row and column loads are async void, so their completion is signalled separately and
+        /// awaited before InitialPortState starts; it also waits on the grid generator before
         /// drawing.
         /// </summary>
         public async void OnLoaded(Motor motor = null)
         {
             Model.Motor = motor;
+            _rowsColumnsLoaded = new TaskCompletionSource<bool>();
             InitialDataGridRowsColumns();
             DisplayPnAndPort();
+            await _rowsColumnsLoaded.Task;
             var dataState = await InitialPortState();
             if (!dataState)
             {
@@ -401,6 +405,10 @@ namespace IXDELIA.PriraDex.Business.Di.ViewModels
             catch (Exception e)
             {
                 Logger.Error("Read database failed when get PinParamter and IOParameter in Di:{0}", e.Message);
+            }
+            finally
+            {
+                _rowsColumnsLoaded.TrySetResult(true);
             }
         }
 
