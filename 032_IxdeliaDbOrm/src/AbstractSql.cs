@@ -48,7 +48,7 @@ namespace Ixdelia.Db.Orm
             {
                 if (property.GetCustomAttribute<System.ComponentModel.DataAnnotations.KeyAttribute>() != null)
                 {
-                    keyName = property.Name;
+                    keyName = property.GetCustomAttribute<System.ComponentModel.DataAnnotations.Schema.ColumnAttribute>()?.Name ?? property.Name;
                     // A null key becomes DBNull, so the null check below only catches a missing
                     // key.
                     value = property.GetValue(t) ?? DBNull.Value;
@@ -59,7 +59,7 @@ namespace Ixdelia.Db.Orm
             {
                 throw new Exception("No key exsit cannot delete....");
             }
-            // The key is matched by property name, not by any [Column] name.
+            // The key is matched by its [Column] name, else by the property name.
             builder.AppendLine("where [" + keyName + "]=@" + keyName);
             AddParameters(keyName, value);
             Commad.CommandText = builder.ToString();
@@ -85,8 +85,8 @@ namespace Ixdelia.Db.Orm
             PropertyInfo[] properties = typeof(T).GetProperties();
             Commad.CommandText = "select * from " + this.GetTableName<T>();
             Commad.CommandText = DealWithSql(Commad.CommandText);
-            var reader = Commad.ExecuteReader();
             List<T> list = new List<T>();
+            using (var reader = Commad.ExecuteReader())
             while (reader.Read())
             {
                 T t = new T();
@@ -115,22 +115,24 @@ namespace Ixdelia.Db.Orm
             Commad.CommandText = DealWithSql(Commad.CommandText);
             // The parameter carries an "@" prefix here, unlike Delete, which passes the bare name.
             AddParameters("@" + keyName, key);
-            var reader = Commad.ExecuteReader();
-            // No row yields default(T), which is null for reference types.
-            if (!reader.Read())
+            using (var reader = Commad.ExecuteReader())
             {
-                return default(T);
-            }
-            T t = new T();
-            foreach (var property in typeof(T).GetProperties())
-            {
-                string proName = property.GetCustomAttribute<System.ComponentModel.DataAnnotations.Schema.ColumnAttribute>()?.Name ?? property.Name;
-                if (reader[proName].GetType() != typeof(System.DBNull))
+                // No row yields default(T), which is null for reference types.
+                if (!reader.Read())
                 {
-                    property.SetValue(t, reader[proName] ?? null);
+                    return default(T);
                 }
+                T t = new T();
+                foreach (var property in typeof(T).GetProperties())
+                {
+                    string proName = property.GetCustomAttribute<System.ComponentModel.DataAnnotations.Schema.ColumnAttribute>()?.Name ?? property.Name;
+                    if (reader[proName].GetType() != typeof(System.DBNull))
+                    {
+                        property.SetValue(t, reader[proName] ?? null);
+                    }
+                }
+                return t;
             }
-            return t;
         }
 
         public virtual List<T> Query<T>(Expression<Func<T, bool>> condition) where T : new()
@@ -139,8 +141,8 @@ namespace Ixdelia.Db.Orm
             var contions = GetConditionString(condition);
             Commad.CommandText = "select * from " + this.GetTableName<T>() + " where " + contions;
             Commad.CommandText = DealWithSql(Commad.CommandText);
-            var reader = Commad.ExecuteReader();
             List<T> list = new List<T>();
+            using (var reader = Commad.ExecuteReader())
             while (reader.Read())
             {
                 T t = new T();
@@ -175,7 +177,7 @@ namespace Ixdelia.Db.Orm
                 string proName = property.GetCustomAttribute<System.ComponentModel.DataAnnotations.Schema.ColumnAttribute>()?.Name ?? property.Name;
                 if (property.GetCustomAttribute<System.ComponentModel.DataAnnotations.KeyAttribute>() != null)
                 {
-                    keyName = property.Name;
+                    keyName = proName;
                     keyValue = property.GetValue(t) ?? DBNull.Value;
                     continue;
                 }
@@ -303,8 +305,8 @@ namespace Ixdelia.Db.Orm
 
         public virtual string GetCreateSql<T>()
         {
-            // Uses only the TableMapper entry; with no mapping this looks up an empty name.
-            var tableName = TableMapper.GetTableName(typeof(T));
+            // Resolves the name the same way as GetTableName.
+            var tableName = this.GetTableName<T>();
             return GetCreateSql(tableName);
         }
 
@@ -314,11 +316,13 @@ namespace Ixdelia.Db.Orm
             Commad = Conn.CreateCommand();
             Commad.CommandText = "SELECT sql FROM sqlite_master WHERE type='table' AND name=@tableName";
             AddParameters("@tableName", tableName ?? "");
-            var redaer = Commad.ExecuteReader();
-            // The result of Read is not checked, so reading "sql" fails when the table does not
-            // exist.
-            redaer.Read();
-            return redaer["sql"].ToString();
+            using (var redaer = Commad.ExecuteReader())
+            {
+                // The result of Read is not checked, so reading "sql" fails when the table does not
+                // exist.
+                redaer.Read();
+                return redaer["sql"].ToString();
+            }
         }
 
         public virtual void Dispose()
