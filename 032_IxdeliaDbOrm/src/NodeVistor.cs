@@ -23,8 +23,8 @@ namespace Ixdelia.Db.Orm
         {
             Expression Left = binary.Left;
             builder.Append("(");
-            // Only binary, member and constant operands are written; any other node, such as a
-            // method call, is left out of the text.
+            // Binary, member and constant operands are written directly, and a conversion through
+            // its operand; any other node, such as a method call, is left out of the text.
             if (Left is BinaryExpression)
             {
                 VisitBinary(binary.Left as BinaryExpression);
@@ -36,6 +36,10 @@ namespace Ixdelia.Db.Orm
             else if (Left is ConstantExpression)
             {
                 VisitConstant(Left as ConstantExpression);
+            }
+            else if (Left.NodeType == ExpressionType.Convert)
+            {
+                Visit(Left);
             }
             // Unsupported node types throw NotSupportedException.
             string opt = GetBinaryOperator(binary.NodeType);
@@ -53,13 +57,17 @@ namespace Ixdelia.Db.Orm
             {
                 VisitConstant(right as ConstantExpression);
             }
+            else if (right.NodeType == ExpressionType.Convert)
+            {
+                Visit(right);
+            }
             builder.Append(")");
             return binary;
         }
 
         protected override Expression VisitConstant(ConstantExpression expression)
         {
-            if (expression.Type == typeof(string))
+            if (expression.Type == typeof(string) && expression.Value != null)
             {
                 // String literals are quoted, with single quotes doubled.
                 builder.Append(string.Format("'{0}'", (expression.Value as string)?.Replace("'", "''")));
@@ -82,7 +90,7 @@ namespace Ixdelia.Db.Orm
             Expression expression = member.Expression;
             // Walks down nested member access to decide whether it starts at the lambda parameter
             // or at a captured value.
-            while (expression.GetType() == typeof(MemberExpression))
+            while (expression != null && expression.GetType() == typeof(MemberExpression))
             {
                 expression = (expression as MemberExpression).Expression;
             }
@@ -104,12 +112,12 @@ namespace Ixdelia.Db.Orm
                      ((member.Member.MemberType == MemberTypes.Property) && ((member.Member as PropertyInfo).PropertyType == typeof(string)))
                      )
                 {
-                    builder.Append("'" + value.Replace("'", "''") + "'");
+                    builder.Append(value == null ? "null" : "'" + value.Replace("'", "''") + "'");
                 }
                 else
                 {
                     // Non-string values are written with ToString, and a null value gives "null".
-                    builder.Append(((value as string) ?? ""));
+                    builder.Append(value ?? "null");
                 }
             }
             return member;
@@ -127,7 +135,7 @@ namespace Ixdelia.Db.Orm
             {
                 return getter.Invoke().ToString();
             }
-            return "null";
+            return null;
         }
 
 
