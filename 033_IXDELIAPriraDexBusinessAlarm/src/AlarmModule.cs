@@ -76,13 +76,14 @@ namespace IXDELIA.PriraDex.Business.Alarm
         {
             // Polling runs on a pool thread; the view models marshal their own collection updates
             // to the dispatcher.
+            var cancellationTokenSource = _cancellationTokenSource;
             await Task.Run(async () =>
            {
                try
                {
                    while (true)
                    {
-                       if (_cancellationTokenSource.IsCancellationRequested)
+                       if (cancellationTokenSource.IsCancellationRequested)
                        {
                            ClearRecord();
                            return;
@@ -98,7 +99,7 @@ namespace IXDELIA.PriraDex.Business.Alarm
                {
                    // Errors seen after a disconnect are expected and not logged; any exception
                    // ends the loop until the next connection.
-                   if (!_cancellationTokenSource.IsCancellationRequested)
+                   if (!cancellationTokenSource.IsCancellationRequested)
                    {
                        Logger.Error("AlarmModule get a IOException:{0}", exception.Message);
                    }
