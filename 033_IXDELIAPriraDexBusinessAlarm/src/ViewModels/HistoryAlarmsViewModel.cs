@@ -78,7 +78,7 @@ namespace IXDELIA.PriraDex.Business.Alarm.ViewModels
                     ||
                     CurrentDevice.ServoStatus == Global.Shared.Enumerations.ServoStatus.OffLineStudy) return;
                 // Rereads straight after the clear so the grid shows the drive's new history.
-                HistoryAlarmsDataService.ClearHistoryAlarmsAsync(mainPanelViewModel as MainPanelViewModel);
+                await HistoryAlarmsDataService.ClearHistoryAlarmsAsync(mainPanelViewModel as MainPanelViewModel);
                 await GetHistoryAlarmsAsync();
             }
             catch (Exception exception)
@@ -118,6 +118,11 @@ namespace IXDELIA.PriraDex.Business.Alarm.ViewModels
                         {
                             Logger.Error(e, "Update history alarms failed.");
                         }
+                    }
+                    else
+                    {
+                        HistoryAlarmsModel.Items.Clear();
+                        alarms.ForEach(HistoryAlarmsModel.Items.Add);
                     }
                 }));
             }
