@@ -38,6 +38,8 @@ namespace IXDELIA.PriraDex.Business.Do.ViewModels
 
         private int _originReverseState;
 
+        private TaskCompletionSource<bool> _rowsColumnsReady;
+
         public void Dispose()
         {
         }
@@ -50,7 +52,9 @@ namespace IXDELIA.PriraDex.Business.Do.ViewModels
         {
             Model.Motor = motor;
 
+            _rowsColumnsReady = new TaskCompletionSource<bool>();
             InitialDataGridRowsColumns();
+            await _rowsColumnsReady.Task;
 
             DisplayPnAndPort();
 
@@ -399,6 +403,10 @@ namespace IXDELIA.PriraDex.Business.Do.ViewModels
             {
                 Logger.Error("Get a error when initial datagird rows and columns:{0}.",
                     ex.Message);
+            }
+            finally
+            {
+                _rowsColumnsReady?.TrySetResult(true);
             }
         }
 
