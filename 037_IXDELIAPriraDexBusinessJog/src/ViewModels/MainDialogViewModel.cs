@@ -86,7 +86,7 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
         /// from the record never counts, so nothing triggers while the record is empty. The record
         /// is refreshed only when all three guards pass.
         /// </summary>
-        private void EventsOnAlarmStatusChangedEvent(object sender, bool hasAlarm)
+        private async void EventsOnAlarmStatusChangedEvent(object sender, bool hasAlarm)
         {
             if(!hasAlarm)
             {
@@ -142,7 +142,7 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
                 IoExceptionComeUpEvent?.Invoke(this, EventArgs.Empty);
                 try
                 {
-                    StopReverseRunAsync(MultiAxisModel.MotorExtends.Where(motor  => motor.IsSelected));
+                    await WriteStopAsync(false, MultiAxisModel.MotorExtends.Where(motor  => motor.IsSelected));
                 }
                 catch(Exception e)
                 {
@@ -150,7 +150,7 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
                 }
                 try
                 {
-                    StopForwardRunAsync(MultiAxisModel.MotorExtends.Where(motor => motor.IsSelected));
+                    await WriteStopAsync(true, MultiAxisModel.MotorExtends.Where(motor => motor.IsSelected));
                 }
                 catch(Exception e)
                 {
@@ -429,6 +429,18 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
             }
         }
 
+        private async Task WriteStopAsync(bool forward, IEnumerable<MotorExtend> motors)
+        {
+            foreach(var motor in motors)
+            {
+                await Instances.Adapter.WriteAsync(
+                    forward
+                        ? CurrentDevice.ServoConfiguration.ServoAddresses.Jog_RunCommand
+                        : CurrentDevice.ServoConfiguration.ServoAddresses.Jog_ReverseRunCommand,
+                    0, motor.AxisNumber);
+            }
+        }
+
         /// <summary>
         /// Rebuilds the list from CurrentDevice.Motors with only the first axis selected. An empty
         /// device leaves nothing selected. IsMultiAxis is true only for more than one axis.
@@ -475,9 +487,9 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
         {
             try
             {
-                // The disable write is sent only while ServoStatus is NotInitialize. IsServoOn is
+                // The disable write is sent only while ServoStatus is not NotInitialize. IsServoOn is
                 // cleared either way.
-                if(CurrentDevice.ServoStatus == ServoStatus.NotInitialize)
+                if(CurrentDevice.ServoStatus != ServoStatus.NotInitialize)
                 {
                     foreach(var motor in MultiAxisModel.MotorExtends)
                     {
