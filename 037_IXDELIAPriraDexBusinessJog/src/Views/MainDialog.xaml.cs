@@ -22,6 +22,7 @@ namespace IXDELIA.PriraDex.Business.Jog.Views
         private readonly MainDialogViewModel _viewModel;
         private bool _forwardRunning;
         private bool _reverseRunning;
+        private bool _closedOnCancel;
 
         public MainDialog()
         {
@@ -33,6 +34,10 @@ namespace IXDELIA.PriraDex.Business.Jog.Views
             // after the constructor, including the warning prompt, has returned.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
             {
+                if (_closedOnCancel)
+                {
+                    return;
+                }
                 _viewModel.OnLoaded(null);
                 _viewModel.IoExceptionComeUpEvent += StopAnimation;
                 _viewModel.Model.AnimationHandler += StopAnimation;
@@ -50,6 +55,7 @@ namespace IXDELIA.PriraDex.Business.Jog.Views
             }
             else
             {
+                _closedOnCancel = true;
                 this.Close();
             }
         }
