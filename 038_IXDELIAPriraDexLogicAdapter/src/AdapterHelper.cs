@@ -65,9 +65,17 @@ namespace IXDELIA.PriraDex.Logic.Adapter
                         break;
                     }
 
-                    // Cancelling during this delay throws, so the stop write and the final read
-                    // are skipped.
-                    await Task.Delay(TimeSpan.FromMilliseconds(100), token);
+                    // Cancelling during this delay writes stop, then the cancellation is passed on
+                    // and no result is read.
+                    try
+                    {
+                        await Task.Delay(TimeSpan.FromMilliseconds(100), token);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        await adapter.WriteAsync(stopCommand.Item1, stopCommand.Item2, axisNumber);
+                        throw;
+                    }
                 }
             }, token);
 
