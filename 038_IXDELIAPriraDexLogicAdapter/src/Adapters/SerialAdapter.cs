@@ -349,9 +349,13 @@ namespace IXDELIA.PriraDex.Logic.Adapter.Adapters
             // Offsets are resolved per command here, so the inner read is called with axis 0 to
             // avoid applying them twice.
             List<uint> addresses = commands.Select(c => ConvertCommandToAddress(c, axisNumber)).ToList();
-            // Progress is not forwarded, and a cancelled inner read returns null, which makes the
-            // indexing below throw.
+            // Progress is not forwarded, and a cancelled inner read returns null, which is passed
+            // on to the caller.
             int[] values = await ReadAsync(addresses, 0, token);
+            if (values == null)
+            {
+                return null;
+            }
 
             int[] results = new int[addresses.Count];
             for (int i = 0; i < addresses.Count; i++)
@@ -396,9 +400,9 @@ namespace IXDELIA.PriraDex.Logic.Adapter.Adapters
             // replaced, and the result is written back. It is not atomic against other writers.
             if (command.BitNumber != null)
             {
-                // Reading through the command returns only the bit field and not the full
-                // register, so newValue starts from that extracted value.
-                int origin = await ReadAsync(command, axisNumber);
+                // The full register is read by address, so newValue starts from the whole
+                // register value.
+                int origin = await ReadAsync(command.Address, axisNumber);
                 uint newValue = (uint)origin;
                 Methods.SetNumberBit(ref newValue, (int)command.BitNumber.Value, (uint)value, command.DataType.ToBase());
                 await WriteAsync(command.Address, (int)newValue, axisNumber);
@@ -429,22 +433,22 @@ namespace IXDELIA.PriraDex.Logic.Adapter.Adapters
                 // only takes effect once the batch write starts.
                 if (command.BitNumber != null)
                 {
-                    // The raw axisNumber is passed here; ReadAsync(Command) ignores it for
-                    // commands without NeedOffset.
-                    int origin = await ReadAsync(command, axisNumber);
+                    // The whole register is read; the axis applies only to commands with
+                    // NeedOffset.
+                    int origin = await ReadAsync(command.Address, command.NeedOffset ? axisNumber : 0);
                     uint newValue = (uint)origin;
                     Methods.SetNumberBit(ref newValue, (int)command.BitNumber.Value, (uint)pair.Item2, command.DataType.ToBase());
-                    // Relative addresses are collected here, and the offset is added later for
-                    // every pair, including commands with NeedOffset false.
-                    addressesPairs.Add(Tuple.Create(command.Address, (int)newValue));
+                    // Absolute addresses are collected here; the offset is added only for
+                    // commands with NeedOffset.
+                    addressesPairs.Add(Tuple.Create(ConvertCommandToAddress(command, axisNumber), (int)newValue));
                 }
                 else
                 {
-                    addressesPairs.Add(Tuple.Create(command.Address, pair.Item2));
+                    addressesPairs.Add(Tuple.Create(ConvertCommandToAddress(command, axisNumber), pair.Item2));
                 }
             }
 
-            await WriteAsync(addressesPairs, axisNumber, token, progress);
+            await WriteAsync(addressesPairs, 0, token, progress);
         }
 
         /// <summary>
