@@ -27,6 +27,7 @@ namespace IXDELIA.PriraDex.Business.ControlMode.Models
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private readonly ProviderBase _parametersProvider = new ParametersProvider();
+        private readonly Task _listsReady;
         private bool _confimEnabled = true;
 
         private ObservableCollection<EnumItem> _baudRates;
@@ -45,7 +46,7 @@ namespace IXDELIA.PriraDex.Business.ControlMode.Models
 
         public MainPanelModel()
         {
-            InitializeControlModes();
+            _listsReady = InitializeControlModes();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -212,6 +213,7 @@ namespace IXDELIA.PriraDex.Business.ControlMode.Models
 
         public async Task ReadParametersAsync()
         {
+            await _listsReady;
             try
             {
                 // The order of addresses fixes the indexes used below: 0 is Pn005S1, 1 is Pn006S0,
@@ -343,11 +345,11 @@ namespace IXDELIA.PriraDex.Business.ControlMode.Models
         }
 
         /// <summary>
-        /// Declared async void, so it runs from the constructor without being awaited; the lists
-        /// can still be empty when the page first binds, and any exception is not seen by the
-        /// caller.
+        /// Started from the constructor; ReadParametersAsync awaits it, so the lists are built
+        /// before a read uses them and an exception here reaches that caller. The lists can still
+        /// be empty when the page first binds.
         /// </summary>
-        private async void InitializeControlModes()
+        private async Task InitializeControlModes()
         {
             //一级模式下显示内容
             var allControlModeEnumItems = EnumItem.CreateEnumItems(typeof(Global.Shared.Enumerations.ControlMode));
@@ -371,11 +373,12 @@ namespace IXDELIA.PriraDex.Business.ControlMode.Models
                 }
                 else
                 {
-                    // The range is inclusive. A value with no matching enum member adds a null
-                    // entry to the list.
+                    // The range is inclusive. A value with no matching enum member is skipped.
                     for (var i = pn005S1.MinValue; i <= pn005S1.MaxValue; i++)
                     {
-                        ControlModes.Add(allControlModeEnumItems.FirstOrDefault(e => e.Value == i));
+                        var controlModeItem = allControlModeEnumItems.FirstOrDefault(e => e.Value == i);
+                        if (controlModeItem != null)
+                            ControlModes.Add(controlModeItem);
                     }
                 }
             }
