@@ -80,7 +80,9 @@ namespace IXDELIA.Controls.Primitives
 
         protected override Size MeasureOverride(Size constraint)
         {
-            _rect = new Rect(constraint);
+            var width = double.IsInfinity(constraint.Width) ? 0 : constraint.Width;
+            var height = double.IsInfinity(constraint.Height) ? 0 : constraint.Height;
+            _rect = new Rect(new Size(width, height));
             return base.MeasureOverride(constraint);
         }
     }
