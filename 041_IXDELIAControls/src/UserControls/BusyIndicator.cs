@@ -44,7 +44,8 @@ namespace IXDELIA.Controls.UserControls
                 if ((bool)e.NewValue)
                 {
                     //添加显示层
-                    (obj as Panel).Children.Add(GetBusyControl(obj));
+                    if (GetBusyControl(obj) != null)
+                        (obj as Panel).Children.Add(GetBusyControl(obj));
                 }
                 else
                 {
