@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -17,6 +18,7 @@ namespace IXDELIA.Controls.UserControls
         private const int LARGE_SCALE_COUNT = 8;
         private const int SMALL_SCALE_COUNT = 4;
         private Size _size;
+        private readonly List<UIElement> _scaleElements = new List<UIElement>();
 
         static Dial()
         {
@@ -83,6 +85,9 @@ namespace IXDELIA.Controls.UserControls
         private void OnSizeChanged()
         {
             Grid grid = (this.Template.FindName("PART_RootGrid", this) as Grid);
+            foreach (UIElement element in this._scaleElements)
+                grid.Children.Remove(element);
+            this._scaleElements.Clear();
             // Eight labelled major ticks 45° apart make up the full 360°.
             for (int index1 = 0; index1 < 8; ++index1)
             {
@@ -97,6 +102,7 @@ namespace IXDELIA.Controls.UserControls
                 rectangle1.RenderTransformOrigin = new Point(0.5, ((this.Size.Height / 2.0 - rectangle1.Margin.Top) / rectangle1.Height));
                 rectangle1.RenderTransform = new RotateTransform(45.0 * (double)index1);
                 grid.Children.Add(rectangle1);
+                this._scaleElements.Add(rectangle1);
                 // Four minor ticks per major step, 45 / 4 = 11.25° apart; the first lies under the
                 // major tick.
                 for (int index2 = 0; index2 < 4; ++index2)
@@ -110,6 +116,7 @@ namespace IXDELIA.Controls.UserControls
                     rectangle2.RenderTransformOrigin = new Point(0.5, ((this.Size.Height / 2.0 - rectangle2.Margin.Top) / rectangle2.Height));
                     rectangle2.RenderTransform = new RotateTransform((45.0 * index1 + 45.0 / 4.0 * (double)index2));
                     grid.Children.Add(rectangle2);
+                    this._scaleElements.Add(rectangle2);
                 }
                 Label label1 = new Label()
                 {
@@ -133,6 +140,7 @@ namespace IXDELIA.Controls.UserControls
                 border.RenderTransformOrigin = new Point(0.5, ((this.Size.Height / 2.0 - border.Margin.Top) / border.Height));
                 border.RenderTransform = new RotateTransform(45.0 * (double)index1);
                 grid.Children.Add(border);
+                this._scaleElements.Add(border);
             }
         }
     }
