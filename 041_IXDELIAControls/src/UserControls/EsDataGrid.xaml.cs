@@ -81,9 +81,13 @@ namespace IXDELIA.Controls.UserControls
             DataGridRow rowObject = GetRow(row);
             if (rowObject != null) {
                 var presenter = GetVisualChild<DataGridCellsPresenter>(rowObject);
+                if (presenter == null) {
+                    rowObject.ApplyTemplate();
+                    presenter = GetVisualChild<DataGridCellsPresenter>(rowObject);
+                }
 
-                // The cell presenter is taken from the row's visual tree, so the row must already
-                // be laid out for this to be found.
+                // The cell presenter is taken from the row's visual tree, so the row's template is
+                // applied first when the row has not been laid out yet.
                 DataGridCell obj = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
                 if (obj == null) {
                     ScrollIntoView(rowObject, Columns[column]);
@@ -110,8 +114,8 @@ namespace IXDELIA.Controls.UserControls
         }
 
         /// <summary>
-        /// Only changes made to the collection after it is assigned are mirrored; names already in
-        /// a newly assigned collection add no columns here. The handler is attached to every new
+        /// Names already in a newly assigned collection are added as columns, and later changes to
+        /// the collection are mirrored. The handler is attached to every new
         /// collection and is never detached from the old one.
         /// </summary>
         private static void ColumnNamesPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs) {
@@ -119,6 +123,10 @@ namespace IXDELIA.Controls.UserControls
             var expression = dependencyPropertyChangedEventArgs.NewValue as ObservableCollection<string>;
             if (dataGrid == null || expression == null) {
                 return;
+            }
+
+            foreach (string column in expression) {
+                dataGrid.Columns.Add(new DataGridTextColumn { Header = column, Width = 110 });
             }
 
             expression.CollectionChanged += delegate (object sender, NotifyCollectionChangedEventArgs args) {
@@ -181,13 +189,17 @@ namespace IXDELIA.Controls.UserControls
 
         /// <summary>
         /// Row names are placed directly into Items, so each row's item is its name string. As with
-        /// columns, only changes made after the collection is assigned are mirrored.
+        /// columns, names already present are added and later changes are mirrored.
         /// </summary>
         private static void RowNamesPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs) {
             var dataGrid = dependencyObject as EsDataGrid;
             var expression = dependencyPropertyChangedEventArgs.NewValue as ObservableCollection<string>;
             if (dataGrid == null || expression == null) {
                 return;
+            }
+
+            foreach (object item in expression) {
+                dataGrid.Items.Add(item);
             }
 
             expression.CollectionChanged += delegate (object sender, NotifyCollectionChangedEventArgs args) {
