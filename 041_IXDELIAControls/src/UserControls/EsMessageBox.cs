@@ -48,13 +48,13 @@ namespace IXDELIA.Controls.UserControls {
             );
 
         /// <summary>
-        /// The result is static and shared by all instances, and it is never reset before a box is
-        /// shown. Closing with the window button therefore returns whatever the previous box left,
-        /// with Cancel only before any box has been clicked.
+        /// The result is static and shared by all instances, and it is reset to Cancel whenever a box
+        /// is created. Closing with the window button therefore returns Cancel.
         /// </summary>
         internal static MessageBoxResult MessageBoxResult { get; set; } = MessageBoxResult.Cancel;
 
         internal EsMessageBox() {
+            MessageBoxResult = MessageBoxResult.Cancel;
             InitializeComponent();
             // The owner comes from Application.Current, so an application object with a main
             // window must exist for the box to center on it.
