@@ -243,6 +243,8 @@ namespace IXDELIA.Controls.UserControls
         {
 
             DataGridCell cell = GetCell(row, column);
+            if (cell == null)
+                return;
             ToggleButton templateChild = cell.Template.FindName("btn", cell) as ToggleButton;
 
             var mapdirection = Map[column, 1];
@@ -315,9 +317,9 @@ namespace IXDELIA.Controls.UserControls
                 var cell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
                 if (cell == null)
                 {
-                    // Scrolls to column-1, so for column 0 this throws; the retry below also
-                    // relies on virtualization having produced the cell.
-                    dataGrid.ScrollIntoView(rowContainer, dataGrid.Columns[column - 1]);
+                    // Scrolls the row's item and column into view; the retry below relies on
+                    // virtualization having produced the cell.
+                    dataGrid.ScrollIntoView(rowContainer.Item, dataGrid.Columns[column]);
                     cell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
                 }
 
