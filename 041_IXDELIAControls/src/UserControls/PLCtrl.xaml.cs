@@ -121,10 +121,11 @@ namespace IXDELIA.Controls.UserControls
         #region Methods
         protected override Size MeasureOverride(Size constraint)
         {
-            // A parent that measures with unbounded height passes infinity here, which makes every
-            // guide Y infinite.
-            _rect = new Rect(constraint);
-            return base.MeasureOverride(constraint);
+            // A parent that measures with unbounded height passes infinity here, so the desired
+            // height is kept instead.
+            Size desired = base.MeasureOverride(constraint);
+            _rect = new Rect(new Size(constraint.Width, double.IsInfinity(constraint.Height) ? desired.Height : constraint.Height));
+            return desired;
         }
         #endregion
 
