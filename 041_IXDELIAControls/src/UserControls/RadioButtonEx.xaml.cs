@@ -35,7 +35,8 @@ namespace IXDELIA.Controls.UserControls
         /// binding on this property.
         /// </summary>
         public static readonly DependencyProperty IsCheckedExProperty =
-            DependencyProperty.Register("IsCheckedEx", typeof (bool), typeof (RadioButtonEx));
+            DependencyProperty.Register("IsCheckedEx", typeof (bool), typeof (RadioButtonEx),
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public RadioButtonEx()
         {
