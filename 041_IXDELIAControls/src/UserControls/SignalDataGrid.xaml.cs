@@ -314,8 +314,8 @@ namespace IXDELIA.Controls.UserControls
         }
 
         /// <summary>
-        /// A virtualized row has no container until it is scrolled into view; the second lookup can
-        /// still return null if layout has not run yet.
+        /// A virtualized row has no container until it is scrolled into view, so layout is run
+        /// before the second lookup.
         /// </summary>
         private DataGridRow GetRow(int index)
         {
@@ -323,6 +323,7 @@ namespace IXDELIA.Controls.UserControls
             if (row == null)
             {
                 dataGrid.ScrollIntoView(dataGrid.Items[index]);
+                dataGrid.UpdateLayout();
                 row = (DataGridRow) dataGrid.ItemContainerGenerator.ContainerFromIndex(index);
             }
 
