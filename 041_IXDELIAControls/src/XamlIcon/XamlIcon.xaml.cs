@@ -25,9 +25,10 @@ namespace IXDELIA.Controls.XamlIcon
         public XamlIcon()
         {
             InitializeComponent();
-            // The control is its own DataContext, so a binding set on it without a source resolves
-            // against the control rather than the parent's data.
-            this.DataContext = this;
+            // The control's content uses the control as its DataContext, while a binding set on the
+            // control itself without a source resolves against the parent's data.
+            var root = this.Content as FrameworkElement;
+            if (root != null) root.DataContext = this;
         }
 
         public XamlEnum XamlImage
