@@ -619,13 +619,13 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         /// <returns></returns>
         public async Task<bool> BlackBoxParaCheck()
         {
-            // The selection is matched against the literal option text. Any other text writes
-            // nothing to 8226.
-            if(BlackBoxAreaSelected == "读取最新数据")
+            // The selection is matched against the entries of BlackBoxAreaSelect. Any other text
+            // writes nothing to 8226.
+            if(BlackBoxAreaSelected == BlackBoxAreaSelect[0])
             {
                 await _servo.WriteAsync(8226, 1);
             }
-            if (BlackBoxAreaSelected == "读取历史数据")
+            if (BlackBoxAreaSelected == BlackBoxAreaSelect[1])
             {
                 await _servo.WriteAsync(8226, 2);
             }
@@ -943,11 +943,11 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             // This waits half of (62.5 × SamplePeriod, rounded, plus 20000) ms. For example, a
             // SamplePeriod of 4 gives (250 + 20000) / 2 = 10125 ms.
             await Task.Delay((int)(Math.Round(62.5 * Model.SamplePeriod) + 20000) / 2);
-            if (BlackBoxAreaSelected == "读取最新数据")
+            if (BlackBoxAreaSelected == BlackBoxAreaSelect[0])
             {
                 await _servo.WriteAsync(8226, 1);
             }
-            if (BlackBoxAreaSelected == "读取历史数据")
+            if (BlackBoxAreaSelected == BlackBoxAreaSelect[1])
             {
                 await _servo.WriteAsync(8226, 2);
             }
