@@ -51,7 +51,7 @@ namespace IXDELIA.PriraDex.Business.LinearCurrentLoopParametersAdjust.Models
         /// <summary>
         /// Cancelling this ends the range monitor loop.
         /// </summary>
-        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private CancellationTokenSource _cts = new CancellationTokenSource();
 
         private string _busyHeader;
         private bool _isBusy;
@@ -824,16 +824,20 @@ namespace IXDELIA.PriraDex.Business.LinearCurrentLoopParametersAdjust.Models
         {
             // Polls every 100 ms on a thread-pool thread, so PropertyChanged for the four range
             // properties is raised off the UI thread. The loop ends only when _cts is cancelled,
-            // at which point Task.Delay throws OperationCanceledException. Each call starts one
-            // more loop on the same token.
+            // at which point Task.Delay throws OperationCanceledException. Each call stops the
+            // previous loop before starting a new one.
+            _cts.Cancel();
+            _cts.Dispose();
+            _cts = new CancellationTokenSource();
+            var token = _cts.Token;
             Task.Run(async () =>
             {
                 while (true)
                 {
                     RefreshXyRangeProperties();
-                    await Task.Delay(TimeSpan.FromMilliseconds(100), _cts.Token);
+                    await Task.Delay(TimeSpan.FromMilliseconds(100), token);
                 }
-            }, _cts.Token);
+            }, token);
         }
 
         /// <summary>
