@@ -45,7 +45,7 @@ namespace IXDELIA.PriraDex.Business.ManualParametersTuning.Models
         /// <summary>
         /// Token for the range-polling loop started in StartMonitorXyRange.
         /// </summary>
-        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private CancellationTokenSource _cts = new CancellationTokenSource();
         /// <summary>
         /// Snapshots of the four series taken by BackupChannelPoints. The sample-type setters put
         /// them back when a series' Tag matches the chosen type.
@@ -2117,14 +2117,18 @@ namespace IXDELIA.PriraDex.Business.ManualParametersTuning.Models
             // Polls the axis ranges every 100 ms on a thread-pool thread, so PropertyChanged for
             // the six range properties is raised off the UI thread. The loop ends when _cts is
             // cancelled, which makes Task.Delay throw, or when RefreshXyRangeProperties throws.
+            _cts.Cancel();
+            _cts.Dispose();
+            _cts = new CancellationTokenSource();
+            var token = _cts.Token;
             Task.Run(async () =>
             {
                 while (true)
                 {
                     RefreshXyRangeProperties();
-                    await Task.Delay(TimeSpan.FromMilliseconds(100), _cts.Token);
+                    await Task.Delay(TimeSpan.FromMilliseconds(100), token);
                 }
-            }, _cts.Token);
+            }, token);
         }
 
         /// <summary>
