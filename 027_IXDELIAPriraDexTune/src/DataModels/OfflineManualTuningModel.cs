@@ -59,7 +59,7 @@ namespace IXDELIA.PriraDex.Tune.DataModels
         /// <summary>
         /// Cancelling this token stops the axis-range monitor loop started by StartMonitorXyRange.
         /// </summary>
-        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private CancellationTokenSource _cts = new CancellationTokenSource();
         private int _acceleratedSpeed;
         private string _busyHeader;
         private List<DataPoint> _backupLeftFirstLinePoints = new List<DataPoint>();
@@ -1778,14 +1778,18 @@ namespace IXDELIA.PriraDex.Tune.DataModels
         {
             // The loop ends only when _cts is cancelled, which makes Task.Delay throw
             // OperationCanceledException, or when RefreshXyRangeProperties throws.
+            _cts.Cancel();
+            _cts.Dispose();
+            _cts = new CancellationTokenSource();
+            var token = _cts.Token;
             Task.Run(async () =>
             {
                 while (true)
                 {
                     RefreshXyRangeProperties();
-                    await Task.Delay(TimeSpan.FromMilliseconds(100), _cts.Token);
+                    await Task.Delay(TimeSpan.FromMilliseconds(100), token);
                 }
-            }, _cts.Token);
+            }, token);
         }
 
         /// <summary>
