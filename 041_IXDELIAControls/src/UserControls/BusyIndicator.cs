@@ -182,11 +182,14 @@ namespace IXDELIA.Controls.UserControls
         }
 
         /// <summary>
-        /// Every key is swallowed whenever the indicator receives it, not only while busy.
+        /// Every key is swallowed while busy; while idle, keys reach the content.
         /// </summary>
         private void AutoFocusedBusyIndicator_OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = true;
+            if (IsBusy)
+            {
+                e.Handled = true;
+            }
         }
     }
 }
