@@ -115,8 +115,8 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
         public event EventHandler CloseRequested;
 
         /// <summary>
-        /// A matching servo event refreshes the servo reference and the status refresher. Any
-        /// failed connection event closes this page, even one for another servo.
+        /// A matching servo event refreshes the servo reference and the status refresher. A
+        /// failed connection of this servo closes this page.
         /// </summary>
         private async void OnConnect(ConnectEventArgs args)
         {
@@ -136,7 +136,7 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
                     CanUpdateIoConfigStatus = refresher;
             }
 
-            if (!args.Successful)
+            if (!args.Successful && args.ConnectedServo.Equals(_servo))
                 Application.Current.Dispatcher.Invoke(() => CloseRequested?.Invoke(this, EventArgs.Empty));
         }
 
@@ -163,8 +163,15 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
         {
             // Both downloads are awaited in turn, so the active levels are written only after all
             // function values have been sent.
-            await ApplyValueAsync();
-            await ApplyStateAsync();
+            try
+            {
+                await ApplyValueAsync();
+                await ApplyStateAsync();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         // 应用有效状态
