@@ -133,9 +133,9 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
 
                 if (_canUpdateConfigs == null)
                     return;
-                // Picks the status provider whose IoType matches and whose ServoNo appears in this
+                // Picks the status provider whose IoType matches and whose ServoNo equals this
                 // servo's number string.
-                var viewModel = _canUpdateConfigs.FirstOrDefault(s => s.IoType == _ioConfigType && _servo.ServoNumber.ToString().Contains(s.ServoNo));
+                var viewModel = _canUpdateConfigs.FirstOrDefault(s => s.IoType == _ioConfigType && _servo.ServoNumber.ToString() == s.ServoNo);
                 if (viewModel != null)
                     CanUpdateIoConfigStatus = viewModel;
             }
