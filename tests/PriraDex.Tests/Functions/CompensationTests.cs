@@ -141,5 +141,32 @@ CREATE TABLE IF NOT EXISTS PinConfig_3_1_1 (Id INTEGER, Name TEXT, PrimaryNo INT
                 Release(servo);
             }
         }
+
+        [Fact]
+        public async Task ErrorCorrectionPutsATableOfFewerRowsIntoItsFirstPointsOnly()
+        {
+            TestDatabase.EnsureMade();
+            var (container, drive, servo) = await ConnectAsync("ED3L-15APA", 10, 4, 1);
+            try
+            {
+                SetPn(drive, 969, 7);
+                var page = new ErrorCorrectionViewModel(container);
+                page.OnNavigatedTo(null);
+                await PageContainer.Until(() => page.PnDataSource.Count == 10);
+
+                for (var i = 0; i < 3; i++)
+                {
+                    page.DataSource.Add(new ErrCorrectTableData { Index = i + 1, Position = 25000 + 50000 * i, Corrections = 0.25 * i });
+                }
+                page.DownLoadCommand.Execute(null);
+
+                Assert.Equal(new long?[] { 25000, 75000, 125000, 7 }, page.PnDataSource.Take(4).Select(p => p.DPosParameter.Value));
+                Assert.Equal(5000L, page.PnDataSource[2].FEParameter.Value);
+            }
+            finally
+            {
+                Release(servo);
+            }
+        }
     }
 }

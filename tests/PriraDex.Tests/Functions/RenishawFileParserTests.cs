@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using IXDELIA.PriraDex.Functions.Common;
 using Xunit;
 
@@ -51,6 +53,35 @@ namespace PriraDex.Tests.Functions
             var (targets, interval, start, runs) = Read(Measured.Replace(replaced, by));
 
             Assert.Equal(expectedTargets, targets);
+            Assert.Equal((0.0, 0.0), (interval, start));
+            Assert.Null(runs);
+        }
+
+        [Fact]
+        public void ReadsDotDecimalsUnderACommaDecimalCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var (targets, interval, start, runs) = Read(Measured);
+
+                Assert.Equal(3, targets);
+                Assert.Equal((5000.0, 5000.0), (interval, start));
+                Assert.Equal(new[] { -0.001, 0.002, -0.012 }, runs);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void AFileOfOneTargetGivesNoSpacingAndNoRuns()
+        {
+            var (targets, interval, start, runs) = Read(Measured.Replace("Target-count: 3", "Target-count: 1"));
+
+            Assert.Equal(1, targets);
             Assert.Equal((0.0, 0.0), (interval, start));
             Assert.Null(runs);
         }
