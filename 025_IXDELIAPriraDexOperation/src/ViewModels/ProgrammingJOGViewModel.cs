@@ -769,7 +769,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                             if (((await _servo.ReadAsync(0xF01) >> 11) & 0xF) != 3)
                             {
                                 await MakeConnection();
-                                Pn164.Value = await _servo.Upload(Pn164);
+                                Pn164.Value = (short)(await _servo.Upload(Pn164));
                                 Pn165.Value = await _servo.Upload(Pn165);
                                 Pn166.Value = await _servo.Upload(Pn166);
                                 Pn167.Value = await _servo.Upload(Pn167);
@@ -822,7 +822,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                                     if (((await _servo.MultiAxisProvider.ReadAsync(0xF01, CurAxis.AxisInfo) >> 11) & 0xF) != 3)
                                     {
                                         await MakeConnection();
-                                        Pn164.Value = await _servo.MultiAxisProvider.Upload(Pn164, CurAxis.AxisInfo);
+                                        Pn164.Value = (short)(await _servo.MultiAxisProvider.Upload(Pn164, CurAxis.AxisInfo));
                                         Pn165.Value = await _servo.MultiAxisProvider.Upload(Pn165, CurAxis.AxisInfo);
                                         Pn166.Value = await _servo.MultiAxisProvider.Upload(Pn166, CurAxis.AxisInfo);
                                         Pn167.Value = await _servo.MultiAxisProvider.Upload(Pn167, CurAxis.AxisInfo);
