@@ -1107,13 +1107,12 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                             this.ServoOnOff = false;
                         }
 
-                        this.Pn164.Value = await _servo.Upload(Pn164);
+                        this.Pn164.Value = (short)await _servo.Upload(Pn164);
                         this.Pn165.Value = await _servo.Upload(Pn165);
                         this.Pn166.Value = await _servo.Upload(Pn166);
                         this.Pn167.Value = await _servo.Upload(Pn167);
                         // The (short) cast reads the uploaded value as signed 16-bit, so a raw
-                        // 65535 becomes -1 and the sign test in Plot treats it as negative. Only
-                        // Pn168 is cast this way.
+                        // 65535 becomes -1 and the sign test in Plot treats it as negative.
                         this.Pn168.Value = (short)await _servo.Upload(Pn168);
                         this.Pn169.Value = await _servo.Upload(Pn169);
                         this.Pn170.Value = await _servo.Upload(Pn170);
@@ -1162,7 +1161,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                             this.ServoOnOff = false;
                         }
 
-                        Pn164.Value = await _servo.MultiAxisProvider.Upload(Pn164, CurAxis);
+                        Pn164.Value = (short)await _servo.MultiAxisProvider.Upload(Pn164, CurAxis);
                         Pn165.Value = await _servo.MultiAxisProvider.Upload(Pn165, CurAxis);
                         Pn166.Value = await _servo.MultiAxisProvider.Upload(Pn166, CurAxis);
                         Pn167.Value = await _servo.MultiAxisProvider.Upload(Pn167, CurAxis);
