@@ -1226,11 +1226,11 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                         await _servo.WriteAsync(0x1410, 1);
 
                         // 初始化PN参数.
-                        Pn164.Value = await _servo.Upload(Pn164);
+                        Pn164.Value = (short)await _servo.Upload(Pn164);
                         Pn165.Value = await _servo.Upload(Pn165);
 
                         Pn167.Value = await _servo.Upload(Pn167);
-                        Pn168.Value = await _servo.Upload(Pn168);
+                        Pn168.Value = (short)await _servo.Upload(Pn168);
                         Pn169.Value = await _servo.Upload(Pn169);
                         Pn171.Value = await _servo.Upload(Pn171);
 
@@ -1289,11 +1289,11 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                         await _servo.MultiAxisProvider.WriteAsync(0x1410, 1, CurAxis);
 
                         // 初始化PN参数.
-                        Pn164.Value = await _servo.MultiAxisProvider.Upload(Pn164, CurAxis);
+                        Pn164.Value = (short)await _servo.MultiAxisProvider.Upload(Pn164, CurAxis);
                         Pn165.Value = await _servo.MultiAxisProvider.Upload(Pn165, CurAxis);
 
                         Pn167.Value = await _servo.MultiAxisProvider.Upload(Pn167, CurAxis);
-                        Pn168.Value = await _servo.MultiAxisProvider.Upload(Pn168, CurAxis);
+                        Pn168.Value = (short)await _servo.MultiAxisProvider.Upload(Pn168, CurAxis);
                         Pn169.Value = await _servo.MultiAxisProvider.Upload(Pn169, CurAxis);
                         Pn171.Value = await _servo.MultiAxisProvider.Upload(Pn171, CurAxis);
 
