@@ -1315,7 +1315,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 MessageBox.Show("不合法的bin文件");
                 return null;
             }
-            return JsonConvert.DeserializeObject<SavedParameters>(Encoding.ASCII.GetString(allBytes.Skip(index).ToArray()));
+            return JsonConvert.DeserializeObject<SavedParameters>(Encoding.UTF8.GetString(allBytes.Skip(index).ToArray()));
         }
 
         /// <summary>
