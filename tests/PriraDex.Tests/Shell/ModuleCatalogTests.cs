@@ -62,5 +62,23 @@ namespace PriraDex.Tests.Shell
             catalog.Initialize();
             Assert.Equal(new[] { "Zeta", "Alpha" }, catalog.Modules.Select(m => m.ModuleName));
         }
+
+        [Fact]
+        public void AModuleBetweenADependentAndItsDependencyInPriorityKeepsTheDependencyFirst()
+        {
+            var catalog = new CatalogWithDependency { ModulePath = @".\" + MakeModules("ModulesByDependencyAndPriority", "Alpha", "Mid:200", "Zeta:500"), Module = "Alpha", DependsOn = "Zeta" };
+            catalog.Initialize();
+            Assert.Equal(new[] { "Mid", "Zeta", "Alpha" }, catalog.Modules.Select(m => m.ModuleName));
+        }
+
+        [Fact]
+        public void ModulesWhosePrioritiesCannotBeReadStillLoadDependencyFirst()
+        {
+            // The priority reader decodes the module's file URI as a URL, so a '+' in the folder
+            // name becomes a space and the assembly is not found there.
+            var catalog = new CatalogWithDependency { ModulePath = @".\" + MakeModules("Modules+Plus", "Alpha", "Beta", "Zeta:500"), Module = "Alpha", DependsOn = "Zeta" };
+            catalog.Initialize();
+            Assert.Equal(new[] { "Beta", "Zeta", "Alpha" }, catalog.Modules.Select(m => m.ModuleName));
+        }
     }
 }
