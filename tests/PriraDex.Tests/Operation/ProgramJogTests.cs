@@ -75,7 +75,7 @@ CREATE TABLE IF NOT EXISTS PinConfig_2_1_1 (Id INTEGER, Name TEXT, PrimaryNo INT
         /// for servo on, is on, and answers a calculation with the timings t1, t2, n of both
         /// curves (PJOG0: 100, 200, 3000; PJOG1: 50, 0, 1500).
         /// </summary>
-        private static async Task<(SinglePJOGViewModel, SimulatedDrive, IServo)> OpenPageAsync()
+        private static async Task<(SinglePJOGViewModel, SimulatedDrive, IServo)> OpenPageAsync(int pn164Raw = 1000)
         {
             MakeTables();
             var drive = new SimulatedDrive("ED3S-PJOG");
@@ -83,6 +83,7 @@ CREATE TABLE IF NOT EXISTS PinConfig_2_1_1 (Id INTEGER, Name TEXT, PrimaryNo INT
             drive[2] = 1;
             drive[3] = 1;
             foreach (var p in Profile) drive[Register(p.No)] = p.Raw;
+            drive[Register(164)] = pn164Raw;
             drive[0x0F01] = 0x1800;
             drive[5890] = 1;
             drive[4193] = 0x40;
@@ -130,6 +131,22 @@ CREATE TABLE IF NOT EXISTS PinConfig_2_1_1 (Id INTEGER, Name TEXT, PrimaryNo INT
                 var expected = Profile.SelectMany(p => new[] { (Register(p.No), p.No == 165 ? 250 : p.Raw), (Register(p.No) + 1, p.No == 168 ? 0xFFFF : 0) })
                     .Concat(new (uint, int)[] { (4192, 10), (4192, 7) });
                 Assert.Equal(expected, drive.TakeWrites());
+            }
+            finally
+            {
+                ModelsContainer.Instance.Resolve<List<IServo>>().Remove(servo);
+            }
+        }
+
+        [Fact]
+        public async Task ANegativeForwardSpeedIsReadAsSignedAndDrawnBelowZero()
+        {
+            // -1000 as a 16-bit word.
+            var (page, drive, servo) = await OpenPageAsync(64536);
+            try
+            {
+                Assert.Equal(-1000, page.Pn164.Value);
+                Assert.Equal(-3000, ((LineSeries)page.ForwardPlotModel.Series[1]).Points[0].Y);
             }
             finally
             {
