@@ -179,7 +179,7 @@ namespace IXDELIA.PriraDex.Home.ViewModels
         {
             try
             {
-                String devicePathFormat = string.Format("USB\\VID_{0}&PID_{1}", vendorId.ToString("D4"), productId.ToString("D4"));
+                String devicePathFormat = string.Format("USB\\VID_{0}&PID_{1}", vendorId.ToString("X4"), productId.ToString("X4"));
 
                 IntPtr deviceInfoSet = SetupApi.SetupDiGetClassDevs(IntPtr.Zero, "USB", IntPtr.Zero, (uint)(SetupApi.DIGCF.DIGCF_ALLCLASSES | SetupApi.DIGCF.DIGCF_PRESENT));
                 if (deviceInfoSet == IntPtr.Zero) return null;
