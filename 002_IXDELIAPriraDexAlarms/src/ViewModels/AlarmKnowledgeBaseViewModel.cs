@@ -114,8 +114,9 @@ namespace IXDELIA.PriraDex.Alarms.ViewModels
                 return targetAxisInfo.AxisNumber == AxisNumber;
             }
             // With two or more motors and no axis given, the page for the selected motor is
-            // reused; First throws if no motor is selected. Single-motor drives always match.
-            return servo.Motors.Count() >= 2 ? servo.Motors.First(s => s.Selected).AxisNumber == AxisNumber : true;
+            // reused, or the page for axis 0 if no motor is selected. Single-motor drives always
+            // match.
+            return servo.Motors.Count() >= 2 ? (servo.Motors.FirstOrDefault(s => s.Selected)?.AxisNumber ?? 0u) == AxisNumber : true;
         }
 
         public override bool OnClosing(IRegion region)
