@@ -312,9 +312,9 @@ namespace IXDELIA.PriraDex.Alarms.ViewModels
             }
             else if (currentServo.Motors.Count() >= 2)
             {
-                // Without a parameter, two or more motors need the selected motor to match; First
-                // throws if none is selected.
-                if (currentServo.Motors.First(s => s.Selected).AxisNumber == AxisNumber)
+                // Without a parameter, two or more motors need the selected motor to match, or
+                // axis 0 if none is selected.
+                if ((currentServo.Motors.FirstOrDefault(s => s.Selected)?.AxisNumber ?? 0u) == AxisNumber)
                     return true;
                 else
                     return false;
