@@ -69,14 +69,10 @@ namespace IXDELIA.PriraDex.Monitor.OperatorStates
             // below throws on lineSeries.
             LineSeries lineSeries = PlotView.Model.Series.FirstOrDefault(s => (s as LineSeries)?.YAxisKey == RulerYAxisKeyProvider.RulerYAxisKey) as LineSeries;
             Axis rulerYAxis = PlotView.Model.Axes.FirstOrDefault(a => a.Key == RulerYAxisKeyProvider.RulerYAxisKey);
-            // The exact-type filter skips subclasses. Indexes 0 and 1 are the first two plain
-            // LineAnnotations in model order, so they are Cursor1 and Cursor2 only when no other
-            // plain LineAnnotation comes earlier.
-            List<LineAnnotation> lineAnnotations = PlotView.Model.Annotations.Where(s => s.GetType() == typeof(LineAnnotation)).Select(s => s as LineAnnotation).ToList();
-            // This first text uses the raw cursor lines; ShowCursorInfo later replaces it with
-            // nearest-point values.
-            string cursorInfoText = string.Format("{0}: {1:F2} {2}\n", lineSeries.XAxis.Title, Math.Abs(lineAnnotations[0].X - lineAnnotations[1].X), lineSeries.XAxis.Unit) +
-                string.Format("{0}: {1:F2} {2}", lineSeries.YAxis.Title, Math.Abs(lineAnnotations[0].Y - lineAnnotations[1].Y), lineSeries.YAxis.Unit);
+            DataPoint nearestPoint1 = GetNearestPoint(lineSeries.Points, new DataPoint(Cursor1.X, 0));
+            DataPoint nearestPoint2 = GetNearestPoint(lineSeries.Points, new DataPoint(Cursor2.X, 0));
+            string cursorInfoText = string.Format("{0}: {1:F2} {2}\n", lineSeries.XAxis.Title, Math.Abs(nearestPoint1.X - nearestPoint2.X), lineSeries.XAxis.Unit) +
+                string.Format("{0}: {1:F2} {2}", lineSeries.YAxis.Title, Math.Abs(nearestPoint1.Y - nearestPoint2.Y), lineSeries.YAxis.Unit);
             CursorInfoAnnotation = new ScreenTextAnnotation
             {
                 TextColor = OxyColor.Parse(Colors.White.ToString()),
