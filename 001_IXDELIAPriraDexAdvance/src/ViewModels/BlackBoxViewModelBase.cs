@@ -844,14 +844,14 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                         case SpecifyDataType.Int32U:
                             // The value is split into two 16-bit words. The low word is written
                             // before the high word.
-                            high = ((long)(uint)triggerThreshold).GetHigh16Bit();
-                            low = ((long)(uint)triggerThreshold).GetLow16Bit();
+                            high = ((long)triggerThreshold).GetHigh16Bit();
+                            low = ((long)triggerThreshold).GetLow16Bit();
                             await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand, low);
                             await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrder2Command, high);
                             break;
                         case SpecifyDataType.Float:
-                            var fHigh = ((float)Model.TriggerThreshold).GetFloatHigh16Bit();
-                            var fLow = ((float)Model.TriggerThreshold).GetFloatLow16Bit();
+                            var fHigh = ((float)triggerThreshold).GetFloatHigh16Bit();
+                            var fLow = ((float)triggerThreshold).GetFloatLow16Bit();
                             await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand, fLow);
                             await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrder2Command, fHigh);
                             break;
@@ -859,10 +859,10 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                         case SpecifyDataType.Int64U:
                             // A 64-bit threshold is written as four 16-bit words, from least to
                             // most significant: low, low2, high1, high.
-                            high = ((ulong)triggerThreshold).GetHigh32Bit2();
-                            high1 = ((ulong)triggerThreshold).GetHigh32Bit1();
-                            low2 = ((ulong)triggerThreshold).GetLow32Bit2();
-                            low = ((ulong)triggerThreshold).GetLow32Bit1();
+                            high = ((ulong)(long)triggerThreshold).GetHigh32Bit2();
+                            high1 = ((ulong)(long)triggerThreshold).GetHigh32Bit1();
+                            low2 = ((ulong)(long)triggerThreshold).GetLow32Bit2();
+                            low = ((ulong)(long)triggerThreshold).GetLow32Bit1();
                             await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand, low);
                             await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrder2Command, low2);
                             await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdHighOrderCommand, high1);
@@ -883,8 +883,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             else
             {
                 // Other drives always take a 32-bit threshold made of a low and a high word.
-                high = ((long)(uint)triggerThreshold).GetHigh16Bit();
-                low = ((long)(uint)triggerThreshold).GetLow16Bit();
+                high = ((long)triggerThreshold).GetHigh16Bit();
+                low = ((long)triggerThreshold).GetLow16Bit();
                 try
                 {
                     await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand, low);
