@@ -71,15 +71,17 @@ namespace PriraDex.Tests.Infrastructure
         }
 
         [Fact]
-        public void ARowWithoutTheBaseKeyStopsTheRewriteAfterTheRowsBeforeIt()
+        public void ARowWithoutTheBaseKeyStopsTheRewriteBeforeAnyRowIsSaved()
         {
             using (var sql = OpenParameters("10_2Pn001__", "Pn002__", "10_2Pn003__"))
             {
                 var helper = new SqlUpgadeHelper { SqlClient = sql, OldPart = "10_2", ReplacePart = "10_4" };
 
                 Assert.ThrowsAny<Exception>(() => helper.Update<Parameter_E, string>(s => s.Name));
+                Assert.ThrowsAny<Exception>(() => helper.Update<Parameter_E, string, string>(s => s.Name, s => s.Description));
 
-                Assert.Equal(new[] { "10_4Pn001__Name", "Pn002__Name", "10_2Pn003__Name" }, sql.FindAll<Parameter_E>().Select(r => r.Name));
+                Assert.Equal(new[] { "10_2Pn001__Name", "Pn002__Name", "10_2Pn003__Name" }, sql.FindAll<Parameter_E>().Select(r => r.Name));
+                Assert.Equal(new[] { "10_2Pn001__Description", "Pn002__Description", "10_2Pn003__Description" }, sql.FindAll<Parameter_E>().Select(r => r.Description));
             }
         }
 
@@ -134,6 +136,26 @@ namespace PriraDex.Tests.Infrastructure
             Assert.Equal("Pn001", entity.PrimaryNo);
             Assert.Equal("HEX_TYPE", entity.DataType);
             Assert.Equal(0xA, Rule("CalMainDefault", entity.DataType, entity.DefaultValue));
+        }
+
+        [Fact]
+        public void ASubRowWithNoFirstCellStillFindsItsMainRow()
+        {
+            var sheet = new XSSFWorkbook().CreateSheet("en");
+            var main = sheet.CreateRow(0);
+            var cells = new[] { "Pn002", "", "", "Function", "HEX_TYPE", "0000~FFFF", "0B30" };
+            for (var c = 0; c < cells.Length; c++)
+            {
+                main.CreateCell(c).SetCellValue(cells[c]);
+            }
+            // A sub row as a sheet stores it when its first column was never written.
+            sheet.CreateRow(1).CreateCell(1).SetCellValue("Pn002.1");
+
+            var entity = new ExcelParameterEntity { RowNo = 1, SubNo = "Pn002.1", DefaultValue = "" };
+            Rule("FindMainPn", entity, sheet);
+
+            Assert.Equal("Pn002", entity.PrimaryNo);
+            Assert.Equal(3, Rule("CalMainDefault", entity.DataType, entity.DefaultValue));
         }
     }
 }
