@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using IXDELIA.PriraDex.DataSource.DataProcess;
 using IXDELIA.PriraDex.Models;
@@ -108,6 +109,23 @@ namespace PriraDex.Tests.Models
             finally
             {
                 Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public async Task ASerialSearchUpToAddress255EndsAfterTheLastAddress()
+        {
+            var provider = ModelsContainer.Instance.Resolve<ServoProvider>();
+            using (var cancel = new CancellationTokenSource())
+            {
+                // No such port: every probe fails at once, so the search finds nothing and never
+                // waits, which is why it runs on a worker thread here.
+                var search = Task.Run(() => provider.SearchSerialAsync("Serial", 9600, "COM250", 250, 255, _ => { }, cancel.Token));
+                var ended = await Task.WhenAny(search, Task.Delay(TimeSpan.FromSeconds(20))) == search;
+                cancel.Cancel();
+
+                Assert.True(ended);
+                Assert.Empty(await search);
             }
         }
     }
