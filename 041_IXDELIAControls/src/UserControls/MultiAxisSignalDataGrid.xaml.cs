@@ -333,11 +333,12 @@ namespace IXDELIA.Controls.UserControls
         private DataGridRow GetRow(int index)
         {
             // A virtualized row has no container until it is scrolled into view, so the lookup is
-            // tried again after scrolling.
+            // tried again after scrolling and a layout pass.
             DataGridRow row = (DataGridRow)dataGrid.ItemContainerGenerator.ContainerFromIndex(index);
             if (row == null)
             {
                 dataGrid.ScrollIntoView(dataGrid.Items[index]);
+                dataGrid.UpdateLayout();
                 row = (DataGridRow)dataGrid.ItemContainerGenerator.ContainerFromIndex(index);
             }
 
