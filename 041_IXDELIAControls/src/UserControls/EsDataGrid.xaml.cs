@@ -246,6 +246,7 @@ namespace IXDELIA.Controls.UserControls
             var row = (DataGridRow)ItemContainerGenerator.ContainerFromIndex(index);
             if (row == null) {
                 ScrollIntoView(Items[index]);
+                UpdateLayout();
                 row = (DataGridRow)ItemContainerGenerator.ContainerFromIndex(index);
             }
             return row;
