@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -14,6 +15,15 @@ namespace PriraDex.Tests.DbOrm
         public long Id { get; set; }
         public string Name { get; set; }
         public long Value { get; set; }
+    }
+
+    [Table("OrmRow")]
+    public class OrmNullableRow
+    {
+        [Key]
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public long? Value { get; set; }
     }
 
     public class SqliteSqlTests : IDisposable
@@ -67,6 +77,28 @@ namespace PriraDex.Tests.DbOrm
                 Assert.Equal(1, sql.Delete(new OrmRow { Id = 1 }));
                 Assert.Equal(1, sql.Delete<OrmRow>(x => x.Value == 99 && x.Id == 2));
                 Assert.Equal(3, sql.FindAll<OrmRow>().Single().Id);
+            }
+        }
+
+        [Fact]
+        public void QueryMatchesANullVariableAndANullableColumn()
+        {
+            using (var sql = OpenWithRows())
+            {
+                string name = null;
+                Assert.Equal(3, sql.Query<OrmRow>(x => x.Name == name).Single().Id);
+                Assert.Equal(3, sql.Query<OrmNullableRow>(x => x.Value == 30).Single().Id);
+            }
+        }
+
+        [Fact]
+        public void TableCanBeDroppedAfterReadingIt()
+        {
+            using (var sql = OpenWithRows())
+            {
+                Assert.Equal(3, sql.FindAll<OrmRow>().Count);
+                Assert.Equal(2, sql.FindByKey<OrmRow, long>(x => x.Id, 2).Id);
+                sql.ExecuteSql("drop table OrmRow");
             }
         }
 
