@@ -1234,7 +1234,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                     pStructMaxAmp = new PStructMaxAmp();
                     // The USB path uses the native FFT and the model's own SamplingRate, unlike
                     // the serial path, which uses fft_1d.
-                    FFT(udata, dataAver, 1000, 10, FFTModel.FreqFs, (int) FFTModel.SamplingRate,
+                    FFT(udata, dataAver, 1000, 10, FFTModel.FreqFs, FFTModel.SamplingRate,
                         mag, freqs, ref pStructMaxAmp);
                     DispalyFftGraph();
                     // MPlot keeps the raw samples so that an .esvfft save can write them back for

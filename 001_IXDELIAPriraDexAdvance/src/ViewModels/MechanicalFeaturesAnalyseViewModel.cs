@@ -546,15 +546,15 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             {
                 for (int i = 0; i < 16384; i++)
                 {
-                    Model.RawSampleDataArray[i] = (int)binaryReader.ReadInt32();
+                    Model.RawSampleDataArray[i] = binaryReader.ReadInt32();
                 }
-                Model.SmoothValue = (int)binaryReader.ReadInt32();
+                Model.SmoothValue = binaryReader.ReadInt32();
                 Model.MechanicalFeaturesMode = (MechanicalFeaturesMode)binaryReader.ReadInt32();
                 Model.CurrentMode = Model.MechanicalFeaturesMode;
-                Model.Amplitude = (int)binaryReader.ReadInt32();
-                Model.Offset = (int)binaryReader.ReadInt32();
-                Model.SamplingPeriod = (int)binaryReader.ReadInt32();
-                Model.RatedCurrent = (int)binaryReader.ReadInt32();
+                Model.Amplitude = binaryReader.ReadInt32();
+                Model.Offset = binaryReader.ReadInt32();
+                Model.SamplingPeriod = binaryReader.ReadInt32();
+                Model.RatedCurrent = binaryReader.ReadInt32();
                 binaryReader.ReadInt32();
                 result = true;
             }

@@ -145,7 +145,7 @@ namespace IXDELIA.PriraDex.Models.Device
         public Task<IEnumerable<int>> ReadRangeAsync(OldServoCommand servoCommand, uint length)
         {
             int[] ints = new int[length];
-            for (int i = 0; i < (uint)length; i++)
+            for (int i = 0; i < length; i++)
             {
                 ints[i] = 0;
             }
@@ -155,7 +155,7 @@ namespace IXDELIA.PriraDex.Models.Device
         public Task<IEnumerable<int>> ReadRangeAsync(uint address, uint length)
         {
             int[] ints = new int[length];
-            for (int i = 0; i < (uint)length; i++)
+            for (int i = 0; i < length; i++)
             {
                 ints[i] = 0;
             }
@@ -394,7 +394,7 @@ namespace IXDELIA.PriraDex.Models.Device
         public Task<IEnumerable<int>> ReadRangeAsync(CommandKey commandKey, uint length)
         {
             int[] ints = new int[length];
-            for (int i = 0; i < (uint)length; i++)
+            for (int i = 0; i < length; i++)
             {
                 ints[i] = 0;
             }

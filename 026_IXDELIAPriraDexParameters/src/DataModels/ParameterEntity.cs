@@ -122,24 +122,24 @@ namespace IXDELIA.PriraDex.Parameters.DataModels
             {
                 case IXDELIA.PriraDex.Models.Enums.DataType.Binary:
                     // Binary text in base 2. For example, a main MaxValue of 5 gives "0101".
-                    result.MaxValue = System.Convert.ToString((long)pa.MaxValue, 2).PadLeft(digits, '0');
-                    result.MinValue = System.Convert.ToString((long)pa.MinValue, 2).PadLeft(digits, '0');
-                    result.DefaultValue = System.Convert.ToString((long)pa.DefaultValue, 2).PadLeft(4, '0');
+                    result.MaxValue = System.Convert.ToString(pa.MaxValue, 2).PadLeft(digits, '0');
+                    result.MinValue = System.Convert.ToString(pa.MinValue, 2).PadLeft(digits, '0');
+                    result.DefaultValue = System.Convert.ToString(pa.DefaultValue, 2).PadLeft(4, '0');
                     break;
                 case IXDELIA.PriraDex.Models.Enums.DataType.HexaDecimal:
                     // A negative value prints as 16 hex digits of its 64-bit two's complement, so
                     // padding has no effect on it.
-                    result.MaxValue = System.Convert.ToString((long)pa.MaxValue, 16).PadLeft(digits, '0');
-                    result.MinValue = System.Convert.ToString((long)pa.MinValue, 16).PadLeft(digits, '0');
-                    result.DefaultValue = System.Convert.ToString((long)pa.DefaultValue, 16).PadLeft(digits, '0');
+                    result.MaxValue = System.Convert.ToString(pa.MaxValue, 16).PadLeft(digits, '0');
+                    result.MinValue = System.Convert.ToString(pa.MinValue, 16).PadLeft(digits, '0');
+                    result.DefaultValue = System.Convert.ToString(pa.DefaultValue, 16).PadLeft(digits, '0');
                     break;
                 case IXDELIA.PriraDex.Models.Enums.DataType.FloatPoint:
                 case IXDELIA.PriraDex.Models.Enums.DataType.Unsigned:
-                    // Written as decimal integers; the cast to long drops any fraction of a
-                    // FloatPoint limit.
-                    result.MaxValue = System.Convert.ToString((long)pa.MaxValue);
-                    result.MinValue = System.Convert.ToString((long)pa.MinValue);
-                    result.DefaultValue = System.Convert.ToString((long)pa.DefaultValue);
+                    // Written as decimal integers; the limits are stored as long, so a FloatPoint
+                    // limit has no fraction to show.
+                    result.MaxValue = System.Convert.ToString(pa.MaxValue);
+                    result.MinValue = System.Convert.ToString(pa.MinValue);
+                    result.DefaultValue = System.Convert.ToString(pa.DefaultValue);
                     break;
                 // Other data types leave MaxValue, MinValue and DefaultValue null.
                 default:

@@ -779,7 +779,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                         // Until the first second has passed, the header keeps the estimating text.
                         if (elapsed > TimeSpan.FromSeconds(1))
                         {
-                            var leftTime = leftCount * ((double)elapsed.TotalMilliseconds / progress);  //(剩余数据量/已知数据量)*已知数据量所用时间 即  剩余数据量需要时间
+                            var leftTime = leftCount * (elapsed.TotalMilliseconds / progress);  //(剩余数据量/已知数据量)*已知数据量所用时间 即  剩余数据量需要时间
                             Model.BusyHeader = string.Format(_localizationManager.GetString("CollectingDataAndShowTime"), (int)TimeSpan.FromMilliseconds(leftTime).TotalSeconds);
                         }
 

@@ -137,7 +137,7 @@ namespace IXDELIA.Controls.UserControls
 
         public object BusyContentEx
         {
-            get { return (object)GetValue(BusyContentExProperty); }
+            get { return GetValue(BusyContentExProperty); }
             set
             {
                 SetValue(BusyContentExProperty, value);

@@ -56,7 +56,7 @@ namespace IXDELIA.Controls.UserControls
 
         public object ItemContainerStyleEx
         {
-            get { return (object)GetValue(ItemContainerStyleExProperty); }
+            get { return GetValue(ItemContainerStyleExProperty); }
             set { SetValue(ItemContainerStyleExProperty, value); }
         }
 
