@@ -690,8 +690,7 @@ namespace IXDELIA.PriraDex.Business.ManualParametersTuning.ViewModels
             allPropertyInfos.AddRange(testCommandWaveProperties);
             allPropertyInfos.AddRange(testParameterProperties);
             allPropertyInfos.AddRange(servoParameterProperties);
-            var allProperties = allPropertyInfos;
-            foreach (var propertyInfo in allProperties)
+            foreach (var propertyInfo in allPropertyInfos)
             {
                 var value = propertyInfo.GetValue(Model);
                 // Parameter wrappers are saved as their inner Value.

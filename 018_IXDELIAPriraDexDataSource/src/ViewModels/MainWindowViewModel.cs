@@ -789,8 +789,7 @@ namespace IXDELIA.PriraDex.DataSource.ViewModels
 
             try
             {
-                DataType dataType = (DataType)Enum.Parse(typeof(DataType), NPOIEx.GetStringValue(cell3));
-                return dataType;
+                return (DataType)Enum.Parse(typeof(DataType), NPOIEx.GetStringValue(cell3));
             }
             catch (Exception)
             {

@@ -382,8 +382,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         /// </summary>
         private IAxis GetSelectedAxis()
         {
-            var axis = _servo.Motors.ToList()[SelectedMotor].AxisInfo;
-            return axis;
+            return _servo.Motors.ToList()[SelectedMotor].AxisInfo;
         }
 
         /// <summary>

@@ -96,8 +96,7 @@ namespace IXDELIA.PriraDex.Parameters.Converters
 
             DataType dt = (DataType)values[1];
             // Formats in the base chosen by the DataType, with the given length.
-            string valString = Methods.ConvertNumberToReadableString(val, dt.ToBase(), length);
-            return valString;
+            return Methods.ConvertNumberToReadableString(val, dt.ToBase(), length);
         }
 
         /// <param name="values">The collection of values that the binding target produces.</param>

@@ -265,8 +265,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
 
                     var serverNumber = _servo.ServoNumber;
 
-                    var newData = savedParameters.ServoNumber;
-                    var data0 = newData;
+                    var data0 = savedParameters.ServoNumber;
                     // Stored before the checks below, because the mode 3 checks compare it against
                     // _servoTypeFromEsv2.
                     _servoTypeFromEsv1 = savedParameters.ServoNumber;

@@ -399,8 +399,7 @@ namespace IXDELIA.PriraDex.Business.Di.ViewModels
 
                 var items = await Model.PinDataProvider.GetItemsAsync<Global.Shared.Models.PinParameter>(
                     CurrentDevice?.ServoNumber ?? new ServoNumber(1, 1, 1), dic);
-                var pnParameters = items;
-                pnParameters.ForEach(para => Model.ColumnNames.Add(para.Name));
+                items.ForEach(para => Model.ColumnNames.Add(para.Name));
             }
             catch (Exception e)
             {
