@@ -389,13 +389,13 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         {
             if (!_servo.SupportMultiAxies)
             {
-                // Value 7 is written first. The results at 4194..4199 are read only once 4193
-                // meets the condition below.
-                await _servo.WriteAsync(4192, 7);
+                // ServoCommand.PJOGCalculate is written first. The results at 4194..4199 are read only
+                // once MOTION_STATUS meets the condition below.
+                await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGCalculate);
 
                 // Polls every 10 ms until the value shifted right by 6 is exactly 1, that is, a
                 // reading in 64..127. The six results below are read only after that.
-                while ((await _servo.ReadNoErrorAsync(4193) >> 6) != 1)
+                while ((await _servo.ReadNoErrorAsync(AddressConstant.MOTION_STATUS) >> 6) != 1)
                 {
                     await Task.Delay(10);
                 }
@@ -409,9 +409,9 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
             }
             else
             {
-                await _servo.MultiAxisProvider.WriteAsync(4192, 7, CurAxis);
+                await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGCalculate, CurAxis);
 
-                while ((await _servo.MultiAxisProvider.ReadNoErrorAsync(4193,
+                while ((await _servo.MultiAxisProvider.ReadNoErrorAsync(AddressConstant.MOTION_STATUS,
                     CurAxis.AxisInfo) >> 6) != 1)
                 {
                     await Task.Delay(10);
@@ -589,7 +589,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                     // cleared, so later toggles skip this step.
                     if (_isOnConnected && _canSOffBeforeSOn)
                     {
-                        await _servo.WriteAsync(4192, 3);
+                        await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF);
                         _canSOffBeforeSOn = false;
                         await Task.Delay(20);
                     }
@@ -597,7 +597,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                     // MakeConnection always comes before the final write, in both paths.
                     await MakeConnection();
 
-                    await _servo.WriteAsync(4192, 2);
+                    await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoON);
                 }
                 else
                 {
@@ -612,14 +612,14 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
 
                     if (_isOnConnected && _canSOffBeforeSOn)
                     {
-                        await _servo.MultiAxisProvider.WriteAsync(4192, 3, CurAxis.AxisInfo);
+                        await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF, CurAxis.AxisInfo);
                         _canSOffBeforeSOn = false;
                         await Task.Delay(20);
                     }
 
                     await MakeConnection();
 
-                    await _servo.MultiAxisProvider.WriteAsync(4192, 2, CurAxis.AxisInfo);
+                    await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoON, CurAxis.AxisInfo);
                 }
             }
             else
@@ -634,11 +634,11 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         {
             if (!_servo.SupportMultiAxies)
             {
-                await _servo.WriteAsync(4192, 1);
+                await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.CONNECT);
             }
             else
             {
-                await _servo.MultiAxisProvider.WriteAsync(4192, 1, CurAxis.AxisInfo);
+                await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.CONNECT, CurAxis.AxisInfo);
             }
         }
 
@@ -652,11 +652,11 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
             }
             if (!_servo.SupportMultiAxies)
             {
-                await _servo.WriteAsync(4192, 3);
+                await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF);
             }
             else
             {
-                await _servo.MultiAxisProvider.WriteAsync(4192, 3, CurAxis.AxisInfo);
+                await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF, CurAxis.AxisInfo);
             }
             ServoOnOff = false;
         }
@@ -670,23 +670,23 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
             {
                 if (param.Value)
                 {
-                    await _servo.WriteAsync(4192, 4);
+                    await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGContinuous);
                 }
                 else
                 {
                     // Stop writes the same value as ServoOffAsync, so the on/off toggle is cleared
                     // as well.
-                    await _servo.WriteAsync(4192, 3);
+                    await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF);
                     ServoOnOff = false;
                 }
             }
             else
             {
                 if (param.Value)
-                    await _servo.MultiAxisProvider.WriteAsync(4192, 4, CurAxis.AxisInfo);
+                    await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGContinuous, CurAxis.AxisInfo);
                 else
                 {
-                    await _servo.MultiAxisProvider.WriteAsync(4192, 3, CurAxis.AxisInfo);
+                    await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF, CurAxis.AxisInfo);
                     ServoOnOff = false;
                 }
             }
@@ -696,17 +696,17 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         {
             if (!_servo.SupportMultiAxies)
             {
-                // Returns 4193 shifted right by 5, keeping every bit from 5 upward.
+                // Returns MOTION_STATUS shifted right by 5, keeping every bit from 5 upward.
                 return await _servo.ReadAsync(new OldServoCommand
                 {
-                    Address = 4193
+                    Address = AddressConstant.MOTION_STATUS
                 }) >> 5;
             }
             else
             {
                 return await _servo.MultiAxisProvider.ReadAsync(new OldServoCommand
                 {
-                    Address = 4193
+                    Address = AddressConstant.MOTION_STATUS
                 }, CurAxis) >> 5;
             }
         }
@@ -717,11 +717,11 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
             {
                 // Returns true only for readings in 128..255, that is, bit 7 set with no higher
                 // bit set.
-                return await _servo.ReadAsync(0xF01) >> 7 == 1;
+                return await _servo.ReadAsync(AddressConstant.DRIVER_STATUS) >> 7 == 1;
             }
             else
             {
-                return await _servo.MultiAxisProvider.ReadAsync(0xF01,
+                return await _servo.MultiAxisProvider.ReadAsync(AddressConstant.DRIVER_STATUS,
                     CurAxis) >> 7 == 1;
             }
         }
@@ -763,10 +763,10 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                             // on a later navigation to this document.
                             this._loaded = true;
 
-                            // Bits 11..14 of 0xF01 choose the path. Any value other than 3 uploads
+                            // Bits 11..14 of DRIVER_STATUS choose the path. Any value other than 3 uploads
                             // the parameters and computes. A value of 3 keeps what is on the
-                            // device and only checks bit 4 of 4193.
-                            if (((await _servo.ReadAsync(0xF01) >> 11) & 0xF) != 3)
+                            // device and only checks bit 4 of MOTION_STATUS.
+                            if (((await _servo.ReadAsync(AddressConstant.DRIVER_STATUS) >> 11) & 0xF) != 3)
                             {
                                 await MakeConnection();
                                 Pn164.Value = (short)(await _servo.Upload(Pn164));
@@ -784,9 +784,9 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                             }
                             else
                             {
-                                // If bit 4 of 4193 is clear, Notice2 is shown and the document
+                                // If bit 4 of MOTION_STATUS is clear, Notice2 is shown and the document
                                 // closes. If it is set, the on/off toggle is shown as on.
-                                if (((await _servo.ReadAsync(4193) >> 4) % 2) == 0)
+                                if (((await _servo.ReadAsync(AddressConstant.MOTION_STATUS) >> 4) % 2) == 0)
                                 {
                                     _interactionRequest.Raise(
                                             new Notification { Title = _localizationManager.GetString(TitleKey), Content = _localizationManager.GetString("Run_ProgrammingJOG_Notice2") });
@@ -819,7 +819,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                                     this.Pn171 = P.First(p => p.PrimaryNo == 171);
                                     this._loaded = true;
 
-                                    if (((await _servo.MultiAxisProvider.ReadAsync(0xF01, CurAxis.AxisInfo) >> 11) & 0xF) != 3)
+                                    if (((await _servo.MultiAxisProvider.ReadAsync(AddressConstant.DRIVER_STATUS, CurAxis.AxisInfo) >> 11) & 0xF) != 3)
                                     {
                                         await MakeConnection();
                                         Pn164.Value = (short)(await _servo.MultiAxisProvider.Upload(Pn164, CurAxis.AxisInfo));
@@ -834,7 +834,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                                     }
                                     else
                                     {
-                                        if (((await _servo.MultiAxisProvider.ReadAsync(4193, CurAxis.AxisInfo) >> 4) % 2) == 0)
+                                        if (((await _servo.MultiAxisProvider.ReadAsync(AddressConstant.MOTION_STATUS, CurAxis.AxisInfo) >> 4) % 2) == 0)
                                         {
                                             _interactionRequest.Raise(
                                                     new Notification { Title = _localizationManager.GetString(TitleKey), Content = _localizationManager.GetString("Run_ProgrammingJOG_Notice2") });
@@ -878,19 +878,19 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         }
 
         /// <summary>
-        /// Writes the value ServoOffAsync writes first, then 6, in that order.
+        /// Writes the value ServoOffAsync writes first, then ServoCommand.PJOGDisconnect, in that order.
         /// </summary>
         private async void Exit()
         {
             if (!_servo.SupportMultiAxies)
             {
-                await _servo.WriteAsync(4192, 3);
-                await _servo.WriteAsync(4192, 6);
+                await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF);
+                await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGDisconnect);
             }
             else
             {
-                await _servo.MultiAxisProvider.WriteAsync(4192, 3, CurAxis);
-                await _servo.MultiAxisProvider.WriteAsync(4192, 6, CurAxis);
+                await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF, CurAxis);
+                await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGDisconnect, CurAxis);
             }
         }
 
