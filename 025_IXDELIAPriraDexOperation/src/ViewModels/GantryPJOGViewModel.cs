@@ -369,7 +369,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                         {
                             foreach (var axis in _servo.Motors)
                             {
-                                await _servo.MultiAxisProvider.WriteAsync(4192u, 8, axis.AxisInfo);
+                                await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGRecover, axis.AxisInfo);
                             }
                         });
                     }
@@ -451,7 +451,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                 if (!Enabled)
                 {
                     // While disabled, both connection flags are reset. The next enable sets them
-                    // again, so the next servo ON first writes command 3.
+                    // again, so the next servo ON first writes ServoOFF.
                     _isOnConnected = false;
                     _canSOffBeforeSOn = false;
                     if (ServoOnOff)
@@ -607,8 +607,8 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
             // Nothing is written or recalculated unless Pn420 holds 1.
             if ((int)Pn420.Value == 1)
             {
-                // Each axis gets the full parameter set in turn, followed by 10 or 11 depending on
-                // IsRecoprpcate. The calculation runs once, after every axis has been written.
+                // Each axis gets the full parameter set in turn, followed by JOGP1Reciprocate or
+                // JOGRecipCancel depending on IsRecoprpcate. The calculation runs once, after every axis has been written.
                 // Pn420 itself is only read here and never downloaded.
                 foreach (var axis in _servo.Motors)
                 {
@@ -625,11 +625,11 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                     await _servo.MultiAxisProvider.Download(Pn224.PrimaryNo, (int)Pn224.Value, axis.AxisInfo);
                     if (IsRecoprpcate)
                     {
-                        await _servo.MultiAxisProvider.WriteAsync(4192u, 10, axis.AxisInfo);
+                        await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.JOGP1Reciprocate, axis.AxisInfo);
                     }
                     else
                     {
-                        await _servo.MultiAxisProvider.WriteAsync(4192u, 11, axis.AxisInfo);
+                        await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.JOGRecipCancel, axis.AxisInfo);
                     }
                 }
                 await CalculateAsync();
@@ -641,12 +641,12 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         /// </summary>
         private async Task CalculateAsync()
         {
-            await _servo.WriteAsync(4192u, 7);
-            // Command 7 is written only to the servo itself, not to each axis. The loop then polls
-            // every 10 ms until the value read from 4193, shifted right by 6, is exactly 1. That
+            await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGCalculate);
+            // PJOGCalculate is written only to the servo itself, not to each axis. The loop then polls
+            // every 10 ms until the value read from MOTION_STATUS, shifted right by 6, is exactly 1. That
             // means bit 6 is set and every higher bit is clear. Only after that are the six
             // results in 4194..4199 read.
-            while ((await _servo.ReadNoErrorAsync(4193u) >> 6) != 1)
+            while ((await _servo.ReadNoErrorAsync(AddressConstant.MOTION_STATUS) >> 6) != 1)
             {
                 await Task.Delay(10);
             }
@@ -839,17 +839,17 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                     return;
                 }
 
-                // Right after a connection, the first servo ON writes command 3 and waits 20 ms
-                // before sending 1 and then 2. Clearing the flag limits this to once per
+                // Right after a connection, the first servo ON writes ServoOFF and waits 20 ms
+                // before sending CONNECT and then ServoON. Clearing the flag limits this to once per
                 // connection.
                 if (_isOnConnected && _canSOffBeforeSOn)
                 {
-                    await _servo.WriteAsync(4192u, 3);
+                    await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF);
                     _canSOffBeforeSOn = false;
                     await Task.Delay(20);
                 }
                 await MakeConnection();
-                await _servo.WriteAsync(4192u, 2);
+                await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoON);
             }
             else
             {
@@ -865,7 +865,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         /// </summary>
         private async Task MakeConnection()
         {
-            await _servo.WriteAsync(4192u, 1);
+            await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.CONNECT);
         }
 
         /// <summary>
@@ -877,7 +877,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
             // A null obj comes from the toggle and always acts. A non-null obj comes from the
             // disconnect composite command, and any servo other than this one is ignored.
             if (obj != null && !_servo.Equals(obj as IServo)) { return; }
-            await _servo.WriteAsync(4192u, 3);
+            await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF);
             ServoOnOff = false;
         }
 
@@ -889,22 +889,22 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         {
             if (param.Value)
             {
-                // Mode 0 writes 4 and mode 1 writes 9. Any other index writes nothing.
+                // Mode 0 writes PJOGContinuous and mode 1 writes PJOGStep. Any other index writes nothing.
                 switch (SelectedMode)
                 {
                     case 0:
-                        await _servo.WriteAsync(4192u, 4);
+                        await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGContinuous);
                         break;
                     case 1:
-                        await _servo.WriteAsync(4192u, 9);
+                        await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGStep);
                         break;
                 }
             }
             else
             {
-                // Stopping writes the same command 3 as servo OFF, so the ON toggle is cleared as
+                // Stopping writes the same ServoOFF command as servo OFF, so the ON toggle is cleared as
                 // well.
-                await _servo.WriteAsync(4192u, 3);
+                await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF);
                 ServoOnOff = false;
             }
         }
@@ -970,17 +970,17 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
                     await MakeConnection();
 
                     // Shift binds tighter than &, so this is the four-bit field at bits 11..14 of
-                    // 3841. Only when that field equals 3 is command 2 written to every axis.
-                    if ((await _servo.ReadAsync(3841u) >> 11 & 0xf) == 3)
+                    // DRIVER_STATUS. Only when that field equals 3 is ServoON written to every axis.
+                    if ((await _servo.ReadAsync(AddressConstant.DRIVER_STATUS) >> 11 & 0xf) == 3)
                     {
                         foreach (var axis in _servo.Motors)
                         {
-                            await _servo.MultiAxisProvider.WriteAsync(4192u, 2, axis.AxisInfo);
+                            await _servo.MultiAxisProvider.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoON, axis.AxisInfo);
                         }
                     }
 
-                    // A value of 1 at 5890 sets the ON toggle. Any other value clears it.
-                    var answer = await _servo.ReadAsync(5890u);
+                    // A value of 1 at SON_STATUS sets the ON toggle. Any other value clears it.
+                    var answer = await _servo.ReadAsync(AddressConstant.SON_STATUS);
                     ServoOnOff = answer == 1;
                     Pn164.Value = (short)await _servo.Upload(Pn164);
                     Pn165.Value = await _servo.Upload(Pn165);
@@ -1011,7 +1011,7 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         /// <returns></returns>
         public override bool OnClosing(IRegion region)
         {
-            // Unsubscribing always happens. Commands 3 and 6 are written only when the servo is
+            // Unsubscribing always happens. ServoOFF and PJOGDisconnect are written only when the servo is
             // connected. Closing never waits for them and is never refused.
             UnSubscribeEvent();
             if (_servo.Status == ServoStatus.NotConnected)
@@ -1042,9 +1042,9 @@ namespace IXDELIA.PriraDex.Operation.ViewModels
         /// </summary>
         private async void Exit()
         {
-            // Command 3 is always written before 6.
-            await _servo.WriteAsync(4192u, 3);
-            await _servo.WriteAsync(4192u, 6);
+            // ServoOFF is always written before PJOGDisconnect.
+            await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.ServoOFF);
+            await _servo.WriteAsync(AddressConstant.MOTION_COMMAND, ServoCommand.PJOGDisconnect);
         }
 
         #endregion
