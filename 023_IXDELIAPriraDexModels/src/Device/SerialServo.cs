@@ -86,16 +86,17 @@ namespace IXDELIA.PriraDex.Models.Device
 
         protected async Task<string> GetNameAsync()
         {
-            return await _communicateService.ReadStringAsync(57347u, 21u);
+            return await _communicateService.ReadStringAsync(ConstantValues.Device_ServoNameStartAddress, 21u);
         }
 
         protected async Task<ServoNumber> GetServoSeriesNumberAsync()
         {
-            // Series, sub-series and the third value come from consecutive registers 57344 to
-            // 57346. The name starts right after them, at 57347.
-            int series = await _communicateService.ReadAsync(57344u);
-            int subSeries = await _communicateService.ReadAsync(57345u);
-            int e = await _communicateService.ReadAsync(57346u);
+            // Series, sub-series and the third value come from consecutive registers
+            // Device_ServoNumberSeriesAddress to Device_ServoNumberVersionAddress. The name starts
+            // right after them, at Device_ServoNameStartAddress.
+            int series = await _communicateService.ReadAsync(ConstantValues.Device_ServoNumberSeriesAddress);
+            int subSeries = await _communicateService.ReadAsync(ConstantValues.Device_ServoNumberSubSeriesAddress);
+            int e = await _communicateService.ReadAsync(ConstantValues.Device_ServoNumberVersionAddress);
 
             return new ServoNumber(series, subSeries, e);
         }
