@@ -176,7 +176,7 @@ namespace IXDELIA.PriraDex.Models.Device
 
         protected async Task<string> GetNameAsync()
         {
-            return await _communicateService.ReadStringAsync(4, 20);
+            return await _communicateService.ReadStringAsync(USBConstantValues.Device_ServoNameStartAddress, 20);
         }
 
         protected async Task QueryServoRunStatusAsync()
@@ -185,7 +185,7 @@ namespace IXDELIA.PriraDex.Models.Device
             {
                 foreach (var axis in this.Motors)
                 {
-                    int value = await this.MultiAxisProvider.ReadAsync(3841, axis.AxisInfo);
+                    int value = await this.MultiAxisProvider.ReadAsync(USBConstantValues.Device_ServoStatusAddress, axis.AxisInfo);
 
                     // Bit 5 is the main-power flag, bits 11-14 the state machine, and bits 0-1 the
                     // overrun signal.
@@ -215,7 +215,7 @@ namespace IXDELIA.PriraDex.Models.Device
             {
                 // The result is discarded. Errors are swallowed because this runs from an async
                 // void timer handler, where an escaping exception would not reach any caller.
-                await _communicateService.ReadAsync(3841);
+                await _communicateService.ReadAsync(USBConstantValues.Device_ServoStatusAddress);
             }
             catch (Exception )
             {
@@ -224,9 +224,9 @@ namespace IXDELIA.PriraDex.Models.Device
 
         protected async Task<ServoNumber> GetServoSeriesNumberAsync()
         {
-            int series = await _communicateService.ReadAsync(1);
-            int subSeries = await _communicateService.ReadAsync(2);
-            int detail = await _communicateService.ReadAsync(3);
+            int series = await _communicateService.ReadAsync(USBConstantValues.Device_DriveSeriesAddress);
+            int subSeries = await _communicateService.ReadAsync(USBConstantValues.Device_DriveSubSeriesAddress);
+            int detail = await _communicateService.ReadAsync(USBConstantValues.Device_TableVersionAddress);
             return new ServoNumber(series, subSeries, detail);
         }
 
@@ -273,7 +273,7 @@ namespace IXDELIA.PriraDex.Models.Device
         public void newMMTimerAndConfig()
         {
             this._mmTimer = new MillisecondTimer();
-            // A 50 ms interval polls register 3841 about 20 times a second.
+            // A 50 ms interval polls register Device_ServoStatusAddress about 20 times a second.
             this._mmTimer.Interval = 50;
             this._mmTimer.Tick += new EventHandler(this.mmTimer_Tick);
             this._mmTimer.Start();
