@@ -10,6 +10,7 @@ using IXDELIA.PriraDex.Business.Device.Enumerations;
 using IXDELIA.PriraDex.Business.Device.Models;
 using IXDELIA.PriraDex.Business.Device.Properties;
 using IXDELIA.PriraDex.Business.Toolkit.Extensions;
+using IXDELIA.PriraDex.Global.Shared.ConstantValues;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
 using static IXDELIA.PriraDex.Global.Shared.Instances;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
@@ -131,40 +132,41 @@ namespace IXDELIA.PriraDex.Business.Device.ViewModels
             {
                 if (motors.Count > 0)
                 {
-                    // Each axis name occupies a fixed 21-register block (0xE018..0xE02C for axis
-                    // 0, then consecutive blocks). Only the first six axes are read; any further
-                    // motors keep an empty name and stay disconnected.
-                    motors[0].Name = await GetStringFromTo(0xE018, 0xE02C);
+                    // Each axis name occupies a fixed 21-register block (Device_Axis0MotorNameStartAddress
+                    // to Device_Axis0MotorNameEndAddress for axis 0, then consecutive blocks). Only the
+                    // first six axes are read; any further motors keep an empty name and stay
+                    // disconnected.
+                    motors[0].Name = await GetStringFromTo(ConstantValues.Device_Axis0MotorNameStartAddress, ConstantValues.Device_Axis0MotorNameEndAddress);
                     motors[0].IsConnected = true;
                 }
 
                 if (motors.Count > 1)
                 {
-                    motors[1].Name = await GetStringFromTo(0xE02D, 0xE041);
+                    motors[1].Name = await GetStringFromTo(ConstantValues.Device_Axis1MotorNameStartAddress, ConstantValues.Device_Axis1MotorNameEndAddress);
                     motors[1].IsConnected = true;
                 }
 
                 if (motors.Count > 2)
                 {
-                    motors[2].Name = await GetStringFromTo(0xE042, 0xE056);
+                    motors[2].Name = await GetStringFromTo(ConstantValues.Device_Axis2MotorNameStartAddress, ConstantValues.Device_Axis2MotorNameEndAddress);
                     motors[2].IsConnected = true;
                 }
 
                 if (motors.Count > 3)
                 {
-                    motors[3].Name = await GetStringFromTo(0xE057, 0xE06B);
+                    motors[3].Name = await GetStringFromTo(ConstantValues.Device_Axis3MotorNameStartAddress, ConstantValues.Device_Axis3MotorNameEndAddress);
                     motors[3].IsConnected = true;
                 }
 
                 if (motors.Count > 4)
                 {
-                    motors[4].Name = await GetStringFromTo(0xE06C, 0xE080);
+                    motors[4].Name = await GetStringFromTo(ConstantValues.Device_Axis4MotorNameStartAddress, ConstantValues.Device_Axis4MotorNameEndAddress);
                     motors[4].IsConnected = true;
                 }
 
                 if (motors.Count > 5)
                 {
-                    motors[5].Name = await GetStringFromTo(0xE081, 0xE095);
+                    motors[5].Name = await GetStringFromTo(ConstantValues.Device_Axis5MotorNameStartAddress, ConstantValues.Device_Axis5MotorNameEndAddress);
                     motors[5].IsConnected = true;
                 }
             }
@@ -180,7 +182,7 @@ namespace IXDELIA.PriraDex.Business.Device.ViewModels
         {
             try
             {
-                return await GetStringFromTo(0xE003, 0xE017);
+                return await GetStringFromTo(ConstantValues.Device_ServoNameStartAddress, ConstantValues.Device_ServoNameEndAddress);
             }
             catch (Exception exception)
             {
@@ -222,9 +224,9 @@ namespace IXDELIA.PriraDex.Business.Device.ViewModels
                 // Series, sub-series and parameters version are read in this order from
                 // consecutive registers. An IOException is logged and rethrown so Connect aborts
                 // and shows the connection error.
-                var series = await Adapter.ReadAsync(0xE000, 0);
-                var subSeries = await Adapter.ReadAsync(0xE001, 0);
-                var parametersVersion = await Adapter.ReadAsync(0xE002, 0);
+                var series = await Adapter.ReadAsync(ConstantValues.Device_ServoNumberSeriesAddress, 0);
+                var subSeries = await Adapter.ReadAsync(ConstantValues.Device_ServoNumberSubSeriesAddress, 0);
+                var parametersVersion = await Adapter.ReadAsync(ConstantValues.Device_ServoNumberVersionAddress, 0);
 
                 return new ServoNumber(series, subSeries, parametersVersion);
             }
