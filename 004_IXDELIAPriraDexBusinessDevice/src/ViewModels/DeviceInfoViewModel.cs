@@ -7,6 +7,7 @@ using IXDELIA.PriraDex.Business.Device.Properties;
 using IXDELIA.PriraDex.Business.Device.Views;
 using IXDELIA.PriraDex.Business.Toolkit.Extensions;
 using IXDELIA.PriraDex.Global.Shared;
+using IXDELIA.PriraDex.Global.Shared.ConstantValues;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
 using IXDELIA.PriraDex.Global.Shared.Interfaces;
 using IXDELIA.PriraDex.Global.Shared.Models;
@@ -182,7 +183,7 @@ namespace IXDELIA.PriraDex.Business.Device.ViewModels
                     try
                     {
                         // A single read per cycle supplies the main power flag.
-                        var result = await Instances.Adapter.ReadAsync(2305, 0);
+                        var result = await Instances.Adapter.ReadAsync(ConstantValues.Device_ServoStatusAddress, 0);
 
                         try
                         {
