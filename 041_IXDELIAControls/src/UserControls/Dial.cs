@@ -89,7 +89,7 @@ namespace IXDELIA.Controls.UserControls
                 grid.Children.Remove(element);
             this._scaleElements.Clear();
             // Eight labelled major ticks 45° apart make up the full 360°.
-            for (int index1 = 0; index1 < 8; ++index1)
+            for (int index1 = 0; index1 < LARGE_SCALE_COUNT; ++index1)
             {
                 Rectangle rectangle1 = new Rectangle();
                 rectangle1.Width = 5.0;
@@ -105,7 +105,7 @@ namespace IXDELIA.Controls.UserControls
                 this._scaleElements.Add(rectangle1);
                 // Four minor ticks per major step, 45 / 4 = 11.25° apart; the first lies under the
                 // major tick.
-                for (int index2 = 0; index2 < 4; ++index2)
+                for (int index2 = 0; index2 < SMALL_SCALE_COUNT; ++index2)
                 {
                     Rectangle rectangle2 = new Rectangle();
                     rectangle2.Width = 2.0;
