@@ -51,7 +51,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 // A new level is accepted only while a servo is known and in CoreStop, and only if
                 // it differs; any other change is dropped, not queued, so it has to be sent again
                 // later.
-                if (eg != null && eg.Status == ServoStatus.CoreStop && value != _authority)
+                if (_connectedServo != null && _connectedServo.Status == ServoStatus.CoreStop && value != _authority)
                 {
                     _authority = value;
 #pragma warning disable 4014
@@ -90,7 +90,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             // On VDN500 with sub-series 2, Pn30 and every parameter from 1200 up are removed from
             // this screen; the filter copies to a list first so removal does not break the
             // enumeration.
-            if (eg.ServoNumber.Series == ServoSeries.VDN500 && eg.ServoNumber.SubSeries == 2)
+            if (_connectedServo.ServoNumber.Series == ServoSeries.VDN500 && _connectedServo.ServoNumber.SubSeries == 2)
             {
                 foreach (var p in Model.Parameters.Where(s => s.PrimaryNo == 30 || s.PrimaryNo >= 1200).ToList())
                 {
@@ -111,7 +111,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             // VDN500 filter still appear in the file.
             var all = await base.GetItemAsync<Parameter>(s => true);
             all.Sort();
-            if (eg.SupportMultiAxies)
+            if (_connectedServo.SupportMultiAxies)
             {
                 // With multiple axes, every row is stamped with the current axis before the copy
                 // processes run, so each process sees the right axis.
@@ -120,7 +120,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 {
                     foreach (var process in _containerProvider.Resolve<List<Models.Interfaces.IParameterCopyProcess<Parameter>>>())
                     {
-                        process.Process(param, eg);
+                        process.Process(param, _connectedServo);
                     }
                 }
             }
@@ -196,7 +196,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             }
             // Written to the working directory under the servo number; an existing file is
             // replaced, and a file held open elsewhere throws out of this async void method.
-            var fileName = $"{eg.ServoNumber}_Pn.xlsx";
+            var fileName = $"{_connectedServo.ServoNumber}_Pn.xlsx";
             if (File.Exists(fileName))
             {
                 File.Delete(fileName);
@@ -213,7 +213,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             sheet.SetColumnWidth(13, 8000);
             sheet.SetColumnWidth(14, 8000);
 
-            using (var filestream = File.Create($"{eg.ServoNumber}_Pn.xlsx"))
+            using (var filestream = File.Create($"{_connectedServo.ServoNumber}_Pn.xlsx"))
             {
                 workbook.Write(filestream);
             }
@@ -264,22 +264,22 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         private async Task<bool> WriteSucess(Parameter param, int value)
         {
 
-            if (!eg.SupportMultiAxies)
+            if (!_connectedServo.SupportMultiAxies)
             {
-                await eg.Download(param.PrimaryNo, value);
+                await _connectedServo.Download(param.PrimaryNo, value);
             }
             else
             {
-                await eg.MultiAxisProvider.Download(param.PrimaryNo, value, CurAxis);
+                await _connectedServo.MultiAxisProvider.Download(param.PrimaryNo, value, CurAxis);
             }
             int v;
-            if (eg.SupportMultiAxies)
+            if (_connectedServo.SupportMultiAxies)
             {
-                v = await eg.MultiAxisProvider.Upload(param, CurAxis);
+                v = await _connectedServo.MultiAxisProvider.Upload(param, CurAxis);
             }
             else
             {
-                v = await eg.Upload(param);
+                v = await _connectedServo.Upload(param);
             }
             // Counts as a success only when the read-back equals the written value exactly.
             return v == value;
@@ -291,9 +291,9 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
 
             // Only the event for the servo this screen already holds is handled; the instance is
             // replaced with the event's object.
-            if (args.ConnectedServo.Equals(eg))
+            if (args.ConnectedServo.Equals(_connectedServo))
             {
-                eg = args.ConnectedServo;
+                _connectedServo = args.ConnectedServo;
                 SetNoneSonEnabled(args);
             }
 

@@ -54,7 +54,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
 
             // Parameters are reloaded for the current servo number before the file values are
             // applied on top of them.
-            LoadParametersFromDatabaseAsync(eg.ServoNumber);
+            LoadParametersFromDatabaseAsync(_connectedServo.ServoNumber);
             ActualImportDataFile(filePath);
         }
 
@@ -66,11 +66,11 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 // are caught below and shown to the user as an invalid data file.
                 var savedParameters = GetSaveParameters(filePath);
 
-                switch (eg.Status)
+                switch (_connectedServo.Status)
                 {
                     case ServoStatus.Connected:
                         // 如果连接已经建立，进行匹配检测
-                        var servoNumber = this.eg.ServoNumber;
+                        var servoNumber = this._connectedServo.ServoNumber;
                         var savedServoNumber = savedParameters.ServoNumber;
 
                         // The import stops without any change when the file's servo number does
@@ -193,9 +193,9 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         /// </summary>
         private void OnConnected(ConnectEventArgs args)
         {
-            if (args.ConnectedServo.Equals(eg))
+            if (args.ConnectedServo.Equals(_connectedServo))
             {
-                eg = args.ConnectedServo;
+                _connectedServo = args.ConnectedServo;
                 SetNoneSonEnabled(args);
             }
         }

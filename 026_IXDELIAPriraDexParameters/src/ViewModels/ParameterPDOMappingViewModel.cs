@@ -32,7 +32,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             {
                 // A new level is accepted only while the servo is in CoreStop and the level
                 // differs; other changes are discarded.
-                if (eg != null && eg.Status == ServoStatus.CoreStop && value != _authority)
+                if (_connectedServo != null && _connectedServo.Status == ServoStatus.CoreStop && value != _authority)
                 {
                     _authority = value;
 #pragma warning disable 4014
@@ -66,9 +66,9 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         {
 
             // Events for other servos are ignored.
-            if (args.ConnectedServo.Equals(eg))
+            if (args.ConnectedServo.Equals(_connectedServo))
             {
-                eg = args.ConnectedServo;
+                _connectedServo = args.ConnectedServo;
                 SetNoneSonEnabled(args);
             }
         }

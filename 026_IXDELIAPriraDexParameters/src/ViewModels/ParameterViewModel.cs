@@ -40,7 +40,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
 
         public Visibility DebugVisibility { get; set; } = Visibility.Collapsed;
         private Visibility _recipeVisibility = Visibility.Collapsed;
-        protected IServo eg;
+        protected IServo _connectedServo;
 
         private CancellationTokenSource _cts;
         private ServoNumber _currentServoNumber;
@@ -52,13 +52,13 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         {
             // The servo is resolved once; every read, write and reset of this document goes to
             // this instance.
-            this.eg = _containerProvider.Resolve<ServoProvider>().GetCurrentServo();
-            _servoName = eg.Name;
+            this._connectedServo = _containerProvider.Resolve<ServoProvider>().GetCurrentServo();
+            _servoName = _connectedServo.Name;
 
             Model = new ParameterEditorModel();
             // The parameters must be loaded before GenerateGroups, since the groups are derived
             // from the loaded PrimaryNo values.
-            LoadParametersFromDatabaseAsync(eg.ServoNumber);
+            LoadParametersFromDatabaseAsync(_connectedServo.ServoNumber);
 
             GenerateGroups(Model.Parameters);
             UpdateAllParametersVisibility();
@@ -104,7 +104,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
 
         public IInteractionRequest InteractionRequest => _interactionRequest;
         public InteractionRequest<Notification> InteractionNormalRequest => _interactionNormalRequest;
-        public int AxesCount => eg.Motors.Count();
+        public int AxesCount => _connectedServo.Motors.Count();
         public ParameterEditorModel Model { get; private set; }
 
         /// <summary>
@@ -183,10 +183,10 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             {
                 try
                 {
-                    var items = GetItems(servoNumber.ToString(), eg);
+                    var items = GetItems(servoNumber.ToString(), _connectedServo);
                     // Parameters 210 to 214 are kept only when the servo name contains "AHA" or
                     // "EMA".
-                    if (!eg.Name.Contains("AHA") && !eg.Name.Contains("EMA"))
+                    if (!_connectedServo.Name.Contains("AHA") && !_connectedServo.Name.Contains("EMA"))
                     {
                         items.RemoveAll(HVersionOnlyPara);
                     }
@@ -216,7 +216,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
 
             // Advanced and Manufacturer users see every parameter; everyone else sees only General
             // ones.
-            switch (eg.CurrentAuthority)
+            switch (_connectedServo.CurrentAuthority)
             {
                 case Authority.Advanced:
                 case Authority.Manufacturer:
@@ -228,7 +228,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                     break;
             }
             var parameters = new List<IXDELIA.PriraDex.Models.DataModels.Parameter>();
-            var paramters = IXDELIA.PriraDex.DataSource.Helper.DataBinHelper.GetItemsAsync<DataSource.Model.Parameter>(servoNumber, eg);
+            var paramters = IXDELIA.PriraDex.DataSource.Helper.DataBinHelper.GetItemsAsync<DataSource.Model.Parameter>(servoNumber, _connectedServo);
             foreach (var p in paramters)
             {
                 // Only the fields listed are copied; value fields start empty.
@@ -254,14 +254,14 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
 
             // On multi-axis servos each parameter is stamped with the current axis, then passed
             // through every registered IParameterCopyProcess in the order they are resolved.
-            if (eg.SupportMultiAxies)
+            if (_connectedServo.SupportMultiAxies)
             {
                 list.ForEach(s => s.AxisNo = (int)CurAxis.AxisNumber);
                 foreach (var item in list)
                 {
                     foreach (var process in _containerProvider.Resolve<List<IParameterCopyProcess<Parameter>>>())
                     {
-                        process.Process(item, eg);
+                        process.Process(item, _connectedServo);
                     }
                 }
             }
@@ -282,7 +282,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         {
             // Range checking on set is turned off only for a Manufacturer user on an Online servo.
             // For example, a Manufacturer user on an Offline servo is still checked.
-            bool needCheckSetValueInRange = !(eg.CurrentAuthority == Authority.Manufacturer && eg.Status == ServoStatus.Online);
+            bool needCheckSetValueInRange = !(_connectedServo.CurrentAuthority == Authority.Manufacturer && _connectedServo.Status == ServoStatus.Online);
             Model.Parameters.ForEach(p => p.NeedCheckSetValueInRange = needCheckSetValueInRange);
         }
         /// <summary>
@@ -495,11 +495,11 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 }
 
                 List<Packet> packets;
-                if (eg is USBServo)
+                if (_connectedServo is USBServo)
                 {
                     packets = Packet.Compress(parametersList.Select(x => new Packet((uint)x.Address, 0)), 2, 5).ToList();
                 }
-                else if (eg is SerialServo)
+                else if (_connectedServo is SerialServo)
                 {
                     packets = Packet.Compress(parametersList.Select(x => new Packet((uint)x.Address, 0))).ToList();
                 }
@@ -515,8 +515,8 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                     // values.
                     if (token.IsCancellationRequested)
                     {
-                        _logger.Info($"Read parameters task has been canceled,current servo status is {eg.Status}.");
-                        if (eg.Status == ServoStatus.Monitoring)
+                        _logger.Info($"Read parameters task has been canceled,current servo status is {_connectedServo.Status}.");
+                        if (_connectedServo.Status == ServoStatus.Monitoring)
                         {
                             for (int j = i; j < packets.Count; j++)
                             {
@@ -538,18 +538,18 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                             // example, a packet with 3 neighbors reads 4 values on a serial servo
                             // and 8 on a USB servo.
                             uint count = (uint)(packet.Neighbors.Count + 1);
-                            if (eg is USBServo)
+                            if (_connectedServo is USBServo)
                             {
                                 count *= 2;
                             }
 
-                            if (eg.SupportMultiAxies)
+                            if (_connectedServo.SupportMultiAxies)
                             {
-                                values = (await eg.MultiAxisProvider.ReadRangeAsync(packet.Address, count, CurAxis)).ToArray();
+                                values = (await _connectedServo.MultiAxisProvider.ReadRangeAsync(packet.Address, count, CurAxis)).ToArray();
                             }
                             else
                             {
-                                values = (await eg.ReadRangeAsync(packet.Address, count)).ToArray();
+                                values = (await _connectedServo.ReadRangeAsync(packet.Address, count)).ToArray();
                             }
                         }
                         catch (Exception ex)
@@ -566,7 +566,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                                 Parameter targetParam = parametersList.First(p => p.Address == (long)pa);
                                 try
                                 {
-                                    targetParam.Value = await eg.Upload(targetParam);
+                                    targetParam.Value = await _connectedServo.Upload(targetParam);
                                 }
                                 catch
                                 {
@@ -576,7 +576,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                             continue;
                         }
                         List<int> packValues = new List<int>();
-                        if (eg is USBServo)
+                        if (_connectedServo is USBServo)
                         {
                             // Raw words come in pairs, the word at Address then the word at
                             // Address + 1. The odd-index word is passed first, matching the write
@@ -773,14 +773,14 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             }
 
             List<Packet> packets;
-            if (eg is USBServo)
+            if (_connectedServo is USBServo)
             {
                 // A sub-parameter sends its parent's EditValue, because the parent holds the
                 // combined word; it falls back to its own EditValue when the parent has none.
                 // EditValue.Value cannot be null here because of the filter above.
                 packets = Packet.Compress(parametersList.Select(x => new Packet((uint)x.Address, (x.Parent as Parameter)?.EditValue ?? x.EditValue.Value)), 2, 5).ToList();
             }
-            else if (eg is SerialServo)
+            else if (_connectedServo is SerialServo)
             {
                 packets = Packet.Compress(parametersList.Select(x => new Packet((uint)x.Address, (x.Parent as Parameter)?.EditValue ?? x.EditValue.Value))).ToList();
             }
@@ -800,7 +800,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 {
                     int additionalCount = packet.Neighbors.Count + 1;
                     int neighborCount = packet.Neighbors.Count;
-                    if (eg is USBServo)
+                    if (_connectedServo is USBServo)
                     {
                         // for usb servo,one para occupy two address
                         additionalCount *= 2;
@@ -825,17 +825,17 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                         // written once per motor to the same device.
                         if (needWriteToAllAxes)
                         {
-                            foreach (var motor in eg.Motors)
+                            foreach (var motor in _connectedServo.Motors)
                             {
                                 try
                                 {
-                                    if (eg.SupportMultiAxies)
+                                    if (_connectedServo.SupportMultiAxies)
                                     {
-                                        await eg.MultiAxisProvider.WriteRangeAsync(data, _cts, motor.AxisInfo);
+                                        await _connectedServo.MultiAxisProvider.WriteRangeAsync(data, _cts, motor.AxisInfo);
                                     }
                                     else
                                     {
-                                        await eg.WriteRangeAsync(data, _cts);
+                                        await _connectedServo.WriteRangeAsync(data, _cts);
                                     }
                                 }
                                 catch (Exception ex)
@@ -852,13 +852,13 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                         {
                             try
                             {
-                                if (eg.SupportMultiAxies)
+                                if (_connectedServo.SupportMultiAxies)
                                 {
-                                    await eg.MultiAxisProvider.WriteRangeAsync(data, _cts, CurAxis);
+                                    await _connectedServo.MultiAxisProvider.WriteRangeAsync(data, _cts, CurAxis);
                                 }
                                 else
                                 {
-                                    await eg.WriteRangeAsync(data, _cts);
+                                    await _connectedServo.WriteRangeAsync(data, _cts);
                                 }
                             }
                             catch (Exception ex)
@@ -875,7 +875,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                             }
                         }
                     }
-                    else if (eg is SerialServo)
+                    else if (_connectedServo is SerialServo)
                     {
                         Tuple<uint, int>[] data = new Tuple<uint, int>[additionalCount];
                         data[0] = Tuple.Create(packet.Address, (int)(packet.Value));
@@ -885,17 +885,17 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                         }
                         if (needWriteToAllAxes)
                         {
-                            foreach (var motor in eg.Motors)
+                            foreach (var motor in _connectedServo.Motors)
                             {
                                 try
                                 {
-                                    if (eg.SupportMultiAxies)
+                                    if (_connectedServo.SupportMultiAxies)
                                     {
-                                        await eg.MultiAxisProvider.WriteRangeAsync(data, _cts, motor.AxisInfo);
+                                        await _connectedServo.MultiAxisProvider.WriteRangeAsync(data, _cts, motor.AxisInfo);
                                     }
                                     else
                                     {
-                                        await eg.WriteRangeAsync(data, _cts);
+                                        await _connectedServo.WriteRangeAsync(data, _cts);
                                     }
                                 }
                                 catch (Exception ex)
@@ -912,13 +912,13 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                         {
                             try
                             {
-                                if (eg.SupportMultiAxies)
+                                if (_connectedServo.SupportMultiAxies)
                                 {
-                                    await eg.MultiAxisProvider.WriteRangeAsync(data, _cts, CurAxis);
+                                    await _connectedServo.MultiAxisProvider.WriteRangeAsync(data, _cts, CurAxis);
                                 }
                                 else
                                 {
-                                    await eg.WriteRangeAsync(data, _cts);
+                                    await _connectedServo.WriteRangeAsync(data, _cts);
                                 }
                             }
                             catch (Exception ex)
@@ -951,7 +951,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                         }
                         catch (ArgumentOutOfRangeException ex)
                         {
-                            if (eg.CurrentAuthority != Authority.Manufacturer)
+                            if (_connectedServo.CurrentAuthority != Authority.Manufacturer)
                             {
                                 throw ex;
                             }
@@ -970,7 +970,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                             }
                             catch (ArgumentOutOfRangeException ex)
                             {
-                                if (eg.CurrentAuthority != Authority.Manufacturer)
+                                if (_connectedServo.CurrentAuthority != Authority.Manufacturer)
                                 {
                                     throw ex;
                                 }
@@ -996,7 +996,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                             }
                             catch (ArgumentOutOfRangeException ex)
                             {
-                                if (eg.CurrentAuthority != Authority.Manufacturer)
+                                if (_connectedServo.CurrentAuthority != Authority.Manufacturer)
                                 {
                                     throw ex;
                                 }
@@ -1013,7 +1013,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                                 }
                                 catch (ArgumentOutOfRangeException ex)
                                 {
-                                    if (eg.CurrentAuthority != Authority.Manufacturer)
+                                    if (_connectedServo.CurrentAuthority != Authority.Manufacturer)
                                     {
                                         throw ex;
                                     }
@@ -1111,17 +1111,17 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                         await ResetParametersAsync();
 
                         int error;
-                        if (eg.SupportMultiAxies)
+                        if (_connectedServo.SupportMultiAxies)
                         {
                             // After the reset, the register at 0xF01 is read back. The reset
                             // counts as successful only when GetNumberBit with arguments 9 and 2
                             // returns 1; any other result shows FailedToResetParamtersValue and
                             // skips the re-read.
-                            error = await eg.MultiAxisProvider.ReadAsync(0xF01, CurAxis);
+                            error = await _connectedServo.MultiAxisProvider.ReadAsync(0xF01, CurAxis);
                         }
                         else
                         {
-                            error = await eg.ReadAsync(0xF01);
+                            error = await _connectedServo.ReadAsync(0xF01);
                         }
 
                         if (Methods.GetNumberBit((uint)error, 9, 2) != 1)
@@ -1130,7 +1130,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                             return;
                         }
                         // The values are re-read only for an online servo.
-                        if (eg.Status == ServoStatus.Online)
+                        if (_connectedServo.Status == ServoStatus.Online)
                         {
                             await ReadAllParametersAsync();
                         }
@@ -1150,15 +1150,15 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         private async Task ResetParametersAsync()
         {
             //reset
-            if (eg.Status == ServoStatus.Online)
+            if (_connectedServo.Status == ServoStatus.Online)
             {
-                if (!eg.SupportMultiAxies)
+                if (!_connectedServo.SupportMultiAxies)
                 {
-                    await eg.WriteAsync(eg.ServoConfig.OldServoCommands.Parameter_ResetToDefaultCommand.Address, 1);
+                    await _connectedServo.WriteAsync(_connectedServo.ServoConfig.OldServoCommands.Parameter_ResetToDefaultCommand.Address, 1);
                 }
                 else
                 {
-                    await eg.MultiAxisProvider.WriteAsync(eg.ServoConfig.OldServoCommands.Parameter_ResetToDefaultCommand.Address, 1, CurAxis.AxisInfo);
+                    await _connectedServo.MultiAxisProvider.WriteAsync(_connectedServo.ServoConfig.OldServoCommands.Parameter_ResetToDefaultCommand.Address, 1, CurAxis.AxisInfo);
                 }
             }
         }
@@ -1331,10 +1331,10 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 // Monitoring or Offline: the list is reloaded for the file's servo number, then
                 // Value is taken from the EditValue parsed from EditString. Any other status
                 // throws ArgumentOutOfRangeException, which the general catch only logs.
-                switch (eg.Status)
+                switch (_connectedServo.Status)
                 {
                     case ServoStatus.Online:
-                        ServoNumber currentServoNumber = eg.ServoNumber;
+                        ServoNumber currentServoNumber = _connectedServo.ServoNumber;
                         ServoNumber dataFileServoNumber = savedParameters.ServoNumber;
                         if (!CheckIfCanImport(currentServoNumber, dataFileServoNumber))
                         {
@@ -1482,10 +1482,10 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             {
                 SavedParameters savedParameters = GetSaveParameters(filePath);
 
-                switch (eg.Status)
+                switch (_connectedServo.Status)
                 {
                     case ServoStatus.Online:
-                        ServoNumber currentServoNumber = eg.ServoNumber;
+                        ServoNumber currentServoNumber = _connectedServo.ServoNumber;
                         ServoNumber dataFileServoNumber = savedParameters.ServoNumber;
                         if (currentServoNumber.Series != dataFileServoNumber.Series)
                         {
@@ -1499,7 +1499,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                             _interactionRequest.Raise(new Notification { Title = _localizationManager.GetString(TitleKey), Content = _localizationManager.GetString("DifferentSeriesWarningTip") });
                             return;
                         }
-                        if (currentServoNumber.ParametersVersion != dataFileServoNumber.ParametersVersion || savedParameters.ServoName.Contains("AEA") != eg.Name.Contains("AEA"))
+                        if (currentServoNumber.ParametersVersion != dataFileServoNumber.ParametersVersion || savedParameters.ServoName.Contains("AEA") != _connectedServo.Name.Contains("AEA"))
                         {
                             // The close request is raised before the question is shown, whatever
                             // the user answers.
@@ -1531,7 +1531,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                                         // For users other than Manufacturer, one out-of-range
                                         // value aborts the import. Parameters already set stay
                                         // changed, and the cache is not rebuilt.
-                                        if (eg.CurrentAuthority != Authority.Manufacturer)
+                                        if (_connectedServo.CurrentAuthority != Authority.Manufacturer)
                                         {
                                             throw ex;
                                         }
@@ -1661,22 +1661,22 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                     string selectedPath = saveFileDialog.FileName;
                     if (selectedPath.EndsWith("bin"))
                     {
-                        DataModels.SaveParametersEx.SaveBin(SavedParameters.CreateSavedParameters(eg.ServoNumber, eg.Motors.FirstOrDefault() as Motor, Model.Parameters, servoName), selectedPath);
+                        DataModels.SaveParametersEx.SaveBin(SavedParameters.CreateSavedParameters(_connectedServo.ServoNumber, _connectedServo.Motors.FirstOrDefault() as Motor, Model.Parameters, servoName), selectedPath);
                     }
                     else if (selectedPath.EndsWith("chc"))
                     {
-                        DataModels.SaveParametersEx.SaveCheck(SavedParameters.CreateSavedParameters(eg.ServoNumber, eg.Motors.FirstOrDefault() as Motor, Model.Parameters, servoName), selectedPath);
+                        DataModels.SaveParametersEx.SaveCheck(SavedParameters.CreateSavedParameters(_connectedServo.ServoNumber, _connectedServo.Motors.FirstOrDefault() as Motor, Model.Parameters, servoName), selectedPath);
                     }
                     else
                     {
-                        SavedParameters.CreateSavedParameters(eg.ServoNumber, eg.Motors.FirstOrDefault() as Motor, Model.Parameters, servoName).SerializeObjectToXml(selectedPath);
+                        SavedParameters.CreateSavedParameters(_connectedServo.ServoNumber, _connectedServo.Motors.FirstOrDefault() as Motor, Model.Parameters, servoName).SerializeObjectToXml(selectedPath);
                     }
                     Methods.OpenContainingFolder(selectedPath);
                     _dataHasBeenSaved = true;
 
                     // Offline, the saved EditValues become the current Values. Failures are only
                     // logged, so one bad value does not stop the rest.
-                    if (eg.Status == ServoStatus.Offline)
+                    if (_connectedServo.Status == ServoStatus.Offline)
                     {
                         foreach (var v in Model.Parameters)
                         {
@@ -1688,11 +1688,11 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                                 }
                                 catch (ArgumentOutOfRangeException ex)
                                 {
-                                    _logger.Error(ex, $"{v.EditValue} is out of {v.PrimaryNo} {v.SubNo} {v.Name} range, " + $", servo status is {eg.Status}.");
+                                    _logger.Error(ex, $"{v.EditValue} is out of {v.PrimaryNo} {v.SubNo} {v.Name} range, " + $", servo status is {_connectedServo.Status}.");
                                 }
                                 catch (Exception e)
                                 {
-                                    _logger.Error(e, $"Set parameter {v.PrimaryNo} {v.SubNo} {v.Name} value to {v.EditValue} failed, servo status is {eg.Status}.");
+                                    _logger.Error(e, $"Set parameter {v.PrimaryNo} {v.SubNo} {v.Name} value to {v.EditValue} failed, servo status is {_connectedServo.Status}.");
                                 }
                             }
                         }
@@ -1735,7 +1735,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             {
                 string selectedFileName = saveFileDialog.FileName;
                 // A recipe is always written as XML, whatever extension is chosen.
-                SavedRecipe.CreateSavedRecipe(eg.ServoNumber, eg.Motors.FirstOrDefault() as Motor, Model.Parameters, servoName).SerializeObjectToXml(selectedFileName);
+                SavedRecipe.CreateSavedRecipe(_connectedServo.ServoNumber, _connectedServo.Motors.FirstOrDefault() as Motor, Model.Parameters, servoName).SerializeObjectToXml(selectedFileName);
                 Methods.OpenContainingFolder(selectedFileName);
             }
         }
@@ -1751,7 +1751,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             try
             {
                 SavedRecipe savedRecipe = filePath.DeserializeXmlFileToObject<SavedRecipe>();
-                ServoNumber currentServoNumber = eg.ServoNumber;
+                ServoNumber currentServoNumber = _connectedServo.ServoNumber;
                 ServoNumber dataFileServoNumber = savedRecipe.ServoNumber;
                 if (!CheckIfCanImport(currentServoNumber, dataFileServoNumber))
                 {
@@ -1788,7 +1788,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             {
                 parameters.Add(new DataSource.Model.Parameter { PrimaryNo = modelParameter.PrimaryNo, SubNo = modelParameter.SubNo, IsInRecipe = modelParameter.IsInRecipe });
             }
-            IXDELIA.PriraDex.DataSource.Helper.DataBinHelper.UpdateSavedInRecipeAsync<DataSource.Model.Parameter>(eg.ServoNumber.ToString(), parameters);
+            IXDELIA.PriraDex.DataSource.Helper.DataBinHelper.UpdateSavedInRecipeAsync<DataSource.Model.Parameter>(_connectedServo.ServoNumber.ToString(), parameters);
         }
 
         /// <summary>
@@ -1807,23 +1807,23 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                 {
                     ReportProgress((double)i / (double)Model.Parameters.Count);
                     var parameter = Model.Parameters[i];
-                    if (!parameter.SubNo.HasValue && eg.Status == ServoStatus.Online)
+                    if (!parameter.SubNo.HasValue && _connectedServo.Status == ServoStatus.Online)
                     {
                         int servoMaximum;
                         int servoMinimum;
-                        if (!eg.SupportMultiAxies)
+                        if (!_connectedServo.SupportMultiAxies)
                         {
                             // The request write must come before the two reads so they return this
                             // parameter's minimum and maximum.
-                            await eg.WriteAsync(eg.ServoConfig.OldServoCommands.Parameter_RequestToReadRangeCommand, parameter.Address);
-                            servoMinimum = await eg.ReadAsync(eg.ServoConfig.OldServoCommands.Parameter_ReadMinimumCommand);
-                            servoMaximum = await eg.ReadAsync(eg.ServoConfig.OldServoCommands.Parameter_ReadMaximumCommand);
+                            await _connectedServo.WriteAsync(_connectedServo.ServoConfig.OldServoCommands.Parameter_RequestToReadRangeCommand, parameter.Address);
+                            servoMinimum = await _connectedServo.ReadAsync(_connectedServo.ServoConfig.OldServoCommands.Parameter_ReadMinimumCommand);
+                            servoMaximum = await _connectedServo.ReadAsync(_connectedServo.ServoConfig.OldServoCommands.Parameter_ReadMaximumCommand);
                         }
                         else
                         {
-                            await eg.MultiAxisProvider.WriteAsync(eg.ServoConfig.OldServoCommands.Parameter_RequestToReadRangeCommand, parameter.Address, CurAxis.AxisInfo);
-                            servoMinimum = await eg.MultiAxisProvider.ReadAsync(eg.ServoConfig.OldServoCommands.Parameter_ReadMinimumCommand, CurAxis.AxisInfo);
-                            servoMaximum = await eg.MultiAxisProvider.ReadAsync(eg.ServoConfig.OldServoCommands.Parameter_ReadMaximumCommand, CurAxis.AxisInfo);
+                            await _connectedServo.MultiAxisProvider.WriteAsync(_connectedServo.ServoConfig.OldServoCommands.Parameter_RequestToReadRangeCommand, parameter.Address, CurAxis.AxisInfo);
+                            servoMinimum = await _connectedServo.MultiAxisProvider.ReadAsync(_connectedServo.ServoConfig.OldServoCommands.Parameter_ReadMinimumCommand, CurAxis.AxisInfo);
+                            servoMaximum = await _connectedServo.MultiAxisProvider.ReadAsync(_connectedServo.ServoConfig.OldServoCommands.Parameter_ReadMaximumCommand, CurAxis.AxisInfo);
                         }
 
                         if (parameter.DataType == DataType.Int16)
@@ -1879,7 +1879,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
             Model.ShowSecondaryParameters = true;
             try
             {
-                LoadParametersFromDatabaseAsync(eg.ServoNumber);
+                LoadParametersFromDatabaseAsync(_connectedServo.ServoNumber);
                 GenerateGroups(Model.Parameters);
                 CurrentGroup = ParaGroups.FirstOrDefault();
             }
@@ -1896,7 +1896,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         protected async void OnUserAuthorityImportChanged()
         {
             Model.SearchKeyword = null;
-            LoadParametersFromDatabaseAsync(eg.ServoNumber);
+            LoadParametersFromDatabaseAsync(_connectedServo.ServoNumber);
             ImportDataFile2();
         }
 
@@ -1909,8 +1909,8 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
         /// </summary>
         private void SetServoAndMotorName()
         {
-            Model.ServoName = eg.Name;
-            Model.MotorName = eg.Motors.FirstOrDefault()?.Name;
+            Model.ServoName = _connectedServo.Name;
+            Model.MotorName = _connectedServo.Motors.FirstOrDefault()?.Name;
         }
 
         /// <summary>
