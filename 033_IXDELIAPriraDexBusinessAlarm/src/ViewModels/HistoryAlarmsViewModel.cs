@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Axis = IXDELIA.PriraDex.Business.Alarm.Converters.GroupConverter;
+using IXDELIA.PriraDex.Business.Alarm.Converters;
 namespace IXDELIA.PriraDex.Business.Alarm.ViewModels
 {
     public class HistoryAlarmsViewModel : IViewModel, IDisposable
@@ -66,8 +66,8 @@ namespace IXDELIA.PriraDex.Business.Alarm.ViewModels
             // The group name comes from the Axis property value passed through the converter.
             Model.HistoryAlarmCollectionViewSource.GroupDescriptions.Add(new PropertyGroupDescription
             {
-                PropertyName = nameof(Axis),
-                Converter = new Axis()
+                PropertyName = nameof(AlarmParameter.Axis),
+                Converter = new GroupConverter()
             });
         }
         private async void ClearHisotyAlarms(object mainPanelViewModel)
