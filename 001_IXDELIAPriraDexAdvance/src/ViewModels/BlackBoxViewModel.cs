@@ -629,289 +629,289 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
             {
                 await _servo.WriteAsync(8226, 2);
             }
-            List<int> lidBlackBoxAddress = (await _servo.ReadRangeAsync(8720, 16)).ToList();
+            List<int> driveChannelAddresses = (await _servo.ReadRangeAsync(8720, 16)).ToList();
             // A first word of 65535 is treated as not ready, and the whole block of 16 is read
             // again with no retry limit.
-            while(lidBlackBoxAddress[0] == ushort.MaxValue)
+            while(driveChannelAddresses[0] == ushort.MaxValue)
             {
-                lidBlackBoxAddress = (await _servo.ReadRangeAsync(8720, 16)).ToList();
+                driveChannelAddresses = (await _servo.ReadRangeAsync(8720, 16)).ToList();
             }
-            List<int> lidReadAddress = new List<int> { };
-            List<int> lidGraphAddress = new List<int> { };
+            List<int> driveAddresses = new List<int> { };
+            List<int> selectedAddresses = new List<int> { };
             // Only Browsable channels are compared, and they are paired by position with the first
             // drive addresses. The check assumes the collection holds no more than 16 channels.
             for (int i = 0; i < Model.BlackBoxChannelCollection.Count; i++)
             {
                 if (Model.BlackBoxChannelCollection[i].Browsable)
                 {
-                    lidReadAddress.Add(lidBlackBoxAddress[i]);
-                    lidGraphAddress.Add(Model.BlackBoxChannelCollection[i].Parameters.SelectedItem.Address);
+                    driveAddresses.Add(driveChannelAddresses[i]);
+                    selectedAddresses.Add(Model.BlackBoxChannelCollection[i].Parameters.SelectedItem.Address);
                 }
             }
-            if (lidReadAddress.Count != lidGraphAddress.Count)
+            if (driveAddresses.Count != selectedAddresses.Count)
             {
                 return false;
             }
             // The branches by count below all amount to "every compared position matches". A count
             // of 0 or more than 16 returns false.
-            if (lidReadAddress.Count == 16)
+            if (driveAddresses.Count == 16)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                    && lidReadAddress[1] == lidGraphAddress[1]
-                    && lidReadAddress[2] == lidGraphAddress[2]
-                    && lidReadAddress[3] == lidGraphAddress[3]
-                    && lidReadAddress[4] == lidGraphAddress[4]
-                    && lidReadAddress[5] == lidGraphAddress[5]
-                    && lidReadAddress[6] == lidGraphAddress[6]
-                    && lidReadAddress[7] == lidGraphAddress[7]
-                    && lidReadAddress[8] == lidGraphAddress[8]
-                    && lidReadAddress[9] == lidGraphAddress[9]
-                    && lidReadAddress[10] == lidGraphAddress[10]
-                    && lidReadAddress[11] == lidGraphAddress[11]
-                    && lidReadAddress[12] == lidGraphAddress[12]
-                    && lidReadAddress[13] == lidGraphAddress[13]
-                    && lidReadAddress[14] == lidGraphAddress[14]
-                    && lidReadAddress[15] == lidGraphAddress[15]
+                if (driveAddresses[0] == selectedAddresses[0]
+                    && driveAddresses[1] == selectedAddresses[1]
+                    && driveAddresses[2] == selectedAddresses[2]
+                    && driveAddresses[3] == selectedAddresses[3]
+                    && driveAddresses[4] == selectedAddresses[4]
+                    && driveAddresses[5] == selectedAddresses[5]
+                    && driveAddresses[6] == selectedAddresses[6]
+                    && driveAddresses[7] == selectedAddresses[7]
+                    && driveAddresses[8] == selectedAddresses[8]
+                    && driveAddresses[9] == selectedAddresses[9]
+                    && driveAddresses[10] == selectedAddresses[10]
+                    && driveAddresses[11] == selectedAddresses[11]
+                    && driveAddresses[12] == selectedAddresses[12]
+                    && driveAddresses[13] == selectedAddresses[13]
+                    && driveAddresses[14] == selectedAddresses[14]
+                    && driveAddresses[15] == selectedAddresses[15]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 15)
+            else if (driveAddresses.Count == 15)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                    && lidReadAddress[1] == lidGraphAddress[1]
-                    && lidReadAddress[2] == lidGraphAddress[2]
-                    && lidReadAddress[3] == lidGraphAddress[3]
-                    && lidReadAddress[4] == lidGraphAddress[4]
-                    && lidReadAddress[5] == lidGraphAddress[5]
-                    && lidReadAddress[6] == lidGraphAddress[6]
-                    && lidReadAddress[7] == lidGraphAddress[7]
-                    && lidReadAddress[8] == lidGraphAddress[8]
-                    && lidReadAddress[9] == lidGraphAddress[9]
-                    && lidReadAddress[10] == lidGraphAddress[10]
-                    && lidReadAddress[11] == lidGraphAddress[11]
-                    && lidReadAddress[12] == lidGraphAddress[12]
-                    && lidReadAddress[13] == lidGraphAddress[13]
-                    && lidReadAddress[14] == lidGraphAddress[14]                  
+                if (driveAddresses[0] == selectedAddresses[0]
+                    && driveAddresses[1] == selectedAddresses[1]
+                    && driveAddresses[2] == selectedAddresses[2]
+                    && driveAddresses[3] == selectedAddresses[3]
+                    && driveAddresses[4] == selectedAddresses[4]
+                    && driveAddresses[5] == selectedAddresses[5]
+                    && driveAddresses[6] == selectedAddresses[6]
+                    && driveAddresses[7] == selectedAddresses[7]
+                    && driveAddresses[8] == selectedAddresses[8]
+                    && driveAddresses[9] == selectedAddresses[9]
+                    && driveAddresses[10] == selectedAddresses[10]
+                    && driveAddresses[11] == selectedAddresses[11]
+                    && driveAddresses[12] == selectedAddresses[12]
+                    && driveAddresses[13] == selectedAddresses[13]
+                    && driveAddresses[14] == selectedAddresses[14]                  
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 14)
+            else if (driveAddresses.Count == 14)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                    && lidReadAddress[1] == lidGraphAddress[1]
-                    && lidReadAddress[2] == lidGraphAddress[2]
-                    && lidReadAddress[3] == lidGraphAddress[3]
-                    && lidReadAddress[4] == lidGraphAddress[4]
-                    && lidReadAddress[5] == lidGraphAddress[5]
-                    && lidReadAddress[6] == lidGraphAddress[6]
-                    && lidReadAddress[7] == lidGraphAddress[7]
-                    && lidReadAddress[8] == lidGraphAddress[8]
-                    && lidReadAddress[9] == lidGraphAddress[9]
-                    && lidReadAddress[10] == lidGraphAddress[10]
-                    && lidReadAddress[11] == lidGraphAddress[11]
-                    && lidReadAddress[12] == lidGraphAddress[12]
-                    && lidReadAddress[13] == lidGraphAddress[13]
+                if (driveAddresses[0] == selectedAddresses[0]
+                    && driveAddresses[1] == selectedAddresses[1]
+                    && driveAddresses[2] == selectedAddresses[2]
+                    && driveAddresses[3] == selectedAddresses[3]
+                    && driveAddresses[4] == selectedAddresses[4]
+                    && driveAddresses[5] == selectedAddresses[5]
+                    && driveAddresses[6] == selectedAddresses[6]
+                    && driveAddresses[7] == selectedAddresses[7]
+                    && driveAddresses[8] == selectedAddresses[8]
+                    && driveAddresses[9] == selectedAddresses[9]
+                    && driveAddresses[10] == selectedAddresses[10]
+                    && driveAddresses[11] == selectedAddresses[11]
+                    && driveAddresses[12] == selectedAddresses[12]
+                    && driveAddresses[13] == selectedAddresses[13]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 13)
+            else if (driveAddresses.Count == 13)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                    && lidReadAddress[1] == lidGraphAddress[1]
-                    && lidReadAddress[2] == lidGraphAddress[2]
-                    && lidReadAddress[3] == lidGraphAddress[3]
-                    && lidReadAddress[4] == lidGraphAddress[4]
-                    && lidReadAddress[5] == lidGraphAddress[5]
-                    && lidReadAddress[6] == lidGraphAddress[6]
-                    && lidReadAddress[7] == lidGraphAddress[7]
-                    && lidReadAddress[8] == lidGraphAddress[8]
-                    && lidReadAddress[9] == lidGraphAddress[9]
-                    && lidReadAddress[10] == lidGraphAddress[10]
-                    && lidReadAddress[11] == lidGraphAddress[11]
-                    && lidReadAddress[12] == lidGraphAddress[12]
+                if (driveAddresses[0] == selectedAddresses[0]
+                    && driveAddresses[1] == selectedAddresses[1]
+                    && driveAddresses[2] == selectedAddresses[2]
+                    && driveAddresses[3] == selectedAddresses[3]
+                    && driveAddresses[4] == selectedAddresses[4]
+                    && driveAddresses[5] == selectedAddresses[5]
+                    && driveAddresses[6] == selectedAddresses[6]
+                    && driveAddresses[7] == selectedAddresses[7]
+                    && driveAddresses[8] == selectedAddresses[8]
+                    && driveAddresses[9] == selectedAddresses[9]
+                    && driveAddresses[10] == selectedAddresses[10]
+                    && driveAddresses[11] == selectedAddresses[11]
+                    && driveAddresses[12] == selectedAddresses[12]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 12)
+            else if (driveAddresses.Count == 12)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                    && lidReadAddress[1] == lidGraphAddress[1]
-                    && lidReadAddress[2] == lidGraphAddress[2]
-                    && lidReadAddress[3] == lidGraphAddress[3]
-                    && lidReadAddress[4] == lidGraphAddress[4]
-                    && lidReadAddress[5] == lidGraphAddress[5]
-                    && lidReadAddress[6] == lidGraphAddress[6]
-                    && lidReadAddress[7] == lidGraphAddress[7]
-                    && lidReadAddress[8] == lidGraphAddress[8]
-                    && lidReadAddress[9] == lidGraphAddress[9]
-                    && lidReadAddress[10] == lidGraphAddress[10]
-                    && lidReadAddress[11] == lidGraphAddress[11]
+                if (driveAddresses[0] == selectedAddresses[0]
+                    && driveAddresses[1] == selectedAddresses[1]
+                    && driveAddresses[2] == selectedAddresses[2]
+                    && driveAddresses[3] == selectedAddresses[3]
+                    && driveAddresses[4] == selectedAddresses[4]
+                    && driveAddresses[5] == selectedAddresses[5]
+                    && driveAddresses[6] == selectedAddresses[6]
+                    && driveAddresses[7] == selectedAddresses[7]
+                    && driveAddresses[8] == selectedAddresses[8]
+                    && driveAddresses[9] == selectedAddresses[9]
+                    && driveAddresses[10] == selectedAddresses[10]
+                    && driveAddresses[11] == selectedAddresses[11]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 11)
+            else if (driveAddresses.Count == 11)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                   && lidReadAddress[1] == lidGraphAddress[1]
-                   && lidReadAddress[2] == lidGraphAddress[2]
-                   && lidReadAddress[3] == lidGraphAddress[3]
-                   && lidReadAddress[4] == lidGraphAddress[4]
-                   && lidReadAddress[5] == lidGraphAddress[5]
-                   && lidReadAddress[6] == lidGraphAddress[6]
-                   && lidReadAddress[7] == lidGraphAddress[7]
-                   && lidReadAddress[8] == lidGraphAddress[8]
-                   && lidReadAddress[9] == lidGraphAddress[9]
-                   && lidReadAddress[10] == lidGraphAddress[10]
+                if (driveAddresses[0] == selectedAddresses[0]
+                   && driveAddresses[1] == selectedAddresses[1]
+                   && driveAddresses[2] == selectedAddresses[2]
+                   && driveAddresses[3] == selectedAddresses[3]
+                   && driveAddresses[4] == selectedAddresses[4]
+                   && driveAddresses[5] == selectedAddresses[5]
+                   && driveAddresses[6] == selectedAddresses[6]
+                   && driveAddresses[7] == selectedAddresses[7]
+                   && driveAddresses[8] == selectedAddresses[8]
+                   && driveAddresses[9] == selectedAddresses[9]
+                   && driveAddresses[10] == selectedAddresses[10]
                    )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 10)
+            else if (driveAddresses.Count == 10)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                   && lidReadAddress[1] == lidGraphAddress[1]
-                   && lidReadAddress[2] == lidGraphAddress[2]
-                   && lidReadAddress[3] == lidGraphAddress[3]
-                   && lidReadAddress[4] == lidGraphAddress[4]
-                   && lidReadAddress[5] == lidGraphAddress[5]
-                   && lidReadAddress[6] == lidGraphAddress[6]
-                   && lidReadAddress[7] == lidGraphAddress[7]
-                   && lidReadAddress[8] == lidGraphAddress[8]
-                   && lidReadAddress[9] == lidGraphAddress[9]
+                if (driveAddresses[0] == selectedAddresses[0]
+                   && driveAddresses[1] == selectedAddresses[1]
+                   && driveAddresses[2] == selectedAddresses[2]
+                   && driveAddresses[3] == selectedAddresses[3]
+                   && driveAddresses[4] == selectedAddresses[4]
+                   && driveAddresses[5] == selectedAddresses[5]
+                   && driveAddresses[6] == selectedAddresses[6]
+                   && driveAddresses[7] == selectedAddresses[7]
+                   && driveAddresses[8] == selectedAddresses[8]
+                   && driveAddresses[9] == selectedAddresses[9]
                    )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 9)
+            else if (driveAddresses.Count == 9)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                   && lidReadAddress[1] == lidGraphAddress[1]
-                   && lidReadAddress[2] == lidGraphAddress[2]
-                   && lidReadAddress[3] == lidGraphAddress[3]
-                   && lidReadAddress[4] == lidGraphAddress[4]
-                   && lidReadAddress[5] == lidGraphAddress[5]
-                   && lidReadAddress[6] == lidGraphAddress[6]
-                   && lidReadAddress[7] == lidGraphAddress[7]
-                   && lidReadAddress[8] == lidGraphAddress[8]
+                if (driveAddresses[0] == selectedAddresses[0]
+                   && driveAddresses[1] == selectedAddresses[1]
+                   && driveAddresses[2] == selectedAddresses[2]
+                   && driveAddresses[3] == selectedAddresses[3]
+                   && driveAddresses[4] == selectedAddresses[4]
+                   && driveAddresses[5] == selectedAddresses[5]
+                   && driveAddresses[6] == selectedAddresses[6]
+                   && driveAddresses[7] == selectedAddresses[7]
+                   && driveAddresses[8] == selectedAddresses[8]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 8)
+            else if (driveAddresses.Count == 8)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                   && lidReadAddress[1] == lidGraphAddress[1]
-                   && lidReadAddress[2] == lidGraphAddress[2]
-                   && lidReadAddress[3] == lidGraphAddress[3]
-                   && lidReadAddress[4] == lidGraphAddress[4]
-                   && lidReadAddress[5] == lidGraphAddress[5]
-                   && lidReadAddress[6] == lidGraphAddress[6]
-                   && lidReadAddress[7] == lidGraphAddress[7]
+                if (driveAddresses[0] == selectedAddresses[0]
+                   && driveAddresses[1] == selectedAddresses[1]
+                   && driveAddresses[2] == selectedAddresses[2]
+                   && driveAddresses[3] == selectedAddresses[3]
+                   && driveAddresses[4] == selectedAddresses[4]
+                   && driveAddresses[5] == selectedAddresses[5]
+                   && driveAddresses[6] == selectedAddresses[6]
+                   && driveAddresses[7] == selectedAddresses[7]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 7)
+            else if (driveAddresses.Count == 7)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                   && lidReadAddress[1] == lidGraphAddress[1]
-                   && lidReadAddress[2] == lidGraphAddress[2]
-                   && lidReadAddress[3] == lidGraphAddress[3]
-                   && lidReadAddress[4] == lidGraphAddress[4]
-                   && lidReadAddress[5] == lidGraphAddress[5]
-                   && lidReadAddress[6] == lidGraphAddress[6]
+                if (driveAddresses[0] == selectedAddresses[0]
+                   && driveAddresses[1] == selectedAddresses[1]
+                   && driveAddresses[2] == selectedAddresses[2]
+                   && driveAddresses[3] == selectedAddresses[3]
+                   && driveAddresses[4] == selectedAddresses[4]
+                   && driveAddresses[5] == selectedAddresses[5]
+                   && driveAddresses[6] == selectedAddresses[6]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 6)
+            else if (driveAddresses.Count == 6)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                   && lidReadAddress[1] == lidGraphAddress[1]
-                   && lidReadAddress[2] == lidGraphAddress[2]
-                   && lidReadAddress[3] == lidGraphAddress[3]
-                   && lidReadAddress[4] == lidGraphAddress[4]
-                   && lidReadAddress[5] == lidGraphAddress[5]
+                if (driveAddresses[0] == selectedAddresses[0]
+                   && driveAddresses[1] == selectedAddresses[1]
+                   && driveAddresses[2] == selectedAddresses[2]
+                   && driveAddresses[3] == selectedAddresses[3]
+                   && driveAddresses[4] == selectedAddresses[4]
+                   && driveAddresses[5] == selectedAddresses[5]
                    )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 5)
+            else if (driveAddresses.Count == 5)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                    && lidReadAddress[1] == lidGraphAddress[1]
-                    && lidReadAddress[2] == lidGraphAddress[2]
-                    && lidReadAddress[3] == lidGraphAddress[3]
-                    && lidReadAddress[4] == lidGraphAddress[4]
+                if (driveAddresses[0] == selectedAddresses[0]
+                    && driveAddresses[1] == selectedAddresses[1]
+                    && driveAddresses[2] == selectedAddresses[2]
+                    && driveAddresses[3] == selectedAddresses[3]
+                    && driveAddresses[4] == selectedAddresses[4]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 4)
+            else if (driveAddresses.Count == 4)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                    && lidReadAddress[1] == lidGraphAddress[1]
-                    && lidReadAddress[2] == lidGraphAddress[2]
-                    && lidReadAddress[3] == lidGraphAddress[3]
+                if (driveAddresses[0] == selectedAddresses[0]
+                    && driveAddresses[1] == selectedAddresses[1]
+                    && driveAddresses[2] == selectedAddresses[2]
+                    && driveAddresses[3] == selectedAddresses[3]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 3)
+            else if (driveAddresses.Count == 3)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                    && lidReadAddress[1] == lidGraphAddress[1]
-                    && lidReadAddress[2] == lidGraphAddress[2]
+                if (driveAddresses[0] == selectedAddresses[0]
+                    && driveAddresses[1] == selectedAddresses[1]
+                    && driveAddresses[2] == selectedAddresses[2]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 2)
+            else if (driveAddresses.Count == 2)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
-                    && lidReadAddress[1] == lidGraphAddress[1]
+                if (driveAddresses[0] == selectedAddresses[0]
+                    && driveAddresses[1] == selectedAddresses[1]
                     )
                 {
                     return true;
                 }
                 return false;
             }
-            else if (lidReadAddress.Count == 1)
+            else if (driveAddresses.Count == 1)
             {
-                if (lidReadAddress[0] == lidGraphAddress[0]
+                if (driveAddresses[0] == selectedAddresses[0]
                    )
                 {
                     return true;
