@@ -103,24 +103,24 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
             var isNewAlarm = false;
             foreach(var eachRecord in _axisesAlarmRecord)
             {
-                var recordEq = eachRecord.Key;
-                var recordEa = eachRecord.Value;
+                var recordedAxis = eachRecord.Key;
+                var wasAlarmed = eachRecord.Value;
                 foreach(var a in CurrentDevice.AxisesAlarmStatus)
                 {
-                    var av = a.Key.ToString();
-                    var ae = a.Value;
-                    if(!recordEq.Equals(av))
+                    var axis = a.Key.ToString();
+                    var isAlarmed = a.Value;
+                    if(!recordedAxis.Equals(axis))
                     {
                         continue;
                     }
                     // The axis was already alarmed, or is not alarmed now, so this is no
                     // transition. The inner loop ends and the next recorded axis is checked.
-                    if(recordEa || !ae)
+                    if(wasAlarmed || !isAlarmed)
                     {
                         break;
                     }
                     isNewAlarm = true;
-                    Logger.Log(LogLevel.Info, $"{av} generate a new alarm, will stop forward/reverse run soon.");
+                    Logger.Log(LogLevel.Info, $"{axis} generate a new alarm, will stop forward/reverse run soon.");
                     break;
                 }
                 if(isNewAlarm)
