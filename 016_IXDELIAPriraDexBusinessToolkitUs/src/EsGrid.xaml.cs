@@ -29,48 +29,48 @@ namespace IXDELIA.PriraDex.Business.Toolkit.UserControls
 
         private static void OnShowBorderPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var index = d as Grid;
-            if (index == null) return;
+            var grid = d as Grid;
+            if (grid == null) return;
             if ((bool)e.OldValue)
-                index.Loaded -= (s, arg) => { };
+                grid.Loaded -= (s, arg) => { };
             if ((bool)e.NewValue)
             {
-                index.Loaded += (s, arg) =>
+                grid.Loaded += (s, arg) =>
                 {
                     // Counts are read when the grid loads, so definitions added later get no
                     // lines. With no row or column definitions, nothing is drawn.
-                    int rows = index.RowDefinitions.Count;
-                    int cols = index.ColumnDefinitions.Count;
+                    int rows = grid.RowDefinitions.Count;
+                    int cols = grid.ColumnDefinitions.Count;
                     for (int i = 0; i < rows; i++)
                     {
                         for (int j = 0; j < cols; j++)
                         {
-                            var ss = new Border() { BorderBrush = new SolidColorBrush(Colors.LightGray) };
+                            var border = new Border() { BorderBrush = new SolidColorBrush(Colors.LightGray) };
                             // Each cell draws only its right and bottom edges, and the first row
                             // and column also draw top and left, so shared edges stay one line
                             // thick. A 2x2 grid gives (1,1,1,1), (0,1,1,1), (1,0,1,1) and
                             // (0,0,1,1).
                             if (i == 0 && j == 0)
                             {
-                                ss.BorderThickness = new Thickness(1, 1, 1, 1);
+                                border.BorderThickness = new Thickness(1, 1, 1, 1);
                             }
                             else if (i == 0)
                             {
-                                ss.BorderThickness = new Thickness(0, 1, 1, 1);
+                                border.BorderThickness = new Thickness(0, 1, 1, 1);
                             }
                             else if (j == 0)
                             {
-                                ss.BorderThickness = new Thickness(1, 0, 1, 1);
+                                border.BorderThickness = new Thickness(1, 0, 1, 1);
                             }
                             else
                             {
-                                ss.BorderThickness = new Thickness(0, 0, 1, 1);
+                                border.BorderThickness = new Thickness(0, 0, 1, 1);
                             }
-                            Grid.SetRow(ss, i);
-                            Grid.SetColumn(ss, j);
+                            Grid.SetRow(border, i);
+                            Grid.SetColumn(border, j);
                             // Added after the existing children, so the lines render above earlier
                             // content in the same cell.
-                            index.Children.Add(ss);
+                            grid.Children.Add(border);
                         }
                     }
                 };
