@@ -1304,16 +1304,16 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                             // per value. For example, 8000 left with 400 read in 2000 ms gives
                             // 8000 × 5 = 40000 ms, shown as 40 s. After the first estimate the
                             // shown figure can only go down.
-                            var sisheng = left * (timespan.TotalMilliseconds / receivedDataCount);
+                            var remainingMilliseconds = left * (timespan.TotalMilliseconds / receivedDataCount);
                             if (count == 0)
                             {
-                                leftSeconds = (int)TimeSpan.FromMilliseconds(sisheng).TotalSeconds;
+                                leftSeconds = (int)TimeSpan.FromMilliseconds(remainingMilliseconds).TotalSeconds;
                             }
                             else
                             {
-                                if (leftSeconds > (int)(TimeSpan.FromMilliseconds(sisheng)).TotalSeconds)
+                                if (leftSeconds > (int)(TimeSpan.FromMilliseconds(remainingMilliseconds)).TotalSeconds)
                                 {
-                                    leftSeconds = (int)(TimeSpan.FromMilliseconds(sisheng)).TotalSeconds;
+                                    leftSeconds = (int)(TimeSpan.FromMilliseconds(remainingMilliseconds)).TotalSeconds;
                                 }
                             }
                             Model.StringTipSwitch = string.Format(_localizationManager.GetString("CollectingDataAndShowTime"),
