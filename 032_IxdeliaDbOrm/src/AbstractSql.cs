@@ -316,12 +316,12 @@ namespace Ixdelia.Db.Orm
             Commad = Conn.CreateCommand();
             Commad.CommandText = "SELECT sql FROM sqlite_master WHERE type='table' AND name=@tableName";
             AddParameters("@tableName", tableName ?? "");
-            using (var redaer = Commad.ExecuteReader())
+            using (var reader = Commad.ExecuteReader())
             {
                 // The result of Read is not checked, so reading "sql" fails when the table does not
                 // exist.
-                redaer.Read();
-                return redaer["sql"].ToString();
+                reader.Read();
+                return reader["sql"].ToString();
             }
         }
 
