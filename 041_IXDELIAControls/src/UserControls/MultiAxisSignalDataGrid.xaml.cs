@@ -350,24 +350,24 @@ namespace IXDELIA.Controls.UserControls
         /// </summary>
         private void DataGridCell_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DependencyObject targerob = e.OriginalSource as DependencyObject;
+            DependencyObject originalSource = e.OriginalSource as DependencyObject;
 
             // Walks up from the clicked element until a cell or column header is reached; header
             // clicks end here without changing Map.
-            while (targerob != null && !(targerob is DataGridCell || targerob is System.Windows.Controls.Primitives.DataGridColumnHeader))
+            while (originalSource != null && !(originalSource is DataGridCell || originalSource is System.Windows.Controls.Primitives.DataGridColumnHeader))
             {
-                targerob = VisualTreeHelper.GetParent(targerob);
+                originalSource = VisualTreeHelper.GetParent(originalSource);
             }
 
-            if (targerob is DataGridCell)
+            if (originalSource is DataGridCell)
             {
-                var touchedCell = targerob as DataGridCell; // This is the DataGridCell object 
-                while (targerob != null && !(targerob is DataGridRow))
+                var touchedCell = originalSource as DataGridCell; // This is the DataGridCell object 
+                while (originalSource != null && !(originalSource is DataGridRow))
                 {
-                    targerob = VisualTreeHelper.GetParent(targerob);
+                    originalSource = VisualTreeHelper.GetParent(originalSource);
                 }
 
-                var touchedRow = targerob as DataGridRow; //This is the DataGridRow object 
+                var touchedRow = originalSource as DataGridRow; //This is the DataGridRow object 
                 if (touchedRow != null)
                 {
                     var rowIndex =
@@ -410,14 +410,14 @@ namespace IXDELIA.Controls.UserControls
         {
             DataGridCell cell = (sender as ToggleButton).TemplatedParent as DataGridCell;
 
-            DependencyObject targerob = e.OriginalSource as DependencyObject;
+            DependencyObject originalSource = e.OriginalSource as DependencyObject;
 
-            while (targerob != null && !(targerob is DataGridRow))
+            while (originalSource != null && !(originalSource is DataGridRow))
             {
-                targerob = VisualTreeHelper.GetParent(targerob);
+                originalSource = VisualTreeHelper.GetParent(originalSource);
             }
 
-            DataGridRow touchedRow = targerob as DataGridRow; //This is the DataGridRow object 
+            DataGridRow touchedRow = originalSource as DataGridRow; //This is the DataGridRow object 
             var temp = (int[,])Map.Clone();
             if (touchedRow != null)
             {
