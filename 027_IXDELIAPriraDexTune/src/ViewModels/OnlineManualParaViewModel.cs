@@ -1395,7 +1395,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                 // 第10位
                 EtherCAT = (data >> 10) & 0x1;
 
-                var notets = new List<string>();
+                var missingParameterNames = new List<string>();
                 foreach (var propertyInfo in GetType().GetProperties())
                 {
                     if (propertyInfo.GetCustomAttribute<LinerParameteroAttribute>() != null)
@@ -1406,7 +1406,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                         var pnNo = int.Parse(new string(propertyInfo.Name.Skip(2).ToArray()));
                         if (!_servo.Parameters.Exists(s => s.PrimaryNo == pnNo))
                         {
-                            notets.Add(propertyInfo.Name);
+                            missingParameterNames.Add(propertyInfo.Name);
                         }
                     }
                 }
