@@ -30,7 +30,6 @@ using OxyPlot.Wpf;
 using static IXDELIA.PriraDex.Global.Shared.Instances;
 using Color = System.Windows.Media.Color;
 using EsProperty = IXDELIA.PriraDex.Business.Toolkit.UserControls.SavedLinesViewer.EsProperty;
-using MessageBox = IXDELIA.PriraDex.Business.Toolkit.Extensions.MessageBoxHelper;
 using RelayCommand = IXDELIA.PriraDex.Global.Shared.Models.RelayCommand;
 
 namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
@@ -111,7 +110,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             var checkIfHasVisiableChannel = CheckIfHasVisiableChannel();
             if (!Model.HasDataPoint || !checkIfHasVisiableChannel)
             {
-                MessageBox.ShowMessageBox(WarningLevel.Info, Resources.NoImageToBeSaved, Resources.Oscilloscope);
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Info, Resources.NoImageToBeSaved, Resources.Oscilloscope);
                 return;
             }
 
@@ -126,7 +125,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             var checkIfHasVisiableChannel = CheckIfHasVisiableChannel();
             if (!Model.HasDataPoint || !checkIfHasVisiableChannel)
             {
-                MessageBox.ShowMessageBox(WarningLevel.Info, Resources.NoImageToBeSaved, Resources.Oscilloscope);
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Info, Resources.NoImageToBeSaved, Resources.Oscilloscope);
                 return;
             }
 
@@ -212,10 +211,10 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             {
                 // Extra confirmation while a capture is busy. Declining keeps the panel open
                 // before the save question is asked.
-                if (Model.IsBusy && !MessageBox.ShowMessageBoxWithOkCancelButton(WarningLevel.Warn,
+                if (Model.IsBusy && !MessageBoxHelper.ShowMessageBoxWithOkCancelButton(WarningLevel.Warn,
                         Resources.CloseWindowWhenReadingData, "PriraDex V3"))
                     return false;
-                var result = MessageBox.ShowMessageBoxWithYesNoCancelButton(WarningLevel.Warn,
+                var result = MessageBoxHelper.ShowMessageBoxWithYesNoCancelButton(WarningLevel.Warn,
                     Resources.AskForSavingDataBeforeClose, Resources.Oscilloscope);
                 // Null result means Cancel, true means save then close, and false means discard
                 // then close.
@@ -325,7 +324,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             // Without main power the user may still continue; the choice is logged as a warning.
             // Cancelling must clear _started, or both start commands would stay blocked.
             if (!CurrentDevice.IsConnectedMainPower)
-                if (!MessageBox.ShowMessageBoxWithOkCancelButton(WarningLevel.Warn,
+                if (!MessageBoxHelper.ShowMessageBoxWithOkCancelButton(WarningLevel.Warn,
                     Resources.ServoUnConnectMainPower, Resources.Oscilloscope))
                 {
                     _started = false;
@@ -338,7 +337,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
 
             if (CurrentDevice.IsSampling)
             {
-                MessageBox.ShowMessageBox(WarningLevel.Warn, Resources.DeviceIsSampling, Resources.Oscilloscope);
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Warn, Resources.DeviceIsSampling, Resources.Oscilloscope);
             }
             else
             {
@@ -370,7 +369,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             _started = true;
 
             if (!CurrentDevice.IsConnectedMainPower)
-                if (!MessageBox.ShowMessageBoxWithOkCancelButton(WarningLevel.Warn,
+                if (!MessageBoxHelper.ShowMessageBoxWithOkCancelButton(WarningLevel.Warn,
                     Resources.ServoUnConnectMainPower, Resources.Oscilloscope))
                 {
                     _started = false;
@@ -383,7 +382,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
 
             if (CurrentDevice.IsSampling)
             {
-                MessageBox.ShowMessageBox(WarningLevel.Warn, Resources.DeviceIsSampling, Resources.Oscilloscope);
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Warn, Resources.DeviceIsSampling, Resources.Oscilloscope);
             }
             else
             {
@@ -410,7 +409,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             catch (Exception ex)
             {
                 Logger.Error(ex, "Failed to start sampling.");
-                MessageBox.ShowMessageBox(WarningLevel.Error, Resources.FailedToReadSampleData, Resources.Oscilloscope);
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.FailedToReadSampleData, Resources.Oscilloscope);
                 await Stop();
             }
         }
@@ -435,13 +434,13 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             catch (NotSupportedException ex)
             {
                 Logger.Error(ex);
-                MessageBox.ShowMessageBox(WarningLevel.Error, Resources.FailedToSetTriggerMode, Resources.Oscilloscope);
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.FailedToSetTriggerMode, Resources.Oscilloscope);
                 await Stop();
             }
             catch (Exception ex)
             {
                 Logger.Error(ex, "Failed to start sampling.");
-                MessageBox.ShowMessageBox(WarningLevel.Error, Resources.FailedToReadSampleData, Resources.Oscilloscope);
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.FailedToReadSampleData, Resources.Oscilloscope);
                 await Stop();
             }
         }
@@ -484,14 +483,14 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
                         {
                             Logger.Error(ex);
                             Model.IsFastStart = false;
-                            MessageBox.ShowMessageBox(WarningLevel.Error, Resources.FailedToSetTriggerMode,
+                            MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.FailedToSetTriggerMode,
                                 Resources.Oscilloscope);
                         }
                         catch (Exception ex)
                         {
                             Logger.Error(ex,"Failed to set sample parameters.");
                             Model.IsFastStart = false;
-                            MessageBox.ShowMessageBox(WarningLevel.Error, Resources.FailedToSetSampleParameters,
+                            MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.FailedToSetSampleParameters,
                                 Resources.Oscilloscope);
                         }
                     }
@@ -1074,7 +1073,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             {
                 if (!dlg.FileName.JudgeIfAvaliableSavedLinesData())
                 {
-                    MessageBox.ShowMessageBox(WarningLevel.Error, Resources.NotAValidSavedLinesDataFile,
+                    MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.NotAValidSavedLinesDataFile,
                         Resources.Oscilloscope);
                     return;
                 }
@@ -1087,7 +1086,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
         {
             if (!Model.HasDataPoint)
             {
-                MessageBox.ShowMessageBox(WarningLevel.Info, Resources.NoDataToBeSaved, Resources.Oscilloscope);
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Info, Resources.NoDataToBeSaved, Resources.Oscilloscope);
                 return;
             }
 
@@ -1272,7 +1271,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
                     }
                     catch
                     {
-                        MessageBox.ShowMessageBox(WarningLevel.Error, Resources.FailedToSaveFile,
+                        MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.FailedToSaveFile,
                             Resources.Oscilloscope);
                     }
                 else
@@ -1518,7 +1517,7 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.ViewModels
             }
             else
             {
-                MessageBox.ShowMessageBox(WarningLevel.Error, Resources.DatabaseError, Resources.Oscilloscope);
+                MessageBoxHelper.ShowMessageBox(WarningLevel.Error, Resources.DatabaseError, Resources.Oscilloscope);
             }
 
             // Recenters the plot after the lists change, and only then marks initialization done.
