@@ -33,7 +33,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
     public class TraceOscilloscopeViewModel : OscilloscopeViewModelBase
     {
         private int channelsCount;
-        private List<List<DataPoint>> _tmp;
+        private List<List<DataPoint>> _sampledPoints;
         private bool _isUnlimited;
         private int _traceTotalTime;
         private int _traceSampleValue;
@@ -303,7 +303,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                     if (Model.UseFaultAnalysis && _saveSampleTypesSucceed && !_isUnlimited)
                     {
                         var isSave = false;
-                        foreach (var dataPoints in _tmp)
+                        foreach (var dataPoints in _sampledPoints)
                         {
                             // Once any list holds more than 10000 points a batch is due; the check
                             // must come before the trim, which changes the counts.
@@ -320,7 +320,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                         }
                     }
 
-                    foreach (var dataPoints in _tmp)
+                    foreach (var dataPoints in _sampledPoints)
                     {
                         if (dataPoints.Count > 10000)
                         {
@@ -443,7 +443,7 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                         {
                             _canUpdatePlot = false;
                             // The visible series is held to about 1000 points; the full history is
-                            // kept in _tmp.
+                            // kept in _sampledPoints.
                             lock (Model.PlotModel.SyncRoot)
                             {
                                 while (channel.Series.Points.Count > 1000 && !token.IsCancellationRequested)
@@ -469,20 +469,20 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                         var newPoint = new DataPoint(channel.RealPointCount * Model.SamplePeriod, y);
                         AddPointHelper(i, newPoint);
                         channel.RealPointCount++;
-                        // _tmp is indexed by the channel's position among selected channels
-                        // (index), not by its position in ChannelCollection (i); dicIndex gives
-                        // the mapping between them.
-                        _tmp[index].Add(newPoint);
+                        // _sampledPoints is indexed by the channel's position among selected
+                        // channels (index), not by its position in ChannelCollection (i);
+                        // dicIndex gives the mapping between them.
+                        _sampledPoints[index].Add(newPoint);
 
                         newPoint = new DataPoint(channel.RealPointCount * Model.SamplePeriod, y1);
                         AddPointHelper(i, newPoint);
                         channel.RealPointCount++;
-                        _tmp[index].Add(newPoint);
+                        _sampledPoints[index].Add(newPoint);
 
                         newPoint = new DataPoint(channel.RealPointCount * Model.SamplePeriod, y2);
                         AddPointHelper(i, newPoint);
                         channel.RealPointCount++;
-                        _tmp[index].Add(newPoint);
+                        _sampledPoints[index].Add(newPoint);
 
                         index++;
 
@@ -508,8 +508,8 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
         private void InsertSampleValueToSql(int loopCount)
         {
             var sampleValues = new List<TraceChannelsSampleValue>();
-            // Row i joins the i-th point of every selected channel, so each list in _tmp must hold
-            // at least loopCount points.
+            // Row i joins the i-th point of every selected channel, so each list in
+            // _sampledPoints must hold at least loopCount points.
             for (var i = 0; i < loopCount; i++)
             {
                 var index = 0;
@@ -521,26 +521,26 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                     {
                         // The switch is on the channel's place in ChannelCollection, so each value
                         // goes to the matching Channel1..Channel4 column whatever its place in
-                        // _tmp.
+                        // _sampledPoints.
                         switch (dicIndexIndex)
                         {
                             case 0:
-                                sampleValue.Channel1Data = _tmp[index][i].Y;
+                                sampleValue.Channel1Data = _sampledPoints[index][i].Y;
                                 break;
                             case 1:
-                                sampleValue.Channel2Data = _tmp[index][i].Y;
+                                sampleValue.Channel2Data = _sampledPoints[index][i].Y;
                                 break;
                             case 2:
-                                sampleValue.Channel3Data = _tmp[index][i].Y;
+                                sampleValue.Channel3Data = _sampledPoints[index][i].Y;
                                 break;
                             case 3:
-                                sampleValue.Channel4Data = _tmp[index][i].Y;
+                                sampleValue.Channel4Data = _sampledPoints[index][i].Y;
                                 break;
                         }
 
                         // The row time is the trace start plus the point's X taken as
                         // milliseconds; the last selected channel sets the value stored.
-                        sampleValue.GenerateDateTime = _traceStartDateTime.AddMilliseconds(_tmp[index][i].X);
+                        sampleValue.GenerateDateTime = _traceStartDateTime.AddMilliseconds(_sampledPoints[index][i].X);
                         sampleValue.GenarateTime = sampleValue.GenerateDateTime.Ticks;
                     }
 
@@ -631,11 +631,11 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
 
         private void RefreshChannelSeries()
         {
-            if (Model.UseFaultAnalysis && _saveSampleTypesSucceed && !_isUnlimited && _tmp.Any(p => p.Count > 0))
+            if (Model.UseFaultAnalysis && _saveSampleTypesSucceed && !_isUnlimited && _sampledPoints.Any(p => p.Count > 0))
             {
                 // The last partial batch is written using the shortest non-empty list so that
                 // every row has a value for each channel. Nothing is written when all lists are empty.
-                InsertSampleValueToSql(_tmp.Where(p => p.Count > 0).Min(p => p.Count));
+                InsertSampleValueToSql(_sampledPoints.Where(p => p.Count > 0).Min(p => p.Count));
             }
 
             Model.ChannelCollection.ForEach(channel => { channel.Series.Points.Clear(); });
@@ -644,11 +644,11 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
             {
                 var channel = Model.ChannelCollection[dicIndexIndex];
                 // After stopping, only the last 3000 points of each channel are put back on the
-                // plot; the rest stay in _tmp.
-                var startIndex = _tmp[index].Count > 3000 ? _tmp[index].Count - 3000 : 0;
-                for (var i = startIndex; i < _tmp[index].Count; i++)
+                // plot; the rest stay in _sampledPoints.
+                var startIndex = _sampledPoints[index].Count > 3000 ? _sampledPoints[index].Count - 3000 : 0;
+                for (var i = startIndex; i < _sampledPoints[index].Count; i++)
                 {
-                    channel.Series.Points.Add(_tmp[index][i]);
+                    channel.Series.Points.Add(_sampledPoints[index][i]);
                 }
 
                 index++;
@@ -1025,10 +1025,10 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
             CalculateChannels();
             // One list is made per raw word, not per channel, so there are more lists than needed;
             // parsing uses only the first one per channel.
-            _tmp = new List<List<DataPoint>>();
+            _sampledPoints = new List<List<DataPoint>>();
             for (var i = 0; i < channelsCount; i++)
             {
-                _tmp.Add(new List<DataPoint>());
+                _sampledPoints.Add(new List<DataPoint>());
             }
 
             await StartAsync();
