@@ -195,7 +195,7 @@ namespace IXDELIA.PriraDex.Models.Device
         }
         #endregion
         #endregion
-        #region Abrandant method
+        #region Series number and offline stubs
         /// <summary>
         /// 获取系列编号
         /// </summary>
