@@ -94,7 +94,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
 
             _eventAggregator.GetEvent<ConnectEvent>().Subscribe(OnConnected);
 
-            ReadBlackBoxDataCommand = new DelegateCommand(ReadBlackBoxDataAsync, () => !Model.IsBusy);
+            ReadBlackBoxDataCommand = new DelegateCommand(ReadBlackBoxDataAsync, () => !Model.IsBusy)
+                .ObservesProperty(() => Model.IsBusy);
             BlackBoxParaSetCommand = new DelegateCommand(BlackBoxParaSetAsync);
             BlackBoxOnOffCommand = new DelegateCommand(BlackBoxOnOffAsync);
 
@@ -337,7 +338,6 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                     await Task.Delay(300);
                     AlarmNo = "None";
                     // On an exception, AlarmNo keeps its old value.
-                    BlackBoxClearIsBusy = false;
                 }
                 catch (Exception ex)
                 {
@@ -928,10 +928,6 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         /// </summary>
         private async void ReadBlackBoxDataAsync()
         {
-            if (Model.IsBusy)
-            {
-                return;
-            }
             //清除电机当前波形，用当前黑匣子参数读新数据替代
             if(Model.HasDataPoint)
             {
