@@ -40,7 +40,7 @@ namespace PriraDex.Tests.DataSqlite
 
             foreach (var id in new[] { 36, 4, 23, 18, 46, 8, 5, 11 })
             {
-                Assert.NotEqual(0, oscilloscope.First(p => p.Name.Contains($"ID_{id}_Name")).Address);
+                Assert.Contains(oscilloscope, p => p.Name.Contains($"ID_{id}_Name"));
             }
             Assert.DoesNotContain(oscilloscope, p => p.Address == 0);
             Assert.DoesNotContain(blackBox, p => p.Address == 0);
