@@ -1648,24 +1648,7 @@ namespace IXDELIA.PriraDex.Tune.ViewModels
                         Title = _localizationManager.GetString(TitleKey),
                         Content = _localizationManager.GetString("DeviceIsSampling")
                     });
-                try
-                {
-                if (Model.IsServoOn)
-                {
-                    if (!_servo.SupportMultiAxies)
-                    {
-                        await _servo.WriteAsync(5384u, 0);
-                    }
-                    else
-                    {
-                        await _servo.MultiAxisProvider.WriteAsync(5384u, 0, CurAxis);
-                    }
-                }
-                }
-                catch (Exception ex)
-                {
-                    _logger.Error(ex, "Failed to servo off.");
-                }
+                ServoOffHelperAsync();
                 Model.IsServoOn = false;
             }
         }
