@@ -429,22 +429,21 @@ namespace IXDELIA.PriraDex.Logic.Adapter.Adapters
             foreach (Tuple<Command, int> pair in commandsArray)
             {
                 Command command = pair.Item1;
+                // Absolute address: the offset is added only for commands with NeedOffset.
+                uint address = ConvertCommandToAddress(command, axisNumber);
                 // Bit field commands are read one by one before any batch write, so cancellation
                 // only takes effect once the batch write starts.
                 if (command.BitNumber != null)
                 {
-                    // The whole register is read; the axis applies only to commands with
-                    // NeedOffset.
-                    int origin = await ReadAsync(command.Address, command.NeedOffset ? axisNumber : 0);
+                    // The whole register is read.
+                    int origin = await ReadAsync(address);
                     uint newValue = (uint)origin;
                     Methods.SetNumberBit(ref newValue, (int)command.BitNumber.Value, (uint)pair.Item2, command.DataType.ToBase());
-                    // Absolute addresses are collected here; the offset is added only for
-                    // commands with NeedOffset.
-                    addressesPairs.Add(Tuple.Create(ConvertCommandToAddress(command, axisNumber), (int)newValue));
+                    addressesPairs.Add(Tuple.Create(address, (int)newValue));
                 }
                 else
                 {
-                    addressesPairs.Add(Tuple.Create(ConvertCommandToAddress(command, axisNumber), pair.Item2));
+                    addressesPairs.Add(Tuple.Create(address, pair.Item2));
                 }
             }
 
