@@ -41,18 +41,13 @@ namespace IXDELIA.PriraDex.Home.ConnectConfig
             {
                 // Each command opens a fresh link at the selected port and speed, always 8 data
                 // bits, no parity, one stop bit.
-                var stream = new BLESerialStream(SelectedCOM, SelectedBaudRate, Parity.None, 8, StopBits.One);
-                try
+                using (var stream = new BLESerialStream(SelectedCOM, SelectedBaudRate, Parity.None, 8, StopBits.One))
                 {
                     stream.ReadTimeout = 200;
                     stream.WriteTimeout = 200;
                     stream.Open();
                     var response = stream.ExecuteATCommand(new ATCommand(OpText, ParaText));
                     ATResponse = response;
-                }
-                finally
-                {
-                    stream.Dispose();
                 }
             }
             catch (Exception ex)
