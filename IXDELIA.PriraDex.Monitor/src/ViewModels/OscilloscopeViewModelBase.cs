@@ -415,8 +415,8 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                         case SpecifyDataType.UNIGER32Bit:
                             //数据类型设置为“LONG”（32bit符号有）、“ULONG”（32bit符号无）
                             //将阈值保存到“tri_level 下位16bit” 中
-                            ushort high = Methods.GetHigh16Bit((uint)(long)threshold);
-                            var low = Methods.GetLow16Bit((uint)(long)threshold);
+                            ushort high = Methods.GetHigh16Bit((long)threshold);
+                            var low = Methods.GetLow16Bit((long)threshold);
                             await _servo.WriteAsync(
                                 _servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand,
                                 low);
@@ -475,9 +475,9 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
             else
             {
                 //将阈值保存到“tri_level 上位16bit” 中
-                ushort high = Methods.GetHigh16Bit((uint)(long)threshold);
+                ushort high = Methods.GetHigh16Bit((long)threshold);
                 //将阈值保存到“tri_level 下位16bit” 中
-                ushort low = Methods.GetLow16Bit((uint)(long)threshold);
+                ushort low = Methods.GetLow16Bit((long)threshold);
                 try
                 {
                     await _servo.WriteAsync(_servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerThresholdLowOrderCommand, (int)low);
