@@ -43,8 +43,6 @@ namespace IXDELIA.PriraDex.Business.Di.ViewModels
 
         private int[] _reverseData = new int[2];
 
-        private TaskCompletionSource<bool> _rowsColumnsLoaded = new TaskCompletionSource<bool>();
-
         #endregion
 
         #region constructor
@@ -116,17 +114,15 @@ namespace IXDELIA.PriraDex.Business.Di.ViewModels
         }
 
         /// <summary>
-        /// The row and column loads are async void, so their completion is signalled separately and
-        /// awaited before InitialPortState starts; it also waits on the grid generator before
-        /// drawing.
+        /// The row and column load runs beside DisplayPnAndPort and is awaited before
+        /// InitialPortState starts; it also waits on the grid generator before drawing.
         /// </summary>
         public async void OnLoaded(Motor motor = null)
         {
             Model.Motor = motor;
-            _rowsColumnsLoaded = new TaskCompletionSource<bool>();
-            InitialDataGridRowsColumns();
+            var rowsColumns = InitialDataGridRowsColumns();
             DisplayPnAndPort();
-            await _rowsColumnsLoaded.Task;
+            await rowsColumns;
             var dataState = await InitialPortState();
             if (!dataState)
             {
@@ -377,7 +373,7 @@ namespace IXDELIA.PriraDex.Business.Di.ViewModels
             }
         }
 
-        private async void InitialDataGridRowsColumns()
+        private async Task InitialDataGridRowsColumns()
         {
             try
             {
@@ -404,10 +400,6 @@ namespace IXDELIA.PriraDex.Business.Di.ViewModels
             catch (Exception e)
             {
                 Logger.Error("Read database failed when get PinParamter and IOParameter in Di:{0}", e.Message);
-            }
-            finally
-            {
-                _rowsColumnsLoaded.TrySetResult(true);
             }
         }
 

@@ -38,8 +38,6 @@ namespace IXDELIA.PriraDex.Business.Do.ViewModels
 
         private int _originReverseState;
 
-        private TaskCompletionSource<bool> _rowsColumnsReady;
-
         public void Dispose()
         {
         }
@@ -52,9 +50,7 @@ namespace IXDELIA.PriraDex.Business.Do.ViewModels
         {
             Model.Motor = motor;
 
-            _rowsColumnsReady = new TaskCompletionSource<bool>();
-            InitialDataGridRowsColumns();
-            await _rowsColumnsReady.Task;
+            await InitialDataGridRowsColumns();
 
             DisplayPnAndPort();
 
@@ -342,7 +338,7 @@ namespace IXDELIA.PriraDex.Business.Do.ViewModels
             }
         }
 
-        private async void InitialDataGridRowsColumns()
+        private async Task InitialDataGridRowsColumns()
         {
             try
             {
@@ -403,10 +399,6 @@ namespace IXDELIA.PriraDex.Business.Do.ViewModels
             {
                 Logger.Error("Get a error when initial datagird rows and columns:{0}.",
                     ex.Message);
-            }
-            finally
-            {
-                _rowsColumnsReady?.TrySetResult(true);
             }
         }
 

@@ -29,8 +29,6 @@ public class MainPanelViewModel : IViewModel, IDisposable
 
     private Task _monitoringTask;
 
-    private Task _loadingTask = Task.CompletedTask;
-
     private EventHandler _servoConnectedEventHandler;
 
     public MainPanelViewModel()
@@ -229,8 +227,7 @@ public class MainPanelViewModel : IViewModel, IDisposable
         {
             var existCurrentDevice = false;
             await StopMonitoringAsync();
-            ResetMonitorItems();
-            await _loadingTask;
+            await ResetMonitorItems();
 
             // Defaults are written only when no usable configuration exists. A new entry is added
             // only when the configuration has no entry for this device.
@@ -356,13 +353,13 @@ public class MainPanelViewModel : IViewModel, IDisposable
         return false;
     }
 
-    private async void ResetMonitorItems()
+    private async Task ResetMonitorItems()
     {
         try
         {
             // Invoke with an async lambda returns that lambda's Task, so the await waits for the
             // whole load on the UI thread.
-            await (_loadingTask = Application.Current.Dispatcher.Invoke(async () =>
+            await Application.Current.Dispatcher.Invoke(async () =>
             {
                 MonitorModel.Items.Clear();
                 if (!_provider.CheckIfDataExist(Instances.CurrentDevice?.ServoNumber))
@@ -389,7 +386,7 @@ public class MainPanelViewModel : IViewModel, IDisposable
                         }
                     }
                 }
-            }));
+            });
         }
         catch (Exception e)
         {
