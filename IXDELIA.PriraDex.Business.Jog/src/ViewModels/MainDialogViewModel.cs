@@ -142,7 +142,7 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
                 IoExceptionComeUpEvent?.Invoke(this, EventArgs.Empty);
                 try
                 {
-                    await WriteStopAsync(false, MultiAxisModel.MotorExtends.Where(motor  => motor.IsSelected));
+                    await StopReverseRunAsync(MultiAxisModel.MotorExtends.Where(motor  => motor.IsSelected));
                 }
                 catch(Exception e)
                 {
@@ -150,7 +150,7 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
                 }
                 try
                 {
-                    await WriteStopAsync(true, MultiAxisModel.MotorExtends.Where(motor => motor.IsSelected));
+                    await StopForwardRunAsync(MultiAxisModel.MotorExtends.Where(motor => motor.IsSelected));
                 }
                 catch(Exception e)
                 {
@@ -381,11 +381,11 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
             Model.StartMonitoring(_cts.Token, 0);
         }
 
-        private void StopForwardRunAsync(IEnumerable<MotorExtend> motors)
+        private async Task StopForwardRunAsync(IEnumerable<MotorExtend> motors)
         {
             foreach(var motor in motors)
             {
-                Instances.Adapter.WriteAsync(
+                await Instances.Adapter.WriteAsync(
                     CurrentDevice.ServoConfiguration.ServoAddresses.Jog_RunCommand, 0, motor.AxisNumber);
             }
         }
@@ -420,24 +420,12 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
             }
         }
 
-        private void StopReverseRunAsync(IEnumerable<MotorExtend> motors)
-        {
-            foreach(var motor in motors)
-            {
-                Instances.Adapter.WriteAsync(
-                    CurrentDevice.ServoConfiguration.ServoAddresses.Jog_ReverseRunCommand, 0, motor.AxisNumber);
-            }
-        }
-
-        private async Task WriteStopAsync(bool forward, IEnumerable<MotorExtend> motors)
+        private async Task StopReverseRunAsync(IEnumerable<MotorExtend> motors)
         {
             foreach(var motor in motors)
             {
                 await Instances.Adapter.WriteAsync(
-                    forward
-                        ? CurrentDevice.ServoConfiguration.ServoAddresses.Jog_RunCommand
-                        : CurrentDevice.ServoConfiguration.ServoAddresses.Jog_ReverseRunCommand,
-                    0, motor.AxisNumber);
+                    CurrentDevice.ServoConfiguration.ServoAddresses.Jog_ReverseRunCommand, 0, motor.AxisNumber);
             }
         }
 
