@@ -113,10 +113,9 @@ namespace IXDELIA.PriraDex.Alarms.ViewModels
                 // An explicit axis parameter picks the page for that axis only.
                 return targetAxisInfo.AxisNumber == AxisNumber;
             }
-            // With two or more motors and no axis given, the page for the selected motor is
-            // reused, or the page for axis 0 if no motor is selected. Single-motor drives always
-            // match.
-            return servo.Motors.Count() >= 2 ? (servo.Motors.FirstOrDefault(s => s.Selected)?.AxisNumber ?? 0u) == AxisNumber : true;
+            // With no axis given, the document rule applies: with two or more motors the page for
+            // the selected motor is reused, or the page for axis 0 if no motor is selected.
+            return base.IsNavigationTarget(navigationContext);
         }
 
         public override bool OnClosing(IRegion region)
