@@ -227,12 +227,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         /// <summary>
         /// 重置可显示的参数项
         /// </summary>
-        private async void ResetShowableParamters()
-        {
-            await ResetShowableParamtersAsync();
-        }
-
-        private async Task ResetShowableParamtersAsync()
+        private async Task ResetShowableParamters()
         {
             try
             {
@@ -300,7 +295,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         private async void ReadFromServo()
         {
             // 重置可显示的参数项
-            await ResetShowableParamtersAsync();
+            await ResetShowableParamters();
 
             try
             {
