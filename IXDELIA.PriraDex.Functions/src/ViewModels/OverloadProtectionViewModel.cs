@@ -369,7 +369,13 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
             CoefficientC = defaultCoefficientC;
             //拟合并生成曲线
             _ctsFittingCurve = new CancellationTokenSource();
-            await FittingAndGenerateCurve(_ctsFittingCurve);
+            try
+            {
+                await FittingAndGenerateCurve(_ctsFittingCurve);
+            }
+            catch (Exception)
+            {
+            }
 
 
             // This is reached after a cancelled or failed fit too, so the fit command becomes
@@ -393,6 +399,10 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
         /// </summary>
         private void DrawCurveCommand_OnExcute()
         {
+            if (_pn841?.Value == null || _pn842?.Value == null || _pn843?.Value == null)
+            {
+                return;
+            }
             double a = _pn841.Value.Value;
             double b = _pn842.Value.Value;
             double c = _pn843.Value.Value;
@@ -407,7 +417,8 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
         }
 
         /// <summary>
-        /// This is async void. The catch keeps a failed write from escaping to the dispatcher.
+        /// This is async void. The catch keeps a failed write from escaping to the dispatcher and
+        /// tells the user.
         /// </summary>
         private async void Apply()
         {
@@ -417,6 +428,11 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
             }
             catch (Exception)
             {
+                _interactionRequest.Raise(new Notification
+                {
+                    Title = _localizationManager.GetString(TitleKey),
+                    Content = _localizationManager.GetString("FailedToApply")
+                });
             }
         }
 
@@ -506,14 +522,14 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
             LinearAxis xaxisL = new LinearAxis
             {
                 Title = _localizationManager.GetString("Current") ?? "",
-                Position = AxisPosition.Left,
+                Position = AxisPosition.Bottom,
                 TitleFont = "MicroSoft YaHei",//文字格式
             };
             //设置y轴
             LogarithmicAxis yaxisB = new LogarithmicAxis()
             {
                 Title = _localizationManager.GetString("OverloadTime") ?? "",
-                Position = AxisPosition.Bottom,
+                Position = AxisPosition.Left,
                 TitleFont = "MicroSoft YaHei",//文字格式
                 Base = 10,
                 Minimum = 1,
@@ -897,16 +913,29 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
         /// </summary>
         protected virtual async Task ApplyParametersAsync()
         {
+            Exception failure = null;
             await DoProperties(async (info) =>
             {
                 if (info.GetValue(this) is Parameter parameter)
                 {
                     // This writes every Parameter property, Pn522 included, using the current
                     // model values. The long value is cast to int, and a property whose Value is
-                    // null throws, which is swallowed so the next property is still written.
-                    await _servo.MultiAxisProvider.Download(parameter.PrimaryNo, (int)parameter.Value.Value, CurAxis);
+                    // null throws; the next property is still written and the first failure is
+                    // thrown once all have been tried.
+                    try
+                    {
+                        await _servo.MultiAxisProvider.Download(parameter.PrimaryNo, (int)parameter.Value.Value, CurAxis);
+                    }
+                    catch (Exception ex)
+                    {
+                        failure = failure ?? ex;
+                    }
                 }
             });
+            if (failure != null)
+            {
+                throw failure;
+            }
             if (_selectedMethod == 0)
             {
                 if (Pn526 == null ||
@@ -955,16 +984,21 @@ namespace IXDELIA.PriraDex.Functions.ViewModels
                 // value just read straight back to the drive.
                 _selectedMethod = await _servo.MultiAxisProvider.Upload(Pn522, CurAxis);
                 RaisePropertyChanged("SelectedMethod");
+                IsInternalCurve = _selectedMethod == 0;
             }
         }
         
         /// <summary>
         /// The plot is updated before the method is written to parameter 522. This runs on the
-        /// thread pool, as started from the SelectedMethod setter.
+        /// thread pool, as started from the SelectedMethod setter, so the redraw takes the lock a
+        /// fitting run holds.
         /// </summary>
         private async Task DownloadMethodAsync()
         {
-            DrawInternalCurve();
+            lock (_lockobj)
+            {
+                DrawInternalCurve();
+            }
             await _servo.MultiAxisProvider.Download(522, _selectedMethod, CurAxis);
         }
 

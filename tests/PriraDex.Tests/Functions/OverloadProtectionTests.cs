@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using IXDELIA.PriraDex.Functions.Models;
 using IXDELIA.PriraDex.Functions.ViewModels;
 using IXDELIA.PriraDex.Models.DataModels;
+using OxyPlot.Axes;
 using PriraDex.Tests.Models;
 using PriraDex.Tests.Operation;
 using Xunit;
@@ -52,6 +53,10 @@ namespace PriraDex.Tests.Functions
             Assert.Equal(new long?[] { 99999, 19999, 11500 }, new[] { page.Pn841.Value, page.Pn842.Value, page.Pn843.Value });
             Assert.Equal((1.5, 3.0), (page.OverloadParametersFitting.First().Current, page.OverloadParametersFitting.Last().Current));
             Assert.Equal(2, page.Model.Series.Count);
+            // Currents are the points' X values: the current axis is the horizontal one, and the
+            // overload times are on the vertical log axis.
+            Assert.Equal(AxisPosition.Bottom, page.Model.Axes.Single(a => a.Title == "Current").Position);
+            Assert.IsType<LogarithmicAxis>(page.Model.Axes.Single(a => a.Position == AxisPosition.Left));
 
             // Points of a curve from 1: A and B are fitted for the page's C, written with it, and
             // that curve passes within 5 % of every point.
@@ -59,6 +64,24 @@ namespace PriraDex.Tests.Functions
             Assert.Equal(11500, page.Pn843.Value);
             Assert.All(Currents, i => Assert.InRange(
                 FittingHelper.OverloadTime(page.CoefficientA, page.CoefficientB, 1.15, i) * (i * i - 1) / 10, 0.95, 1.05));
+        }
+
+        [Fact]
+        public async Task BeforeTheDrivesParametersAreReadDrawingDoesNothingAndAFitEnds()
+        {
+            var page = new OverloadProtectionViewModel(PageContainer.Make());
+            page.DrawCurveCommand.Execute(null);
+            Assert.Empty(page.Model.Series);
+
+            // With no parameters to write the fit into, the fit still ends and may be run again.
+            foreach (var current in Currents)
+            {
+                page.AddItemCommand.Execute(null);
+                page.OverloadParameters.Last().Current = current;
+                page.OverloadParameters.Last().OverloadTime = 10 / (current * current - 1);
+            }
+            page.FittingCommand.Execute(null);
+            await PageContainer.Until(() => !page.IsGenerating);
         }
 
         [Fact]
