@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 
 namespace IXDELIA.PriraDex.Models.Communicate
@@ -15,7 +16,7 @@ namespace IXDELIA.PriraDex.Models.Communicate
 
         protected override Task<Int32> InternalReadAsync(ICommunicateService communicateService)
         {
-            return Task.FromResult((communicateService as ECCommunicateService).Read(Index, SubIndex));
+            return Task.FromResult((communicateService as ECCommunicateService).Read(Index, SubIndex, (uint)Marshal.SizeOf(typeof(T))));
         }
 
         /// <summary>
@@ -28,7 +29,7 @@ namespace IXDELIA.PriraDex.Models.Communicate
 
         protected override Task InternalWriteAsync(ICommunicateService communicateService, Int32 value)
         {
-            (communicateService as ECCommunicateService).Write(Index, SubIndex, value);
+            (communicateService as ECCommunicateService).Write(Index, SubIndex, (uint)Marshal.SizeOf(typeof(T)), value);
             return Task.FromResult(0);
         }
     }

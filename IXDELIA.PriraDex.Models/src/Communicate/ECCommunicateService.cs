@@ -61,11 +61,11 @@ namespace IXDELIA.PriraDex.Models.Communicate
 
         }
 
-        internal Int32 Read(Int32 index, Int32 subIndex)
+        internal Int32 Read(Int32 index, Int32 subIndex, uint byteCount)
         {
-            // The index is sent as a hex string and the subindex as decimal, for 2 bytes; the
-            // result text is parsed as decimal and throws if not numeric.
-            _etherCat.EC_SDO_ExpeditedUpload(_communicateConfig.SlaveInfo, Convert.ToString(index, 16), subIndex.ToString(), 2, out String str);
+            // The index is sent as a hex string and the subindex as decimal, for the object's
+            // size in bytes; the result text is parsed as decimal and throws if not numeric.
+            _etherCat.EC_SDO_ExpeditedUpload(_communicateConfig.SlaveInfo, Convert.ToString(index, 16), subIndex.ToString(), byteCount, out String str);
             return Int32.Parse(str);
         }
 
@@ -82,9 +82,9 @@ namespace IXDELIA.PriraDex.Models.Communicate
             return list;
         }
 
-        internal void Write(Int32 index, Int32 subIndex, Int32 value)
+        internal void Write(Int32 index, Int32 subIndex, uint byteCount, Int32 value)
         {
-            _etherCat.EC_SDO_ExpeditedDownload(_communicateConfig.SlaveInfo, Convert.ToString(index, 16), subIndex.ToString(), 2, value.ToString());
+            _etherCat.EC_SDO_ExpeditedDownload(_communicateConfig.SlaveInfo, Convert.ToString(index, 16), subIndex.ToString(), byteCount, value.ToString());
         }
     }
 }

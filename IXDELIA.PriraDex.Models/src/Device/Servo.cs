@@ -294,8 +294,17 @@ namespace IXDELIA.PriraDex.Models.Device
                    if (match(statusValue))
                        break;
 
-                   // The register is polled every 100 ms until match accepts the value.
-                   await Task.Delay(TimeSpan.FromMilliseconds(100), token);
+                   // The register is polled every 100 ms until match accepts the value. A cancel
+                   // during the wait writes the stop command before it is passed on.
+                   try
+                   {
+                       await Task.Delay(TimeSpan.FromMilliseconds(100), token);
+                   }
+                   catch (OperationCanceledException)
+                   {
+                       await currentServo.WriteAsync((uint)(stopCommand.Item1 + currentServo.ServoConfig.MotorConfiguration.AddressOffset * axisNumber), stopCommand.Item2);
+                       throw;
+                   }
                }
            }, token);
 
@@ -642,7 +651,15 @@ namespace IXDELIA.PriraDex.Models.Device
                     if (match(statusValue))
                         break;
 
-                    await Task.Delay(TimeSpan.FromMilliseconds(100), token);
+                    try
+                    {
+                        await Task.Delay(TimeSpan.FromMilliseconds(100), token);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        await currentServo.WriteAsync((uint)(stopCommand.Item1 + currentServo.ServoConfig.MotorConfiguration.AddressOffset * axisNumber), stopCommand.Item2);
+                        throw;
+                    }
                 }
             }, token);
 
