@@ -428,7 +428,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         {
             try
             {
-                await _servo.WriteAsync(8466, Model.PreTriggerPP);
+                await _servo.WriteAsync(8466, Model.PreTriggerPP * 5);
             }
             catch (Exception ex)
             {

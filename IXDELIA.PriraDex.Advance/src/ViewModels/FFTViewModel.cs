@@ -195,7 +195,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
         /// <summary>
         ///     Clear the sampling parameters 1 to 7
         /// </summary>
-        private async void ShieldSampleParameters()
+        private async Task ShieldSampleParameters()
         {
             if (!_servo.SupportMultiAxies)
             {
@@ -852,6 +852,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                             // occurrence when values tie.
                             FFTModel.MaxArray[0, 1] = strDataFFT.Max();
                             FFTModel.MaxArray[0, 0] = strDataFFT.IndexOf(strDataFFT.Max());
+                            FFTModel.IndexMax[0] = (int)FFTModel.MaxArray[0, 0];
 
                             List<long> lstTemp = new List<long>();
                             foreach (var ttt in strDataFFT) lstTemp.Add(ttt);
@@ -866,6 +867,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                             }
 
                             FFTModel.MaxArray[1, 0] = strDataFFT.IndexOf(lstTemp[n]);
+                            FFTModel.IndexMax[1] = (int)FFTModel.MaxArray[1, 0];
                             FFTModel.MaxArray[1, 1] = lstTemp[n];
 
                             FFTModel.MFft = strDataFFT.ToArray();
@@ -1201,8 +1203,8 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
 
                     var specifyDatas = new List<long>();
                     // Exactly 1000 samples are dequeued, so Fft_SampleDataCountFft must be at
-                    // least 1000. If the data type is neither Int16 nor Uint16, nothing is added
-                    // and udata ends up empty.
+                    // least 1000. If the data type is neither Int16 nor Uint16, nothing is added,
+                    // and the read is reported as failed below.
                     for (int i = 0; i < 1000; i++)
                     {
                         if ((SpecifyDataType) FFTModel.SelecteSpecifyDataType.SpecifyDataType ==
@@ -1222,6 +1224,11 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
 
                     FFTModel.ProgressValue = 1;
                     await Stop();
+                    // The native FFT reads 1000 samples; without them it would read past udata.
+                    if (specifyDatas.Count < 1000)
+                    {
+                        throw new NotSupportedException();
+                    }
                     udata = new int[specifyDatas.Count];
                     for (var i = 0; i < specifyDatas.Count; i++)
                     {
@@ -1425,10 +1432,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                     await _servo.WriteAsync(
                         _servo.ServoConfig.OldServoCommands.Oscillscope_SampleObjectDataTypeAddress,
                         (int) FFTModel.SelecteSpecifyDataType.SpecifyDataType);
-                    // This is not awaited, because it is async void. Its seven writes can
-                    // interleave with the trigger writes that follow, and any failure there is not
-                    // caught by this try.
-                    ShieldSampleParameters();
+                    await ShieldSampleParameters();
                     await _servo.WriteAsync(
                         _servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerModeCommand.Address, 0);
                     await _servo.WriteAsync(
@@ -1449,7 +1453,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
                     await _servo.MultiAxisProvider.WriteAsync(
                         _servo.ServoConfig.OldServoCommands.Oscillscope_SampleObjectDataTypeAddress,
                         (int) FFTModel.SelecteSpecifyDataType.SpecifyDataType, CurAxis);
-                    ShieldSampleParameters();
+                    await ShieldSampleParameters();
                     await _servo.MultiAxisProvider.WriteAsync(
                         _servo.ServoConfig.OldServoCommands.Oscilloscope_TriggerModeCommand.Address, 0,
                         CurAxis);

@@ -1337,6 +1337,7 @@ namespace IXDELIA.PriraDex.Advance.ViewModels
 
                     Model.ProgressValue = 1;
                     await Stop();
+                    Model.CurrentMode = Model.MechanicalFeaturesMode;
                     MechanicalFeatureAlgorithm(Model.UArray, Model.YArray, Model.SmoothValue);
                 }
                 catch (Exception ex)

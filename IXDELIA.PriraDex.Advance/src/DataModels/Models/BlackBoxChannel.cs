@@ -1,5 +1,6 @@
 using CommonServiceLocator;
 using IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls.OsilloscopeSampleEditor;
+using IXDELIA.PriraDex.Models.Connection;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Utility.Interfaces;
@@ -586,6 +587,8 @@ namespace IXDELIA.PriraDex.Advance.DataModels.Models
             this.Parameters.PropertyChanged += Parameters_PropertyChanged;
             // Needed before any selection change, because UpdatePlotAxisInfomation uses it.
             _localizationManager = ServiceLocator.Current.GetInstance<ILocalizationManager>();
+            // GetChannel reads from the drive the black box page is open on.
+            _servo = ServiceLocator.Current.GetInstance<ServoProvider>().GetCurrentServo();
             SpecifyDataTypes = new SpecifyDataTypes();
             this.SpecifyDataTypes.PropertyChanged += SpecifyDataTypes_PropertyChanged;
 
