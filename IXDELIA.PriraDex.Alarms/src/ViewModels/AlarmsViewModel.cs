@@ -204,10 +204,12 @@ namespace IXDELIA.PriraDex.Alarms.ViewModels
         }
         private void UpdateCurrentAlarm(AlarmEventArgs args)
         {
-            // Single-axis servos take every alarm event; multi-axis servos refresh the current
-            // alarm only when the event's axis belongs to one of their motors.
+            // Single-axis servos take every alarm event of their own servo; multi-axis servos
+            // refresh the current alarm only when the event's axis belongs to one of their motors.
             if (!_servo.SupportMultiAxies)
             {
+                if (!Equals(args.Servo, _servo))
+                    return;
                 RefreshCurrentAlarm(args.AlarmID);
                 RefreshHistoryAlarmsAsync();
                 return;
