@@ -188,24 +188,26 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
         #region Methods
 
         /// <summary>
-        /// For each selected axis, Pn305 to Pn307 are written before run command 1, so the
-        /// parameters go out before the axis moves. An exception thrown here skips the remaining
-        /// axes and shows an error.
+        /// For each selected axis, Pn305 to Pn307 are sent before run command 1, so the
+        /// parameters go out before the axis moves. The writes are all sent before any is awaited,
+        /// so a stop sent on release follows them; a failed run command shows an error.
         /// </summary>
-        public void StartForwardRun()
+        public async void StartForwardRun()
         {
             try
             {
+                var writes = new List<Task>();
                 foreach(var motor in MultiAxisModel.MotorExtends)
                 {
                     if(!motor.IsSelected)
                     {
                         continue;
                     }
-                    WriteParametersAsync(motor.AxisNumber);
-                    Instances.Adapter.WriteAsync(
-                        CurrentDevice.ServoConfiguration.ServoAddresses.Jog_RunCommand, 1, motor.AxisNumber);
+                    writes.Add(WriteParametersAsync(motor.AxisNumber));
+                    writes.Add(Instances.Adapter.WriteAsync(
+                        CurrentDevice.ServoConfiguration.ServoAddresses.Jog_RunCommand, 1, motor.AxisNumber));
                 }
+                await Task.WhenAll(writes);
             }
             catch(Exception e)
             {
@@ -218,20 +220,22 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
         /// <summary>
         /// Same order and error handling as StartForwardRun, using the reverse run command address.
         /// </summary>
-        public void StartReverseRun()
+        public async void StartReverseRun()
         {
             try
             {
+                var writes = new List<Task>();
                 foreach(var motor in MultiAxisModel.MotorExtends)
                 {
                     if(!motor.IsSelected)
                     {
                         continue;
                     }
-                    WriteParametersAsync(motor.AxisNumber);
-                    Instances.Adapter.WriteAsync(
-                        CurrentDevice.ServoConfiguration.ServoAddresses.Jog_ReverseRunCommand, 1, motor.AxisNumber);
+                    writes.Add(WriteParametersAsync(motor.AxisNumber));
+                    writes.Add(Instances.Adapter.WriteAsync(
+                        CurrentDevice.ServoConfiguration.ServoAddresses.Jog_ReverseRunCommand, 1, motor.AxisNumber));
                 }
+                await Task.WhenAll(writes);
             }
             catch(Exception e)
             {
@@ -244,11 +248,11 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
         /// <summary>
         /// Writes run command 0 to the selected axes only. Unselected axes are not touched.
         /// </summary>
-        public void StopForwardRun()
+        public async void StopForwardRun()
         {
             try
             {
-                StopForwardRunAsync(MultiAxisModel.MotorExtends.Where(motor => motor.IsSelected));
+                await StopForwardRunAsync(MultiAxisModel.MotorExtends.Where(motor => motor.IsSelected));
             }
             catch(Exception e)
             {
@@ -258,11 +262,11 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
             }
         }
 
-        public void StopReverseRun()
+        public async void StopReverseRun()
         {
             try
             {
-                StopReverseRunAsync(MultiAxisModel.MotorExtends.Where(motor => motor.IsSelected));
+                await StopReverseRunAsync(MultiAxisModel.MotorExtends.Where(motor => motor.IsSelected));
             }
             catch(Exception e)
             {
@@ -391,28 +395,31 @@ namespace IXDELIA.PriraDex.Business.Jog.ViewModels
         }
 
         /// <summary>
-        /// Each parameter is written only when it has a value. Errors are logged and not rethrown,
-        /// so the caller still sends the run command after a failed write.
+        /// Each parameter is written only when it has a value; all three are sent before any is
+        /// awaited. Errors are logged and not rethrown, so the caller still sends the run command
+        /// after a failed write.
         /// </summary>
-        private void WriteParametersAsync(uint axisNumber)
+        private async Task WriteParametersAsync(uint axisNumber)
         {
             try
             {
+                var writes = new List<Task>();
                 if(Model.Pn305.Value.HasValue)
                 {
-                    Instances.Adapter.WriteAsync((uint)Model.Pn305.Address, Model.Pn305.Value.Value,
-                        axisNumber);
+                    writes.Add(Instances.Adapter.WriteAsync((uint)Model.Pn305.Address, Model.Pn305.Value.Value,
+                        axisNumber));
                 }
                 if(Model.Pn306.Value.HasValue)
                 {
-                    Instances.Adapter.WriteAsync((uint)Model.Pn306.Address, Model.Pn306.Value.Value,
-                        axisNumber);
+                    writes.Add(Instances.Adapter.WriteAsync((uint)Model.Pn306.Address, Model.Pn306.Value.Value,
+                        axisNumber));
                 }
                 if(Model.Pn307.Value.HasValue)
                 {
-                    Instances.Adapter.WriteAsync((uint)Model.Pn307.Address, Model.Pn307.Value.Value,
-                        axisNumber);
+                    writes.Add(Instances.Adapter.WriteAsync((uint)Model.Pn307.Address, Model.Pn307.Value.Value,
+                        axisNumber));
                 }
+                await Task.WhenAll(writes);
             }
             catch(Exception e)
             {
