@@ -48,7 +48,9 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.Models
       SpecifyDataTypes = new SpecifyDataTypes();
       SpecifyDataTypes.PropertyChanged += SpecifyDataTypes_PropertyChanged;
 
-      // The channel starts in parameter mode, so the address and data-type editors are hidden.
+      // The channel starts in parameter mode, so the address and data-type editors are hidden,
+      // on this channel's own descriptors.
+      TypeDescriptor.AddProvider(new ChannelDescriptionProvider(this), this);
       UpdateSpecifyAddressMode(false);
       StartMonitorYRange();
     }
@@ -529,7 +531,8 @@ namespace IXDELIA.PriraDex.Business.Oscilloscope.Models
           }
 
           // The property grid reads the attribute, so changing its private field here shows or
-          // hides the property. If the field is not found, nothing changes.
+          // hides the property; the attribute is this channel's own (ChannelDescriptionProvider).
+          // If the field is not found, nothing changes.
           var field = attr.GetType().GetField("browsable", BindingFlags.Instance | BindingFlags.NonPublic);
           if (field == null)
           {
