@@ -6,8 +6,7 @@ namespace IXDELIA.PriraDex.DataSource.Ex
     public static class DataTypeExtensions
     {
         /// <summary>
-        /// Numeric base used to show a value. Float32, Int64 and UInt64 have no base here and
-        /// throw.
+        /// Numeric base used to show a value; Float32, Int64 and UInt64 show in decimal.
         /// </summary>
         public static int ToBase(this DataType dataType)
         {
@@ -16,7 +15,10 @@ namespace IXDELIA.PriraDex.DataSource.Ex
                 case DataType.UnsignedShort:
                 case DataType.Short:
                 case DataType.Int:
-                case DataType.UnsignedInt: return 10;
+                case DataType.UnsignedInt:
+                case DataType.Float32:
+                case DataType.Int64:
+                case DataType.UInt64: return 10;
                 case DataType.Binary: return 2;
                 case DataType.Hex: return 16;
                 default: throw new ArgumentOutOfRangeException("DataType");
