@@ -421,9 +421,9 @@ namespace IXDELIA.PriraDex.Monitor.ViewModels
                     {
                         return;
                     }
-                    await Liner2ddMotorAsync();
                     try
                     {
+                        await Liner2ddMotorAsync();
                         foreach (var dic in keyValuePairs)
                         {
                             var cur = dic.Key;
