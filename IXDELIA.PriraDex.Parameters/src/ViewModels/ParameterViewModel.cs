@@ -989,7 +989,6 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                         foundParameter = parametersList.Find(x => !x.SubNo.HasValue && x.Address == (long)neighbor.Address);
                         if (foundParameter != null)
                         {
-                            Model.ParametersCache.ForEach(pc => { if (pc.Keys.Contains(foundParameter.Address)) { pc[foundParameter.Address] = foundParameter.Value; } });
                             try
                             {
                                 foundParameter.Value = neighbor.Value;
@@ -1001,6 +1000,7 @@ namespace IXDELIA.PriraDex.Parameters.ViewModels
                                     throw ex;
                                 }
                             }
+                            Model.ParametersCache.ForEach(pc => { if (pc.Keys.Contains(foundParameter.Address)) { pc[foundParameter.Address] = foundParameter.Value; } });
                         }
                         else
                         {
