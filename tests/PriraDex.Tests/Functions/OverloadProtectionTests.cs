@@ -25,12 +25,16 @@ namespace PriraDex.Tests.Functions
         private static readonly double[] Currents = { 1.5, 2, 2.5, 3 };
 
         /// <summary>
-        /// The page after fitting points of t = 10 / (I^2 - start^2).
+        /// The page after fitting points of t = 10 / (I^2 - start^2); without its parameters, as
+        /// before the drive's are read.
         /// </summary>
-        private static async Task<OverloadProtectionViewModel> FitAsync(double start)
+        private static async Task<OverloadProtectionViewModel> FitAsync(double start, bool withParameters = true)
         {
             var page = new OverloadProtectionViewModel(PageContainer.Make());
-            (page.Pn841, page.Pn842, page.Pn843) = (Pn(841), Pn(842), Pn(843));
+            if (withParameters)
+            {
+                (page.Pn841, page.Pn842, page.Pn843) = (Pn(841), Pn(842), Pn(843));
+            }
             foreach (var current in Currents)
             {
                 page.AddItemCommand.Execute(null);
@@ -74,14 +78,7 @@ namespace PriraDex.Tests.Functions
             Assert.Empty(page.Model.Series);
 
             // With no parameters to write the fit into, the fit still ends and may be run again.
-            foreach (var current in Currents)
-            {
-                page.AddItemCommand.Execute(null);
-                page.OverloadParameters.Last().Current = current;
-                page.OverloadParameters.Last().OverloadTime = 10 / (current * current - 1);
-            }
-            page.FittingCommand.Execute(null);
-            await PageContainer.Until(() => !page.IsGenerating);
+            await FitAsync(1, withParameters: false);
         }
 
         [Fact]

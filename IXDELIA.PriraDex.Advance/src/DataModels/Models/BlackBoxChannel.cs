@@ -1,6 +1,5 @@
 using CommonServiceLocator;
 using IXDELIA.PriraDex.Infrastructure.ToolKit.UserControls.OsilloscopeSampleEditor;
-using IXDELIA.PriraDex.Models.Connection;
 using IXDELIA.PriraDex.Models.Device;
 using IXDELIA.PriraDex.Models.Enums;
 using IXDELIA.PriraDex.Utility.Interfaces;
@@ -571,8 +570,10 @@ namespace IXDELIA.PriraDex.Advance.DataModels.Models
 
         #region Constructor
         [ExpandableObject(false)]
-        public BlackBoxChannel(int index, Axis yAxis, LineSeries series)
+        public BlackBoxChannel(int index, Axis yAxis, LineSeries series, IServo servo)
         {
+            // GetChannel reads from the drive of the model that holds this channel.
+            _servo = servo;
             this.Index = index;
             this.YAxis = yAxis;
             // Capture the configured grid line thickness before any setter can zero it.
@@ -587,8 +588,6 @@ namespace IXDELIA.PriraDex.Advance.DataModels.Models
             this.Parameters.PropertyChanged += Parameters_PropertyChanged;
             // Needed before any selection change, because UpdatePlotAxisInfomation uses it.
             _localizationManager = ServiceLocator.Current.GetInstance<ILocalizationManager>();
-            // GetChannel reads from the drive the black box page is open on.
-            _servo = ServiceLocator.Current.GetInstance<ServoProvider>().GetCurrentServo();
             SpecifyDataTypes = new SpecifyDataTypes();
             this.SpecifyDataTypes.PropertyChanged += SpecifyDataTypes_PropertyChanged;
 

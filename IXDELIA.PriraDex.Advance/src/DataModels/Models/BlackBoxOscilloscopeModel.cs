@@ -262,7 +262,7 @@ namespace IXDELIA.PriraDex.Advance.DataModels.Models
                 var series = new LineSeries { Color = color, XAxisKey = XAxis.Key, YAxisKey = yAxis.Key };
                 PlotModel.Axes.Add(yAxis);
                 PlotModel.Series.Add(series);
-                var channel = new BlackBoxChannel(i, yAxis, series);
+                var channel = new BlackBoxChannel(i, yAxis, series, _servo);
                 channel.PropertyChanged += Channel_PropertyChanged;
                 channel.PropertyGridPropertiesChanged += Channel_PropertyGridPropertiesChanged;
                 channels.Add(channel);
