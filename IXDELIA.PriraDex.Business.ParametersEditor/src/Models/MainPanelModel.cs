@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using IXDELIA.PriraDex.Business.ParametersEditor.Interfaces;
+using IXDELIA.PriraDex.Business.ParametersEditor.Properties;
 using IXDELIA.PriraDex.Global.Shared;
 using IXDELIA.PriraDex.Global.Shared.Annotations;
 using IXDELIA.PriraDex.Global.Shared.Enumerations;
@@ -37,17 +38,29 @@ namespace IXDELIA.PriraDex.Business.ParametersEditor.Models
         {
             Parameters = new ObservableCollection<Parameter>();
             ParametersCache = new List<Dictionary<int, int?>>();
+
+            // By default no filter hides entries: all differences and secondary parameters are
+            // listed.
+            ShowDifferenceOnly = false;
+            ShowSecondaryParameters = true;
         }
 
         public Motor Motor
         {
-            get { return _motor; }
+            // Never returns null. While unset, each read returns a different new Motor, so nothing
+            // set on that object is kept.
+            get { return _motor ?? new Motor(); }
             set
             {
                 _motor = value;
                 OnPropertyChanged();
             }
         }
+
+        /// <summary>
+        /// Read live from the current device on each get, with no change notice.
+        /// </summary>
+        public int CurrentDeviceAxisCount => Instances.CurrentDevice.Motors.Count;
 
         /// <summary>
         /// Editing is allowed only offline and for users above Normal authority.
@@ -145,6 +158,19 @@ namespace IXDELIA.PriraDex.Business.ParametersEditor.Models
             {
                 _searchKeyword = value;
                 OnPropertyChanged();
+            }
+        }
+
+        public string ResetToDefaultToolTip
+        {
+            get
+            {
+                // Recomputed on every read, and no change notice is raised for it. Any status
+                // other than Online, not just Offline, selects the offline text.
+                if (Instances.CurrentDevice.ServoStatus != ServoStatus.Online)
+                    return Resources.ResetToDefaultToolTipOffline;
+
+                return Resources.ResetToDefaultToolTipOnline;
             }
         }
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace IXDELIA.PriraDex.Business.ParametersEditor.Annotations
+namespace IXDELIA.PriraDex.Global.Shared.Annotations
 {
     /// <summary>
     ///     Indicates that the method is contained in a type that implements
